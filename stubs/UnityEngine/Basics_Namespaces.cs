@@ -1,0 +1,14 @@
+// Stand-in for the UnityEngine.Rendering and UnityEngine.UIElements namespaces: scripts only name them in using directives, no type is used.
+namespace UnityEngine.Rendering
+{
+    internal static class BasicsNamespaceMarker
+    {
+    }
+}
+
+namespace UnityEngine.UIElements
+{
+    internal static class BasicsNamespaceMarker
+    {
+    }
+}
