@@ -344,12 +344,12 @@ public class ArtifactManager : MonoBehaviour
                         if (allPrerequisitesOK)
                         {
                             {
-                                Artifact artifact = GetArtifactWithSO(artifactSOToCheck);
-                                if (artifact != null)
+                                Artifact artifactInDock = GetArtifactWithSO(artifactSOToCheck);
+                                if (artifactInDock != null)
                                 {
                                     // Artifacts already at max copies are excluded so a roll never
                                     // offers a copy that cannot be added.
-                                    if (!artifact.IsMax())
+                                    if (!artifactInDock.IsMax())
                                     {
                                         artifactSOListFiltred.Add(artifactSOToCheck);
                                     }

@@ -76,7 +76,7 @@ public class AutelManager : MonoBehaviour
         altarCase.gameObject.SetActive(false);
         // A null rarity list leaves the reward rarity to ArtifactManager; mercy limits it to Rare
         // or Legendary.
-        var reward = artifactManager.InstantiateArtifact(spawnRarities:
+        var reward = artifactManager.InstantiateArtifact(specificRarity:
             godMercy
                 ? new List<ArtifactRarity> { ArtifactRarity.Rare, ArtifactRarity.Legendary }
                 : null);

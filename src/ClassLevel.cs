@@ -192,7 +192,7 @@ public class ClassLevel : MonoBehaviour
         // raycasts.
         bool finished = FindFirstObjectByType<ArtifactManager>() != null;
 
-        Tween.Scale(rewardsPointList[i].transform, Vector2.zero, Vector2.one, 0.5f, Ease.OutBack, delay: delay);
+        Tween.Scale(rewardsPointList[i].transform, Vector2.zero, Vector2.one, 0.5f, Ease.OutBack, startDelay: delay);
         switch (classSO.levelRewards[i].levelRewardType)
         {
             case ClassSO.LevelRewardType.Artifact:

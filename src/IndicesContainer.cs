@@ -180,11 +180,11 @@ public class IndicesContainer : MonoBehaviour
         }
     }
 
-    public void HideAllIndices(bool active)
+    public void HideAllIndices(bool state)
     {
         for (int i = 0; i < indicesList.Count; i++)
         {
-            indicesList[i].HideIndice(active);
+            indicesList[i].HideIndice(state);
         }
     }
 
@@ -648,7 +648,7 @@ public class IndicesContainer : MonoBehaviour
         indicesList[index].GetTextMeshProUGUI().color == greyColor;
     }
 
-    public void HoverIndices(bool hover)
+    public void HoverIndices(bool show)
     {
         // Highlighting is skipped while jesterized, since the effect drives the colours.
         if(isJesterized)
@@ -660,7 +660,7 @@ public class IndicesContainer : MonoBehaviour
         {
             TextMeshProUGUI tmpText = indice.GetTextMeshProUGUI();
             Color color = tmpText.color;
-            if (hover == true)
+            if (show == true)
             {
                 // Only plain colours are multiplied, so hovering twice never compounds the
                 // highlight.

@@ -30,6 +30,6 @@ public class InfoDock_InfoHover : MonoBehaviour, IPointerEnterHandler, IPointerE
         // Clears the dock only if it still shows this object, so a late exit event does not wipe
         // text set by another element's enter.
         if(infoDock.GetCurrentShowGameObject() == gameObject)
-            infoDock.ChangeTexts(null);
+            infoDock.ChangeTexts(null, "", "", "", "");
     }
 }

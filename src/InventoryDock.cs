@@ -352,7 +352,7 @@ public class InventoryDock : MonoBehaviour
         {
             if (withArtifactBuff) amount = AmountWithArtifact(amount);
             globalStats.stats.goldGained += amount;
-            globalStats.CheckAllUnlockConditions();
+            globalStats.CheckAllUnlockConditions(true);
 
             main.IncrementGainGoldArtifactCount(amount);
             SteamStatsManager.Instance.AddStat("GOLD_GAINED", amount);
@@ -362,7 +362,7 @@ public class InventoryDock : MonoBehaviour
         else if (amount < 0)
         {
             globalStats.stats.loseGoldCount -= amount;
-            globalStats.CheckAllUnlockConditions();
+            globalStats.CheckAllUnlockConditions(true);
             gainLoseArrow.LoseArrow();
             SoundManager.Instance.PlaySound2D("Gold_Lose");
         }

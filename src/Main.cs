@@ -155,6 +155,7 @@ public class Main : MonoBehaviour
         LoadSettings();
         LoadTutorial();
         LoadClass();
+        ManageOnlyController.SetPlayerInput(playerInput);
     }
 
     private void LoadSettings()

@@ -204,7 +204,7 @@ public class TableauUIManager : MonoBehaviour
 		// artifact's value adds percentage points to it.
 		if (Random.Range(0f, 100f) <= num)
 		{
-			tilePicross.SetGoldTile(enabled: true);
+			tilePicross.SetGoldTile(active: true);
 		}
 		casesList.Add(tilePicross);
 		selectableDock.AddSelectable(tilePicross.GetSelectable());
@@ -248,7 +248,7 @@ public class TableauUIManager : MonoBehaviour
 				// Only cells that are empty in the solution and not yet crossed get a cross. The
 				// second argument grows with each cross placed, scaled by the auto-cross length
 				// over the column height, so the crosses run in sequence down the column.
-				tilePicross.SetCross(enabled: true, num * main.GetAutoCrossLength() / main.GetDimensions().y);
+				tilePicross.SetCross(active: true, num * main.GetAutoCrossLength() / main.GetDimensions().y);
 				num++;
 			}
 			num2++;
@@ -266,7 +266,7 @@ public class TableauUIManager : MonoBehaviour
 			if (!main.GetCase(tilePicross.GetListPos().x, tilePicross.GetListPos().y) && !tilePicross.IsCrossed())
 			{
 				// Same staggering as in AutoCrossColumn, scaled by the row width.
-				tilePicross.SetCross(enabled: true, num * main.GetAutoCrossLength() / main.GetDimensions().x);
+				tilePicross.SetCross(active: true, num * main.GetAutoCrossLength() / main.GetDimensions().x);
 				num++;
 			}
 			num2++;
@@ -277,7 +277,7 @@ public class TableauUIManager : MonoBehaviour
 	{
 		for (int i = 0; i < casesList.Count; i++)
 		{
-			casesList[i].GetComponent<TilePicross>().SetItemSelectionAlert(state: false);
+			casesList[i].GetComponent<TilePicross>().SetItemSelectionAlert(active: false);
 		}
 	}
 

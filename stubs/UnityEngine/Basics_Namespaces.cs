@@ -1,4 +1,4 @@
-// Stand-in for the UnityEngine.Rendering and UnityEngine.UIElements namespaces: scripts only name them in using directives, no type is used.
+// Stand-in for the UnityEngine.Rendering, UnityEngine.UIElements and Unity.Collections namespaces: scripts only name them in using directives, no type is used.
 namespace UnityEngine.Rendering
 {
     internal static class BasicsNamespaceMarker
@@ -7,6 +7,13 @@ namespace UnityEngine.Rendering
 }
 
 namespace UnityEngine.UIElements
+{
+    internal static class BasicsNamespaceMarker
+    {
+    }
+}
+
+namespace Unity.Collections
 {
     internal static class BasicsNamespaceMarker
     {

@@ -44,9 +44,6 @@ namespace UnityEngine
         /// <summary>Called at the start of each frame (input latching), before any script runs.</summary>
         public static event Action BeforeFrame;
 
-        /// <summary>Called each frame after coroutines (tweens): scaled and unscaled delta time.</summary>
-        public static event Action<float, float> AfterUpdate;
-
         private static readonly List<GameObject> gameObjects = new List<GameObject>();
         private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         private static readonly List<(Object obj, float time)> pendingDestroys = new List<(Object, float)>();
@@ -78,6 +75,10 @@ namespace UnityEngine
             Time.timeScale = 1f;
             Time.frameCount = 0;
             SceneManagement.SceneManager.ResetScenes();
+            Resources.ClearCache();
+            Application.ResetState();
+            InputSystem.InputState.Reset();
+            PrimeTween.TweenRunner.Reset();
         }
 
         public static void Step(int frames)
@@ -106,6 +107,7 @@ namespace UnityEngine
             Time.unscaledTime += FrameTime;
             Time.deltaTime = Mathf.Min(FrameTime, Time.maximumDeltaTime) * Time.timeScale;
             Time.time += Time.deltaTime;
+            InputSystem.InputState.NextFrame();
             BeforeFrame?.Invoke();
 
             foreach (MonoBehaviour b in Snapshot())
@@ -126,7 +128,7 @@ namespace UnityEngine
             {
                 RunCoroutines(b, false);
             }
-            AfterUpdate?.Invoke(Time.deltaTime, Time.unscaledDeltaTime);
+            PrimeTween.TweenRunner.Update(Time.deltaTime, Time.unscaledDeltaTime);
             RunMessage("LateUpdate");
             foreach (MonoBehaviour b in Snapshot())
             {
@@ -368,6 +370,12 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+
+        /// <summary>Objects of loaded scenes of the type, inactive ones included (for the host).</summary>
+        public static List<Object> FindAll(Type type)
+        {
+            return FindObjects(type, true).ToList();
         }
 
         internal static List<GameObject> AllGameObjects()

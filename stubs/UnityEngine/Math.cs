@@ -169,6 +169,28 @@ namespace UnityEngine
             this.y = y;
         }
 
+        public int this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return x;
+                    case 1: return y;
+                    default: throw new IndexOutOfRangeException("Invalid Vector2Int index " + index);
+                }
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: x = value; break;
+                    case 1: y = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid Vector2Int index " + index);
+                }
+            }
+        }
+
         public static Vector2Int zero => new Vector2Int(0, 0);
         public static Vector2Int one => new Vector2Int(1, 1);
 
@@ -266,7 +288,7 @@ namespace UnityEngine
             {
                 degrees += 360f;
             }
-            if (degrees >= 359.9999f)
+            if (degrees >= 359.9999f || degrees == 0f)
             {
                 degrees = 0f;
             }

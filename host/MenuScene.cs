@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace Host
+{
+    /// <summary>The "Menu" scene.</summary>
+    public static class MenuScene
+    {
+        public static void Build()
+        {
+            Transform canvas = SceneBuilders.Common();
+        }
+    }
+}

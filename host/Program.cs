@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+
+namespace Host
+{
+    public static class Program
+    {
+        /// <summary>Starts the game at the menu and plays the commands typed on standard input.</summary>
+        public static int Main(string[] args)
+        {
+            string saveFolder = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+            if (string.IsNullOrEmpty(saveFolder))
+            {
+                saveFolder = Path.Combine(Environment.CurrentDirectory, "save");
+            }
+            Shell.Start(saveFolder);
+            Shell shell = new Shell(Console.Out);
+            Console.WriteLine("Game started (save folder: " + saveFolder + "). " + Shell.Help);
+            Console.Write(Shell.Screen());
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                try
+                {
+                    if (!shell.Run(line))
+                    {
+                        break;
+                    }
+                }
+                catch (ArgumentException e)
+                {
+                    Console.WriteLine(e.Message);
+                }
+            }
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,67 @@
+// Stand-in for UnityEngine.InputSystem.PlayerInput (Input System package): the player's actions and control scheme, which switches when a device of the other scheme is used.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.InputSystem
+{
+    public class PlayerInput : MonoBehaviour
+    {
+        public const string KeyboardMouseScheme = "Keyboard&Mouse";
+        public const string GamepadScheme = "Gamepad";
+
+        private static readonly List<PlayerInput> enabledPlayers = new List<PlayerInput>();
+
+        [NonSerialized]
+        private InputActionAsset actionAsset;
+
+        public InputActionAsset actions => actionAsset ??= InputActionAsset.CreateDefault();
+        public string currentControlScheme { get; private set; } = KeyboardMouseScheme;
+
+        public event Action<PlayerInput> onControlsChanged;
+
+        // Raises onControlsChanged when the scheme really changes.
+        public void SwitchControlScheme(string scheme)
+        {
+            if (scheme == currentControlScheme)
+            {
+                return;
+            }
+            currentControlScheme = scheme;
+            onControlsChanged?.Invoke(this);
+        }
+
+        internal static void SwitchAll(string scheme)
+        {
+            foreach (PlayerInput player in enabledPlayers.ToArray())
+            {
+                player.SwitchControlScheme(scheme);
+            }
+        }
+
+        internal static void ClearAll()
+        {
+            enabledPlayers.Clear();
+        }
+
+        private void OnEnable()
+        {
+            enabledPlayers.Add(this);
+        }
+
+        private void OnDisable()
+        {
+            enabledPlayers.Remove(this);
+        }
+
+        private void OnDestroy()
+        {
+            if (actionAsset != null)
+            {
+                foreach (InputAction action in actionAsset.allActions)
+                {
+                    action.Disable();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for UnityEngine.RectTransformUtility: world to screen point; screen and world coordinates are the same here.
+namespace UnityEngine
+{
+    public static class RectTransformUtility
+    {
+        // A null camera is an overlay canvas: the world point is the screen point.
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
+        {
+            return cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
+        }
+    }
+}
