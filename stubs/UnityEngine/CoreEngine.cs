@@ -79,6 +79,7 @@ namespace UnityEngine
             Application.ResetState();
             InputSystem.InputState.Reset();
             PrimeTween.TweenRunner.Reset();
+            Localization.Settings.LocalizationSettings.SelectedLocale = null;
         }
 
         public static void Step(int frames)
