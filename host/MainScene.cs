@@ -1,13 +1,268 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
 
 namespace Host
 {
-    /// <summary>The "Main" scene.</summary>
+    /// <summary>
+    /// The "Main" scene: the floor map, the puzzle, the docks (HP, time, floor, info, inventory,
+    /// artifacts) and, from MainScreens, the other screens. Each screen is a scene root that
+    /// SceneTransition slides in and out; positions are world units, on screen within about 16x9
+    /// above the origin, and a screen moved out lies 20 units below (off screen).
+    /// </summary>
     public static class MainScene
     {
+        private static readonly Vector2 outPos = new Vector2(0f, -20f);
+
         public static void Build()
         {
+            HashSet<GameObject> before = new HashSet<GameObject>(Roots());
             Transform canvas = SceneBuilders.Common();
+            PlayerInput playerInput = Object.FindFirstObjectByType<PlayerInput>();
+            SceneKit.Obj("SoundManager", null, typeof(SoundManager));
+            SceneKit.Obj("SteamStatsManager", null, typeof(SteamStatsManager));
+            SceneKit.Obj("Navigation", canvas, typeof(SelectIfController), typeof(AutoRefocusNavigation));
+            SceneKit.Obj("NavigationCursor", canvas, typeof(NavigationCursor));
+            MainPrefabs.Build();
+            SceneKit.Set(SceneKit.Obj<DamageTextManager>("DamageTexts", canvas), "damageTextPrefab", MainPrefabs.DamageText);
+
+            // The screens SceneTransition moves: each its own root, out of view until moved in.
+            SceneTransition transition = SceneKit.Obj<SceneTransition>("SceneTransition", canvas);
+            SceneKit.Set(transition, "moveTweenVector", outPos);
+            SceneKit.Set(transition, "moveTweenDuration", 1f);
+            SceneKit.Set(transition, "incomingPos", outPos);
+            foreach (FieldInfo field in typeof(SceneTransition).GetFields().Where(f => f.FieldType == typeof(Transform)))
+            {
+                GameObject root = SceneKit.Obj(char.ToUpper(field.Name[0]) + field.Name.Substring(1), null);
+                root.transform.localPosition = outPos;
+                field.SetValue(transition, root.transform);
+            }
+            GameObject redirect = SceneKit.Obj("Redirect", canvas, typeof(Button), typeof(RedirectNavigation));
+            SceneKit.Set(transition, "redirectNavigation", redirect.GetComponent<RedirectNavigation>());
+
+            BuildDocks(transition);
+            BuildPuzzle(transition.picrossRoot, playerInput);
+            BuildMap(transition.nodeMapRoot, redirect.GetComponent<RedirectNavigation>());
+            BuildPause(canvas, playerInput);
+            SceneKit.Obj("Managers", canvas, typeof(DifficultyManager), typeof(PuzzleFileManager), typeof(FishingRodManager));
+            SceneKit.Set(Object.FindFirstObjectByType<PuzzleFileManager>(), "difficultyClampArray", new[]
+            {
+                Sizes(5, 5), Sizes(5, 10, 10, 5), Sizes(10, 10), Sizes(15, 10, 10, 15), Sizes(15, 15), Sizes(20, 20),
+            });
+
+            JoinCountActions(Object.FindFirstObjectByType<ArtifactManager>(), Object.FindFirstObjectByType<Main>());
+            MainScreens.Build(canvas);
+
+            // The chamber of time is the plain SpecificItemShop (the shop node's ShopManager derives from it).
+            NodeMap nodeMap = Object.FindFirstObjectByType<NodeMap>();
+            SpecificItemShop chamber = Engine.FindAll(typeof(SpecificItemShop)).Cast<SpecificItemShop>().FirstOrDefault(s => s.GetType() == typeof(SpecificItemShop));
+            if (SceneKit.Get(nodeMap, "chamberOfTimeManager") == null && chamber != null)
+            {
+                SceneKit.Set(nodeMap, "chamberOfTimeManager", chamber);
+            }
+            Selectable defeatSelectable = transition.defeatScreenRoot.GetComponentInChildren<Selectable>(true);
+            if (defeatSelectable != null)
+            {
+                SceneKit.Set(Object.FindFirstObjectByType<HPDock>(), "defeatSelectable", defeatSelectable);
+            }
+            AutoWire.Wire(Roots().Where(r => !before.Contains(r)).ToList());
+
+            // Runtime state the inspector never holds, which AutoWire (public fields) filled.
+            Main main = Object.FindFirstObjectByType<Main>();
+            foreach (TilePicross filled in new[] { main.firstSelected, main.lastSelected }.Where(t => t != null))
+            {
+                Engine.DestroyNow(filled.gameObject);
+            }
+            main.firstSelected = null;
+            main.lastSelected = null;
+            Object.FindFirstObjectByType<InventoryDock>().currentHoverCase = null;
+        }
+
+        private static IEnumerable<GameObject> Roots()
+        {
+            return Engine.FindAll(typeof(GameObject)).Cast<GameObject>().Where(g => g.transform.parent == null);
+        }
+
+        private static DifficultyArray Sizes(params int[] xy)
+        {
+            DifficultyArray sizes = new DifficultyArray();
+            sizes.sizeArray = new Vector2Int[xy.Length / 2];
+            for (int i = 0; i < sizes.sizeArray.Length; i++)
+            {
+                sizes.sizeArray[i] = new Vector2Int(xy[2 * i], xy[2 * i + 1]);
+            }
+            return sizes;
+        }
+
+        private static GameObject At(string name, Transform parent, float x, float y, params System.Type[] types)
+        {
+            GameObject go = SceneKit.Obj(name, parent, types);
+            go.transform.localPosition = new Vector2(x, y);
+            return go;
+        }
+
+        private static GainLoseArrow Arrow(Transform dock)
+        {
+            return SceneKit.Obj<GainLoseArrow>("GainLoseArrow", dock);
+        }
+
+        /// <summary>HP, time, floor, info, inventory (cases, trash), artifacts and the puzzle controls help.</summary>
+        private static void BuildDocks(SceneTransition transition)
+        {
+            Transform ui = transition.uiRoot;
+            HPDock hp = At("HPDock", ui, 1.5f, 8f, typeof(HPDock)).GetComponent<HPDock>();
+            SceneKit.Set(hp, "gainLoseArrow", Arrow(hp.transform));
+            SceneKit.Set(hp, "clampMaskPosY", new Vector2(-1f, 0f));
+            SceneKit.Set(hp, "damageColor", Color.red);
+            SceneKit.Set(hp, "highDamageColor", new Color(0.5f, 0f, 0f));
+
+            TimeDock time = At("TimeDock", ui, 1.5f, 6.5f, typeof(TimeDock)).GetComponent<TimeDock>();
+            SceneKit.Set(time, "gainLoseArrow", Arrow(time.transform));
+            SceneKit.Set(time, "minutesText", SceneKit.Text("Minutes", time.transform, "0"));
+            SceneKit.Set(time, "secondsText", SceneKit.Text("Seconds", time.transform, "0"));
+            SceneKit.Set(time, "normalTextColor", Color.white);
+            SceneKit.Set(time, "redTextColor", Color.red);
+
+            At("FloorDock", ui, 12.5f, 8.7f, typeof(FloorDock));
+            InfoDock info = At("InfoDock", ui, 14f, 7.3f, typeof(InfoDock)).GetComponent<InfoDock>();
+            SceneKit.Set(info, "baseNameColor", Color.white);
+            SceneKit.Set(info, "baseRarityColor", Color.white);
+
+            // Nine cases in a 3x3 grid; the dock shows as many as it has (2, more with the Merchant Bag).
+            InventoryDock inventory = At("InventoryDock", ui, 14f, 3.5f, typeof(InventoryDock)).GetComponent<InventoryDock>();
+            SceneKit.Set(inventory, "itemSODirectoryPath", "ItemSO/Finished");
+            SceneKit.Set(inventory, "gainLoseArrow", Arrow(inventory.transform));
+            List<GameObject> cases = new List<GameObject>();
+            for (int i = 0; i < 9; i++)
+            {
+                GameObject inventoryCase = Object.Instantiate(MainPrefabs.InventoryCase, inventory.transform);
+                inventoryCase.name = "Case" + i;
+                inventoryCase.transform.localPosition = new Vector2(-0.8f + 0.8f * (i % 3), 0.8f - 0.8f * (i / 3));
+                cases.Add(inventoryCase);
+            }
+            SceneKit.Set(inventory, "casesList", cases);
+            GameObject casesDock = SceneKit.Obj("InventoryCases", inventory.transform, typeof(Button), typeof(SelectableDock), typeof(SwitchExplicitNavigation));
+            SceneKit.Set(inventory, "selectableDock", casesDock.GetComponent<SelectableDock>());
+            SwitchExplicitNavigation casesSwitch = casesDock.GetComponent<SwitchExplicitNavigation>();
+            SceneKit.Set(casesSwitch, "selectable", casesDock.GetComponent<Button>());
+            SceneKit.Set(casesSwitch, "selectableDock", casesDock.GetComponent<SelectableDock>());
+            SceneKit.Set(casesSwitch, "navigationArray", new Navigation[2]);
+            SceneKit.Set(transition, "inventoryCasesSwitch", casesSwitch);
+            SceneKit.Set(inventory, "itemContainer", SceneKit.Obj("ItemContainer", ui));
+            SceneKit.Set(inventory, "holdItemCanvas", SceneKit.Obj("HoldItemCanvas", ui).transform);
+
+            // The trash slides in (x 15.5) while an item is held and out (x 17.5) otherwise.
+            ItemTrash trash = At("ItemTrash", ui, 17.5f, 1f, typeof(Button), typeof(Animator), typeof(RedirectNavigation), typeof(ItemTrash)).GetComponent<ItemTrash>();
+            SceneKit.Set(trash, "posXRange", new Vector2(15.5f, 17.5f));
+            SceneKit.Set(trash, "minDistance", 0.5f);
+
+            // Artifacts line up along the top edge; their counters stack on the left.
+            ArtifactManager artifacts = At("ArtifactManager", ui, 7f, 8.7f, typeof(ArtifactManager)).GetComponent<ArtifactManager>();
+            HorizontalLayoutGroup grid = SceneKit.Obj<HorizontalLayoutGroup>("ArtifactGrid", artifacts.transform);
+            ((RectTransform)grid.transform).sizeDelta = new Vector2(9f, 0.5f);
+            SceneKit.Set(artifacts, "gridLayout", grid);
+            SceneKit.Set(artifacts, "artifactPrefab", MainPrefabs.Artifact);
+            SceneKit.Set(artifacts, "invisiblePosGridLayoutPrefab", MainPrefabs.ArtifactSlot);
+            VerticalLayoutGroup counts = At("ArtifactCounts", ui, 0.5f, 3f).AddComponent<VerticalLayoutGroup>();
+            ((RectTransform)counts.transform).sizeDelta = new Vector2(0.5f, 5f);
+            SceneKit.Set(artifacts, "artifactCountLayout", counts.transform);
+            ArtifactMoveArrow left = At("ArtifactLeftArrow", artifacts.transform, -5f, 0f, typeof(Image), typeof(ArtifactMoveArrow)).GetComponent<ArtifactMoveArrow>();
+            SceneKit.Set(left, "goLeft", true);
+            SceneKit.Set(artifacts, "leftArrow", left);
+            SceneKit.Set(artifacts, "rightArrow", At("ArtifactRightArrow", artifacts.transform, 5f, 0f, typeof(Image), typeof(ArtifactMoveArrow)).GetComponent<ArtifactMoveArrow>());
+            SceneKit.Set(artifacts, "selectableDock", SceneKit.Obj<SelectableDock>("ArtifactDock", artifacts.transform));
+
+            PuzzleControlsHelp help = SceneKit.Obj<PuzzleControlsHelp>("PuzzleControlsHelp", ui);
+            SceneKit.Set(help, "inPos", new Vector2(8f, -1f));
+            SceneKit.Set(help, "outPos", new Vector2(8f, 0.4f));
+        }
+
+        /// <summary>
+        /// Main and the grid. TableauUIManager's object stacks the rows (its VerticalLayoutGroup), so
+        /// its other parts (pool, clue parents, size text) stand beside it.
+        /// </summary>
+        private static void BuildPuzzle(Transform picross, PlayerInput playerInput)
+        {
+            Main main = SceneKit.Obj<Main>("Main", picross);
+            SceneKit.Set(main, "defaultClassSO", SceneKit.Asset<ClassSO>("ClassSO/Soldier"));
+            main.globalStatsSO = SceneKit.Asset<GlobalStatsSO>("GlobalStatsSO/GlobalStats");
+            SceneKit.Set(main, "settingsSO", SceneKit.Asset<SettingsSO>("SettingsSO/Settings"));
+            SceneKit.Set(main, "artifactPrefab", MainPrefabs.Artifact);
+            SceneKit.Set(main, "itemPrefab", MainPrefabs.Item);
+            SceneKit.Set(main, "artifactCountVFXPrefab", MainPrefabs.ArtifactCountVFX);
+
+            GameObject tableauObject = At("Tableau", picross, 8f, 4f, typeof(VerticalLayoutGroup), typeof(TableauUIManager));
+            ((RectTransform)tableauObject.transform).sizeDelta = new Vector2(5f, 5f);
+            TableauUIManager tableau = tableauObject.GetComponent<TableauUIManager>();
+            SceneKit.Set(tableau, "main", main);
+            SceneKit.Set(tableau, "tableauUi", tableau);
+            SceneKit.Set(tableau, "playerInput", playerInput);
+            SceneKit.Set(tableau, "casePrefab", MainPrefabs.Tile);
+            SceneKit.Set(tableau, "horizontalLayoutPrefab", MainPrefabs.Row);
+            SceneKit.Set(tableau, "indiceHPrefab", MainPrefabs.IndiceH);
+            SceneKit.Set(tableau, "indiceVPrefab", MainPrefabs.IndiceV);
+            SceneKit.Set(tableau, "indiceHParent", SceneKit.Obj("RowClues", picross));
+            SceneKit.Set(tableau, "indiceVParent", SceneKit.Obj("ColumnClues", picross));
+            SceneKit.Set(tableau, "tilePoolParent", SceneKit.Obj("TilePool", picross).transform);
+            SceneKit.Set(tableau, "sizeText", At("SizeText", picross, 8f, 7.2f, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            SceneKit.Set(tableau, "selectableDock", SceneKit.Obj<SelectableDock>("TableauDock", picross));
+        }
+
+        /// <summary>The floor map: nodes within a 3.5 radius around (8, 4.5), the boss above.</summary>
+        private static void BuildMap(Transform map, RedirectNavigation redirect)
+        {
+            NodeMap nodeMap = At("NodeMap", map, 8f, 4.5f, typeof(NodeMap)).GetComponent<NodeMap>();
+            SceneKit.Set(nodeMap, "mapRadius", 3.5f);
+            SceneKit.Set(nodeMap, "mapOffset", new Vector2(0f, -0.3f));
+            SceneKit.Set(nodeMap, "bossPos", new Vector2(0f, 3.6f));
+            SceneKit.Set(nodeMap, "nodeOffsetNoiseMax", 0.05f);
+            SceneKit.Set(nodeMap, "nodePrefab", MainPrefabs.MapNode);
+            SceneKit.Set(nodeMap, "pathPrefab", MainPrefabs.Path);
+            SceneKit.Set(nodeMap, "selectableBossAnimator", SceneKit.Obj<Animator>("BossSpawn", map));
+            SceneKit.Set(nodeMap, "redirectNavigation", redirect);
+            SceneKit.Set(nodeMap, "inventoryCasesSelectable", Object.FindFirstObjectByType<InventoryDock>().transform.Find("InventoryCases").GetComponent<Button>());
+            SceneKit.Set(nodeMap, "MNSO_Picross_List", Enumerable.Range(0, 6).Select(i => SceneKit.Asset<MapNodeSO>("MapNodeSO/Place/Puzzle" + i)).ToList());
+            SceneKit.Set(nodeMap, "MNSO_ExtraRandomPlacesList", new[] { "Campfire", "Shop", "Altar" }.Select(n => SceneKit.Asset<MapNodeSO>("MapNodeSO/Place/" + n)).ToList());
+        }
+
+        /// <summary>The pause button (also the Start action) and the pause dock with its buttons.</summary>
+        private static void BuildPause(Transform canvas, PlayerInput playerInput)
+        {
+            PauseManager pause = SceneKit.Obj<PauseManager>("Pause", canvas);
+            Button pauseButton = SceneKit.Button("PauseButton", pause.transform, pause, "PauseSwap");
+            pauseButton.transform.localPosition = new Vector2(15.8f, 8.7f);
+            InputActionToUIButton startAction = SceneKit.Add<InputActionToUIButton>(pauseButton.gameObject);
+            SceneKit.Set(startAction, "actionReference", InputActionReference.Create(playerInput.actions["Start"]));
+            GameObject dock = At("PauseDock", pause.transform, 8f, 4.5f);
+            SceneKit.Set(pause, "pauseDockRectTransform", dock.transform);
+            SceneKit.Set(pause, "playSelectable", SceneKit.Button("ResumeButton", dock.transform, pause, "PauseSwap"));
+            SceneKit.Button("HomeButton", dock.transform, pause, "HomeButton");
+            GameObject validation = SceneKit.Obj("HomeValidation", dock.transform);
+            SceneKit.Set(pause, "homeValidationPart", validation.transform);
+            SceneKit.Set(pause, "homeValidationButton", SceneKit.Button("HomeValidationButton", validation.transform, pause, "HomeValidationButton"));
+        }
+
+        /// <summary>ArtifactManager's count actions: each artifact with a counter fires Main's On{Name}CountAction.</summary>
+        private static void JoinCountActions(ArtifactManager artifacts, Main main)
+        {
+            List<ArtifactSOCountAction> actions = new List<ArtifactSOCountAction>();
+            foreach (MethodInfo method in typeof(Main).GetMethods().Where(m => m.Name.StartsWith("On") && m.Name.EndsWith("CountAction")))
+            {
+                string artifactName = method.Name.Substring(2, method.Name.Length - "On".Length - "CountAction".Length);
+                ArtifactSO artifactSO = (ArtifactSO)AutoWire.LoadAsset(typeof(ArtifactSO), "ASO_" + artifactName);
+                if (artifactSO != null)
+                {
+                    ArtifactSOCountAction action = new ArtifactSOCountAction { countActionASO = artifactSO, countActionEvent = new UnityEvent() };
+                    action.countActionEvent.AddPersistentListener(main, method.Name);
+                    actions.Add(action);
+                }
+            }
+            SceneKit.Set(artifacts, "artifactSOActions", actions.ToArray());
         }
     }
 }

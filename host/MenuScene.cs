@@ -1,13 +1,270 @@
+using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.Localization;
+using UnityEngine.UI;
 
 namespace Host
 {
-    /// <summary>The "Menu" scene.</summary>
+    /// <summary>
+    /// The "Menu" scene: the home screen, class and difficulty selection, the collection and the
+    /// settings, each a root that SceneTransition slides in (from the right) and out.
+    /// </summary>
     public static class MenuScene
     {
+        private static readonly Vector2 offScreen = new Vector2(400, 0);
+
         public static void Build()
         {
             Transform canvas = SceneBuilders.Common();
+            GameObject managers = SceneKit.Obj("MenuManager", null, typeof(MenuManager), typeof(SceneTransition), typeof(SelectIfController));
+            SceneTransition transition = managers.GetComponent<SceneTransition>();
+            SceneKit.Set(transition, "moveTweenVector", -offScreen);
+            SceneKit.Set(transition, "incomingPos", offScreen);
+            SceneKit.Set(transition, "moveTweenDuration", 0.5f);
+            SoundManager sound = SceneKit.Obj<SoundManager>("SoundManager", null);
+            SceneKit.Set(sound, "sfxMixerGroup", new AudioMixerGroup { name = "SFX" });
+            SceneKit.Set(sound, "musicMixerGroup", new AudioMixerGroup { name = "Music" });
+            SceneKit.Obj<SteamStatsManager>("SteamStatsManager", null);
+
+            InfoDock infoDock = SceneKit.Obj<InfoDock>("InfoDock", canvas);
+            SceneKit.Set(infoDock, "nameText", SceneKit.Text("InfoName", infoDock.transform));
+            SceneKit.Set(infoDock, "descriptionText", SceneKit.Text("InfoDescription", infoDock.transform));
+            SceneKit.Set(infoDock, "countText", SceneKit.Text("InfoCount", infoDock.transform));
+            SceneKit.Set(infoDock, "rarityText", SceneKit.Text("InfoRarity", infoDock.transform));
+            SceneKit.Set(infoDock, "baseNameColor", Color.white);
+            SceneKit.Set(infoDock, "baseRarityColor", Color.white);
+            TextMeshProUGUI version = SceneKit.Text("VersionText", canvas);
+            SceneKit.Set(SceneKit.Add<VersionText>(version.gameObject), "text", version);
+            TextMeshProUGUI hour = SceneKit.Text("HourText", canvas);
+            SceneKit.Set(SceneKit.Add<HourDock>(hour.gameObject), "hourText", hour);
+
+            GameObject artifactPrefab = MenuPrefabs.Artifact();
+            GameObject itemPrefab = MenuPrefabs.Item();
+            Transform home = SceneKit.Obj("Home", null).transform;
+            // Settings first: the saved language is applied in its Start, before the other screens write their texts.
+            Transform settings = BuildSettings(transition, home);
+            Transform classSelect = BuildClassSelect(transition, home, artifactPrefab, itemPrefab);
+            Transform collection = BuildCollection(transition, home, artifactPrefab, itemPrefab);
+            NavigateButton("PlayButton", home, transition, home, classSelect, false);
+            NavigateButton("SettingsButton", home, transition, home, settings, false);
+            Button collectionButton = NavigateButton("CollectionButton", home, transition, home, collection, false);
+            GameObject collectionNew = SceneKit.Text("CollectionNewText", collectionButton.transform, "New").gameObject;
+            SceneKit.Set(collection.GetComponentInChildren<CollectionSelector>(), "collectionButtonNewText", collectionNew);
+            Button linkButton = SceneKit.Button("LinkButton", home);
+            URL_Button link = SceneKit.Add<URL_Button>(linkButton.gameObject);
+            SceneKit.Set(link, "webURL", "https://example.com/nonogram-roguelike");
+            linkButton.onClick.AddPersistentListener(link, "OpenURL");
+
+            AutoWire.Wire(new[] { managers, sound.gameObject, canvas.gameObject, home.gameObject, settings.gameObject, classSelect.gameObject, collection.gameObject });
+            // ClassLevel's Main is the game scene's; the menu has none.
+            ClassLevel classLevel = classSelect.GetComponentInChildren<ClassLevel>(true);
+            Object.DestroyImmediate(((Main)SceneKit.Get(classLevel, "main")).gameObject);
+            SceneKit.Set(classLevel, "main", null);
+        }
+
+        private static Transform ScreenRoot(string name)
+        {
+            Transform root = SceneKit.Obj(name, null).transform;
+            root.localPosition = offScreen;
+            return root;
+        }
+
+        /// <summary>Slides the from screen out and the to screen in (back: the other way round).</summary>
+        private static Button NavigateButton(string name, Transform parent, SceneTransition transition, Transform from, Transform to, bool back)
+        {
+            Button button = SceneKit.Button(name, parent);
+            button.onClick.AddPersistentListener(transition, back ? "MoveOutInverse" : "MoveOut", from);
+            button.onClick.AddPersistentListener(transition, back ? "MoveInInverse" : "MoveIn", to);
+            return button;
+        }
+
+        private static Transform BuildSettings(SceneTransition transition, Transform home)
+        {
+            Transform settings = ScreenRoot("Settings");
+            NavigateButton("SettingsBackButton", settings, transition, settings, home, true);
+
+            AudioSettingsManager audio = SceneKit.Obj<AudioSettingsManager>("AudioSettings", settings);
+            SceneKit.Set(audio, "sfxMasterMixer", new AudioMixer { name = "SFXMaster" });
+            SceneKit.Set(audio, "musicMasterMixer", new AudioMixer { name = "MusicMaster" });
+            SceneKit.Set(audio, "sfxVolumeSlider", VolumeSlider("SfxSlider", audio, "SetSFXAudioVolume"));
+            SceneKit.Set(audio, "sfxVolumeText", SceneKit.Text("SfxVolumeText", audio.transform));
+            SceneKit.Set(audio, "musicVolumeSlider", VolumeSlider("MusicSlider", audio, "SetMusicAudioVolume"));
+            SceneKit.Set(audio, "musicVolumeText", SceneKit.Text("MusicVolumeText", audio.transform));
+            SceneKit.Set(audio, "continousToggle", Toggle("LowHPSoundToggle", audio.transform, audio, "SetLowHPSoundContinuous"));
+
+            TMP_Dropdown resolution = Dropdown("ResolutionDropdown", settings, "ResolutionLabel");
+            ResolutionDropdown resolutionDropdown = SceneKit.Add<ResolutionDropdown>(resolution.gameObject);
+            resolution.onValueChanged.AddPersistentListener(resolutionDropdown, "ChangeResolution", false);
+            SceneKit.Set(resolutionDropdown, "resolutionList", new List<Vector2Int> { new Vector2Int(1280, 720), new Vector2Int(1600, 900), new Vector2Int(1920, 1080), new Vector2Int(2560, 1440) });
+            SceneKit.Set(resolutionDropdown, "fullscreenToggle", Toggle("FullscreenToggle", settings, resolutionDropdown, "ChangeFullscreen"));
+            GameObject blackScreen = SceneKit.Obj("BlackScreen", settings, typeof(Image));
+            blackScreen.SetActive(false);
+            SceneKit.Set(resolutionDropdown, "blackScreen", blackScreen);
+            Transform confirm = SceneKit.Obj("ResolutionConfirm", settings).transform;
+            confirm.gameObject.SetActive(false);
+            SceneKit.Set(resolutionDropdown, "confirmTransform", confirm);
+            SceneKit.Set(resolutionDropdown, "confirmText", SceneKit.Text("ConfirmText", confirm));
+            Button confirmButton = SceneKit.Button("ConfirmResolutionButton", confirm);
+            confirmButton.onClick.AddPersistentListener(resolutionDropdown, "ConfirmResolution", true);
+            SceneKit.Button("RevertResolutionButton", confirm).onClick.AddPersistentListener(resolutionDropdown, "ConfirmResolution", false);
+            SceneKit.Set(resolutionDropdown, "confirmSelectable", confirmButton);
+            SceneKit.Set(resolution.GetComponent<GamepadDropdownFix>(), "autoSelectableAfterToggle", confirmButton);
+
+            TMP_Dropdown language = Dropdown("LanguageDropdown", settings, "LanguageLabel");
+            LocaleDropdown localeDropdown = SceneKit.Add<LocaleDropdown>(language.gameObject);
+            SceneKit.Set(localeDropdown, "dropdown", language);
+            language.onValueChanged.AddPersistentListener(localeDropdown, "SelectLanguage");
+            SceneKit.Set(language.GetComponent<GamepadDropdownFix>(), "autoSelectableAfterToggle", language);
+
+            ResetSave resetSave = SceneKit.Obj<ResetSave>("ResetSave", settings);
+            SceneKit.Set(resetSave, "resetToggle", Toggle("ResetSaveToggle", resetSave.transform, resetSave, "ResetToggle"));
+            Transform resetConfirm = SceneKit.Obj("ResetConfirm", resetSave.transform).transform;
+            resetConfirm.gameObject.SetActive(false);
+            SceneKit.Button("ConfirmResetButton", resetConfirm, resetSave, "ResetSaveButton");
+            SceneKit.Set(resetSave, "confirmTransform", resetConfirm);
+            SceneKit.Set(resetSave, "menuRoot", home);
+            return settings;
+        }
+
+        private static Slider VolumeSlider(string name, AudioSettingsManager audio, string method)
+        {
+            Slider slider = SceneKit.Obj<Slider>(name, audio.transform);
+            slider.minValue = 0;
+            slider.maxValue = 150;
+            slider.onValueChanged.AddPersistentListener(audio, method);
+            return slider;
+        }
+
+        private static Toggle Toggle(string name, Transform parent, Object target, string method)
+        {
+            Toggle toggle = SceneKit.Obj<Toggle>(name, parent);
+            toggle.onValueChanged.AddPersistentListener(target, method);
+            return toggle;
+        }
+
+        private static TMP_Dropdown Dropdown(string name, Transform parent, string label)
+        {
+            TMP_Dropdown dropdown = SceneKit.Obj<TMP_Dropdown>(name, parent);
+            ((RectTransform)dropdown.transform).sizeDelta = new Vector2(40, 8);
+            dropdown.captionText = SceneKit.Text(label, dropdown.transform);
+            SceneKit.Add<GamepadDropdownFix>(dropdown.gameObject);
+            return dropdown;
+        }
+
+        private static Transform BuildClassSelect(SceneTransition transition, Transform home, GameObject artifactPrefab, GameObject itemPrefab)
+        {
+            Transform screen = ScreenRoot("ClassSelect");
+            Button back = NavigateButton("ClassBackButton", screen, transition, screen, home, true);
+
+            ClassSelector selector = SceneKit.Obj<ClassSelector>("ClassSelector", screen);
+            ClassSO[] classes = { Class("Soldier"), Class("Archer"), Class("Vampire"), Class("Fisherman"), Class("Miser") };
+            SceneKit.Set(selector, "classesList", new List<ClassSO>(classes));
+            SceneKit.Set(selector, "soldierClass", classes[0]);
+            SceneKit.Set(selector, "archerClass", classes[1]);
+            SceneKit.Set(selector, "vampireClass", classes[2]);
+            SceneKit.Set(selector, "fishermanClass", classes[3]);
+            SceneKit.Set(selector, "miserClass", classes[4]);
+            SceneKit.Set(selector, "homeButton", back);
+            SceneKit.Set(selector, "nodePrefab", MenuPrefabs.Image("ClassNode"));
+            SceneKit.Set(selector, "artifactPrefab", artifactPrefab);
+            SceneKit.Set(selector, "itemPrefab", itemPrefab);
+            SceneKit.Set(selector, "newColor", Color.yellow);
+            SceneKit.Set(selector, "easyDifficultyColor", Color.green);
+            SceneKit.Set(selector, "hardDifficultyColor", Color.red);
+            // The class nodes are spawned between the two arrows.
+            SceneKit.Set(selector, "leftButton", SceneKit.Button("PreviousClassButton", selector.transform, selector, "GoLeft").gameObject);
+            SceneKit.Set(selector, "rightButton", SceneKit.Button("NextClassButton", selector.transform, selector, "GoRight").gameObject);
+            SceneKit.Set(selector, "nameText", SceneKit.Text("ClassName", screen));
+            SceneKit.Set(selector, "newClass", SceneKit.Text("NewClassText", screen, "New").gameObject);
+
+            GameObject locked = SceneKit.Obj("Locked", screen);
+            SceneKit.Obj("LockIcon", locked.transform, typeof(Image));
+            SceneKit.Set(selector, "noUnlockedParent", locked);
+            SceneKit.Set(selector, "requirementText", SceneKit.Text("RequirementText", locked.transform));
+
+            Transform unlocked = SceneKit.Obj("Unlocked", screen).transform;
+            SceneKit.Set(selector, "unlockedParent", unlocked.gameObject);
+            SceneKit.Set(selector, "baseHPText", SceneKit.Text("BaseHPText", unlocked));
+            SceneKit.Set(selector, "baseTimeText", SceneKit.Text("BaseTimeText", unlocked));
+            SceneKit.Set(selector, "artifactContainer", Dock("StartingArtifacts", unlocked, selector, "artifactSelectableDock"));
+            SceneKit.Set(selector, "noArtifactText", SceneKit.Text("NoArtifactText", unlocked, "-").gameObject);
+            SceneKit.Set(selector, "itemContainer", Dock("StartingItems", unlocked, selector, "itemSelectableDock"));
+            SceneKit.Set(selector, "noItemText", SceneKit.Text("NoItemText", unlocked, "-").gameObject);
+
+            Transform difficulty = SceneKit.Obj("Difficulty", unlocked).transform;
+            SceneKit.Set(selector, "difficultyLeftButton", SceneKit.Button("PreviousDifficultyButton", difficulty, selector, "DifficultyGoLeft").gameObject);
+            SceneKit.Set(selector, "difficultyNumberText", SceneKit.Text("DifficultyNumber", difficulty));
+            SceneKit.Set(selector, "difficultyRightButton", SceneKit.Button("NextDifficultyButton", difficulty, selector, "DifficultyGoRight").gameObject);
+            SceneKit.Set(selector, "difficultyDescription", SceneKit.Text("DifficultyDescription", difficulty));
+            SceneKit.Set(selector, "newDifficulty", SceneKit.Text("NewDifficultyText", difficulty, "New").gameObject);
+
+            ClassLevel classLevel = SceneKit.Obj<ClassLevel>("ClassLevel", unlocked);
+            SceneKit.Set(classLevel, "progressMask", SceneKit.Obj<Image>("ProgressMask", classLevel.transform));
+            SceneKit.Set(classLevel, "levelText", SceneKit.Text("LevelText", classLevel.transform));
+            SceneKit.Set(classLevel, "subLevelText", SceneKit.Text("SubLevelText", classLevel.transform));
+            SceneKit.Set(classLevel, "fillEase", PrimeTween.Ease.InOutCubic);
+            SceneKit.Set(classLevel, "radius", 40f);
+            SceneKit.Set(classLevel, "rewardPointsTransform", SceneKit.Obj("RewardPoints", classLevel.transform).transform);
+            SceneKit.Set(classLevel, "textRewardPrefab", MenuPrefabs.TextReward());
+            SceneKit.Set(classLevel, "artifactPrefab", artifactPrefab);
+            SceneKit.Set(classLevel, "itemPrefab", itemPrefab);
+
+            SceneKit.Set(selector, "tutorialToggle", Toggle("TutorialToggle", unlocked, selector, "SetTutorialToggle"));
+            SceneKit.Set(selector, "startButton", SceneKit.Button("StartButton", unlocked, selector, "StartGame"));
+            return screen;
+        }
+
+        private static ClassSO Class(string name)
+        {
+            return SceneKit.Asset<ClassSO>("ClassSO/" + name);
+        }
+
+        /// <summary>A container whose SelectableDock gathers the cells spawned in it.</summary>
+        private static Transform Dock(string name, Transform parent, Component owner, string dockField)
+        {
+            GameObject go = SceneKit.Obj(name, parent, typeof(Selectable), typeof(SelectableDock));
+            SceneKit.Set(owner, dockField, go.GetComponent<SelectableDock>());
+            return go.transform;
+        }
+
+        private static Transform BuildCollection(SceneTransition transition, Transform home, GameObject artifactPrefab, GameObject itemPrefab)
+        {
+            Transform screen = ScreenRoot("Collection");
+            Button back = NavigateButton("CollectionBackButton", screen, transition, screen, home, true);
+
+            CollectionSelector selector = SceneKit.Obj<CollectionSelector>("CollectionSelector", screen);
+            SceneKit.Set(selector, "homeButton", back);
+            SceneKit.Set(selector, "artifactSODirectoryPath", "ArtifactSO/Finished");
+            SceneKit.Set(selector, "itemSODirectoryPath", "ItemSO/Finished");
+            SceneKit.Set(selector, "placeDirectoryPath", "MapNodeSO/Place");
+            SceneKit.Set(selector, "bossDirectoryPath", "MapNodeSO/Boss");
+            SceneKit.Set(selector, "artifactPrefab", artifactPrefab);
+            SceneKit.Set(selector, "itemPrefab", itemPrefab);
+            SceneKit.Set(selector, "mapNodePrefab", MenuPrefabs.MapNode("PlaceNode", false));
+            SceneKit.Set(selector, "bossNodePrefab", MenuPrefabs.MapNode("BossNode", true));
+            SceneKit.Set(selector, "lockPrefab", MenuPrefabs.Lock());
+            SceneKit.Set(selector, "noneSlotPrefab", MenuPrefabs.Image("EmptySlot"));
+            SceneKit.Set(selector, "nodePrefab", MenuPrefabs.Image("CategoryNode"));
+            SceneKit.Set(selector, "artifactMaterial", new Material { name = "CollectionMaterial" });
+            SceneKit.Set(selector, "lockedColor", Color.grey);
+            // Artifacts, items, places, bosses: AutoWire names the entries categoryIDArray_0..3.
+            SceneKit.Set(selector, "categoryIDArray", new LocalizedString[4]);
+            // The category nodes are spawned between the two arrows.
+            SceneKit.Set(selector, "leftButton", SceneKit.Button("PreviousCategoryButton", selector.transform, selector, "GoLeft").gameObject);
+            SceneKit.Set(selector, "rightButton", SceneKit.Button("NextCategoryButton", selector.transform, selector, "GoRight").gameObject);
+            SceneKit.Set(selector, "categoryText", SceneKit.Text("CategoryText", screen));
+            SceneKit.Set(selector, "foundCountText", SceneKit.Text("FoundCount", screen));
+
+            GameObject mask = SceneKit.Obj("GridMask", screen, typeof(Selectable), typeof(SelectableDock));
+            SceneKit.Set(mask.GetComponent<SelectableDock>(), "gridSize", new Vector2Int(6, 3));
+            SceneKit.Set(selector, "selectableDock", mask.GetComponent<SelectableDock>());
+            SceneKit.Set(selector, "gridContainerMaskRectTransform", mask.transform);
+            SceneKit.Set(selector, "gridContainerRectTransform", SceneKit.Obj("Grid", mask.transform).transform);
+            SceneKit.Set(selector, "gridLeftButton", SceneKit.Button("PreviousPageButton", screen, selector, "GridGoLeft").gameObject);
+            SceneKit.Set(selector, "gridRightButton", SceneKit.Button("NextPageButton", screen, selector, "GridGoRight").gameObject);
+            return screen;
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Host
     /// </summary>
     public class Shell
     {
-        public const string Help = "commands: click <object|cell:x,y> [left|right|middle] | down <object> [button] | up [button] | "
+        public const string Help = "commands: click <object|cell:x,y|\"name with spaces\"|slider@0.4> [left|right|middle] | down <object> [button] | up [button] | "
             + "drag <from> <to> [button] | hover <object> | action <name> | gamepad | mouse | move <up|down|left|right> | "
             + "wait <seconds> | frames <n> | show | list [text] | quit";
 
@@ -45,7 +45,7 @@ namespace Host
         /// <summary>Runs one command line; false when the player quits.</summary>
         public bool Run(string line)
         {
-            string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string[] words = Words(line);
             if (words.Length == 0)
             {
                 return true;
@@ -104,6 +104,25 @@ namespace Host
             return !Application.quitRequested;
         }
 
+        /// <summary>Splits a line on spaces; "double quotes" keep a name with spaces whole.</summary>
+        private static string[] Words(string line)
+        {
+            List<string> words = new List<string>();
+            string[] parts = line.Trim().Split('"');
+            for (int i = 0; i < parts.Length; i++)
+            {
+                if (i % 2 == 1)
+                {
+                    words.Add(parts[i]);
+                }
+                else
+                {
+                    words.AddRange(parts[i].Split(' ', StringSplitOptions.RemoveEmptyEntries));
+                }
+            }
+            return words.ToArray();
+        }
+
         private static PointerEventData.InputButton ParseButton(string word)
         {
             switch ((word ?? "left").ToLowerInvariant())
@@ -130,15 +149,24 @@ namespace Host
             }
         }
 
+        private static float? pointerFraction;
+
         /// <summary>
         /// An active object by name: "Name", "Parent/Name" (a path's end) or "Name#2" (the third of that
-        /// name, in hierarchy order). Objects that handle pointer events come first.
+        /// name, in hierarchy order). Objects that handle pointer events come first. "Name@0.4" puts
+        /// the pointer at 40 % of the object's width (a slider).
         /// </summary>
         public static GameObject Find(string name)
         {
             if (string.IsNullOrEmpty(name))
             {
                 throw new ArgumentException("an object name is needed");
+            }
+            int at = name.LastIndexOf('@');
+            if (at > 0)
+            {
+                pointerFraction = float.Parse(name.Substring(at + 1), CultureInfo.InvariantCulture);
+                name = name.Substring(0, at);
             }
             if (name.StartsWith("cell:"))
             {
@@ -181,7 +209,14 @@ namespace Host
 
         private static void Hover(GameObject target)
         {
-            Mouse.current.position.SetValue(target.transform.position);
+            Vector2 position = target.transform.position;
+            if (pointerFraction.HasValue)
+            {
+                RectTransform rt = (RectTransform)target.transform;
+                position.x += (pointerFraction.Value - rt.pivot.x) * rt.sizeDelta.x;
+                pointerFraction = null;
+            }
+            Mouse.current.position.SetValue(position);
             PointerInput.Enter(target);
         }
 
@@ -287,6 +322,14 @@ namespace Host
                 {
                     w.WriteLine(text.gameObject.name + ": " + text.text.Replace("\n", " | "));
                 }
+            }
+            foreach (Toggle toggle in UnityEngine.Object.FindObjectsByType<Toggle>(FindObjectsSortMode.None))
+            {
+                w.WriteLine(toggle.gameObject.name + ": " + (toggle.isOn ? "on" : "off"));
+            }
+            foreach (Slider slider in UnityEngine.Object.FindObjectsByType<Slider>(FindObjectsSortMode.None))
+            {
+                w.WriteLine(slider.gameObject.name + ": " + slider.value.ToString("0", CultureInfo.InvariantCulture));
             }
             TableauUIManager tableau = UnityEngine.Object.FindFirstObjectByType<TableauUIManager>();
             if (tableau != null && tableau.casesList.Count > 0)

@@ -12,6 +12,14 @@ public class MenuManager : MonoBehaviour
     public LocalizedString ID_Minutes;
     public LocalizedString ID_Seconds;
 
+    [SerializeField] private SettingsSO settingsSO;
+
+    private void Awake()
+    {
+        // As Main does in the game scene; the menu's settings wait for this first load.
+        settingsSO.LoadJSON();
+    }
+
     private void Start()
     {
         // Main does this in the game scene; here the menu hands its PlayerInput over.

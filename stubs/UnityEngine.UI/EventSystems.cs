@@ -124,6 +124,32 @@ namespace UnityEngine.EventSystems
             systems.Remove(this);
         }
 
+        // The UI input module's part: the PlayerInput's Navigate moves the selection (a Slider takes
+        // left/right as steps) and Submit goes to the selected object's submit handler.
+        private void Update()
+        {
+            UnityEngine.InputSystem.PlayerInput playerInput = FindFirstObjectByType<UnityEngine.InputSystem.PlayerInput>();
+            if (this != current || playerInput == null || selected == null || !selected.activeInHierarchy)
+            {
+                return;
+            }
+            UnityEngine.InputSystem.InputAction navigate = playerInput.actions["Navigate"];
+            if (navigate.enabled && navigate.triggered)
+            {
+                UnityEngine.UI.Selectable selectable = selected.GetComponent<UnityEngine.UI.Selectable>();
+                Vector2 move = navigate.ReadValue<Vector2>();
+                if (selectable != null)
+                {
+                    selectable.Move(move);
+                }
+            }
+            UnityEngine.InputSystem.InputAction submit = playerInput.actions["Submit"];
+            if (submit.enabled && submit.triggered)
+            {
+                ExecuteEvents.Execute(selected, new BaseEventData(this), ExecuteEvents.submitHandler);
+            }
+        }
+
         public void SetSelectedGameObject(GameObject selected)
         {
             SetSelectedGameObject(selected, new BaseEventData(this));
@@ -298,7 +324,7 @@ namespace UnityEngine.EventSystems
         {
             PointerEventData data = new PointerEventData(EventSystem.current);
             data.button = button;
-            data.position = target != null ? (Vector2)target.transform.position : Vector2.zero;
+            data.position = UnityEngine.InputSystem.Mouse.current.position.ReadValue();
             data.pointerEnter = hovered;
             data.pointerPress = pressed;
             return data;

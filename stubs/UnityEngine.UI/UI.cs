@@ -189,6 +189,18 @@ namespace UnityEngine.UI
             }
         }
 
+        // A navigation move: to the selectable found on the move's main axis.
+        public virtual void Move(Vector2 move)
+        {
+            Selectable next = Mathf.Abs(move.x) > Mathf.Abs(move.y)
+                ? (move.x > 0f ? FindSelectableOnRight() : FindSelectableOnLeft())
+                : (move.y > 0f ? FindSelectableOnUp() : FindSelectableOnDown());
+            if (next != null)
+            {
+                next.Select();
+            }
+        }
+
         public Selectable FindSelectableOnUp()
         {
             return FindSelectableOn(navigationValue.selectOnUp, Navigation.Mode.Vertical, Vector2.up);
@@ -407,6 +419,26 @@ namespace UnityEngine.UI
                 maxValueField = value;
                 Set(valueField);
             }
+        }
+
+        // A press sets the value from the pointer's place across the slider's width.
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            base.OnPointerDown(eventData);
+            RectTransform rt = (RectTransform)transform;
+            float left = rt.position.x - rt.sizeDelta.x * rt.pivot.x;
+            value = minValueField + (maxValueField - minValueField) * Mathf.Clamp01((eventData.position.x - left) / rt.sizeDelta.x);
+        }
+
+        // Left and right step the value by a tenth of its range; up and down navigate.
+        public override void Move(Vector2 move)
+        {
+            if (Mathf.Abs(move.x) > Mathf.Abs(move.y))
+            {
+                value += Mathf.Sign(move.x) * (maxValueField - minValueField) * 0.1f;
+                return;
+            }
+            base.Move(move);
         }
 
         // Kept between minValue and maxValue; onValueChanged fires only on a change.
