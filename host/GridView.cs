@@ -1,9 +1,14 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 
 namespace Host
 {
-    /// <summary>Draws the puzzle grid as text: # filled, x crossed, o marked, . empty.</summary>
+    /// <summary>
+    /// Draws the puzzle grid as text: # filled, x crossed, o marked, . empty; each row's clues at its
+    /// right, then each column's clues (column: clues, top first).
+    /// </summary>
     public static class GridView
     {
         public static string Draw(TableauUIManager tableau)
@@ -17,10 +22,25 @@ namespace Host
                 sb.Append(tile.block.activeSelf ? '#' : tile.cross.activeSelf ? 'x' : tile.mark.activeSelf ? 'o' : '.');
                 if ((i + 1) % width == 0)
                 {
-                    sb.Append('\n');
+                    sb.Append("  " + Clues(tableau, "indiceRowList", i / width) + '\n');
                 }
             }
+            for (int x = 0; x < width; x++)
+            {
+                sb.Append("col " + x + ": " + Clues(tableau, "indiceColList", x) + '\n');
+            }
             return sb.ToString();
+        }
+
+        /// <summary>A line's clue numbers as shown, in their on-screen order.</summary>
+        private static string Clues(TableauUIManager tableau, string listField, int index)
+        {
+            List<IndicesContainer> containers = (List<IndicesContainer>)SceneKit.Get(tableau, listField);
+            if (index >= containers.Count)
+            {
+                return "";
+            }
+            return string.Join(" ", containers[index].GetComponentsInChildren<Indice>().Select(c => c.GetTextMeshProUGUI().text));
         }
 
         /// <summary>The tile at column x, row y of the grid on screen.</summary>

@@ -72,14 +72,7 @@ namespace Host
             }
             AutoWire.Wire(Roots().Where(r => !before.Contains(r)).ToList());
 
-            // Runtime state the inspector never holds, which AutoWire (public fields) filled.
-            Main main = Object.FindFirstObjectByType<Main>();
-            foreach (TilePicross filled in new[] { main.firstSelected, main.lastSelected }.Where(t => t != null))
-            {
-                Engine.DestroyNow(filled.gameObject);
-            }
-            main.firstSelected = null;
-            main.lastSelected = null;
+            // Run-time state the inspector leaves empty, which AutoWire (public fields) filled.
             Object.FindFirstObjectByType<InventoryDock>().currentHoverCase = null;
         }
 

@@ -10,23 +10,21 @@ namespace Host
 {
     /// <summary>
     /// The screens of the "Main" scene that SceneTransition slides in and out (rewards, campfire,
-    /// shop, chamber of time, workshop, altar, next floor, defeat, class XP, run summary), each a
-    /// root of its own since their scripts move transform.root; the boss docks, the tutorial guide,
-    /// the pause menu and the unlock popups; the prefabs these Instantiate that are not shared.
-    /// Runs after SceneTransition (its incomingPos and nodeMapRoot set), NodeMap, HPDock, the
-    /// camera, PlayerInput and MainPrefabs exist, and before the scene's AutoWire.
+    /// shop, chamber of time, workshop, altar, next floor, defeat, class XP, run summary), built in
+    /// the roots SceneTransition holds (their scripts move transform.root); the boss docks, the
+    /// tutorial guide and the unlock popups; the prefabs these Instantiate that are not shared.
+    /// Runs after SceneTransition (with its roots), NodeMap, the docks, the camera, PlayerInput and
+    /// MainPrefabs exist, and before the scene's AutoWire.
     /// </summary>
     public static class MainScreens
     {
         private static SceneTransition transition;
-        private static Vector3 offScreen;
 
         private static readonly Color[] rarityColors = { Color.white, Color.green, new Color(0.3f, 0.5f, 1f), new Color(1f, 0.6f, 0f) };
 
         public static void Build(Transform canvas)
         {
-            transition = Find<SceneTransition>();
-            offScreen = transition != null ? (Vector2)SceneKit.Get(transition, "incomingPos") : new Vector2(400, 0);
+            transition = Object.FindFirstObjectByType<SceneTransition>();
 
             BuildRewards();
             BuildCampfire();
@@ -38,32 +36,7 @@ namespace Host
             BuildDefeat();
             BuildTutorial();
             BuildBossDocks(canvas);
-            if (Find<PauseManager>() == null)
-            {
-                BuildPause(canvas);
-            }
             BuildUnlockPopups(canvas);
-        }
-
-        private static T Find<T>() where T : Object
-        {
-            return (T)Engine.FindAll(typeof(T)).FirstOrDefault();
-        }
-
-        /// <summary>A screen: the root SceneTransition knows by that field (made here when it has none), waiting off screen.</summary>
-        private static Transform Root(string name, string transitionField)
-        {
-            Transform root = transition != null ? (Transform)SceneKit.Get(transition, transitionField) : null;
-            if (root == null)
-            {
-                root = SceneKit.Obj(name, null).transform;
-                root.localPosition = offScreen;
-                if (transition != null)
-                {
-                    SceneKit.Set(transition, transitionField, root);
-                }
-            }
-            return root;
         }
 
         /// <summary>An object of a screen, placed from the middle of the view (8, 4.5).</summary>
@@ -97,9 +70,17 @@ namespace Host
             }
             else
             {
-                button.onClick.AddPersistentListener(transition, "MoveIn", (Transform)SceneKit.Get(transition, "nodeMapRoot"));
+                button.onClick.AddPersistentListener(transition, "MoveIn", transition.nodeMapRoot);
             }
             return SceneKit.Add<SkipWindowButton>(button.gameObject);
+        }
+
+        /// <summary>Gamepad focus landing on go passes on to the given selectable.</summary>
+        private static RedirectNavigation Redirect(GameObject go, Selectable to)
+        {
+            RedirectNavigation redirect = SceneKit.Add<RedirectNavigation>(go);
+            redirect.SetRedirectSelectable(to);
+            return redirect;
         }
 
         /// <summary>A slot holding one item: the shared inventory case, not fillable by hand unless said.</summary>
@@ -121,19 +102,20 @@ namespace Host
 
         private static void BuildRewards()
         {
-            Transform root = Root("RewardsRoot", "rewardsRoot");
+            Transform root = transition.rewardsRoot;
             RewardsManager rewards = SceneKit.Obj<RewardsManager>("Rewards", root);
             SceneKit.Set(rewards, "itemPrefab", MainPrefabs.Item);
             SceneKit.Set(rewards, "chooseTextExtraColor", new Color(1f, 0.63f, 0.34f));
-            SceneKit.Set(rewards, "skipButton", SkipButton("RewardsSkipButton", root, rewards, "Skip").GetComponent<Button>());
+            Button skip = SkipButton("RewardsSkipButton", root, rewards, "Skip").GetComponent<Button>();
+            SceneKit.Set(rewards, "skipButton", skip);
 
-            Button lever = LabelledButton("Lever", root, "", null, null);
+            Button lever = LabelledButton("Lever", root, "");
             Place(lever.gameObject, 3, 0);
             RerollArtifactButton reroll = SceneKit.Add<RerollArtifactButton>(lever.gameObject);
             lever.onClick.AddPersistentListener(reroll, "Pull");
             SceneKit.Set(reroll, "priceText", lever.GetComponentInChildren<TextMeshProUGUI>());
             SceneKit.Set(reroll, "rectTransform", lever.transform);
-            SceneKit.Set(reroll, "redirectNavigation", SceneKit.Add<RedirectNavigation>(lever.gameObject));
+            SceneKit.Set(reroll, "redirectNavigation", Redirect(lever.gameObject, skip));
             SceneKit.Set(reroll, "basePriceColor", Color.white);
             SceneKit.Set(reroll, "expensiveColor", Color.red);
             SceneKit.Set(rewards, "rerollButton", lever);
@@ -150,28 +132,21 @@ namespace Host
                 SelectedSlotVerticalLine line = SceneKit.Obj<SelectedSlotVerticalLine>(field, marks);
                 SceneKit.Set(line, "allIndexRectTransform", slots);
                 SceneKit.Set(line, "cellYSize", 0.5f);
+                SceneKit.Set(line, "rectTransform", line.transform);
                 SceneKit.Set(rewards, field, line);
             }
 
             TimeReward time = SceneKit.Obj<TimeReward>("TimeReward", root);
             SceneKit.Set(time, "timeCircles", Enumerable.Range(0, 4).Select(i => SceneKit.Obj<Image>("Circle" + i, time.transform)).ToArray());
             SceneKit.Set(time, "timeCircleColors", rarityColors);
-            TimeDock timeDock = Find<TimeDock>();
-            if (timeDock != null)
-            {
-                SceneKit.Set(time, "timeDockTarget", timeDock.transform);
-            }
+            SceneKit.Set(time, "timeDockTarget", Object.FindFirstObjectByType<TimeDock>().transform);
             SceneKit.Set(rewards, "timeReward", time);
 
             GoldReward gold = SceneKit.Obj<GoldReward>("GoldReward", root);
             SceneKit.Set(gold, "coinPrefab", CoinPrefab());
             SceneKit.Set(gold, "spawnAnchoredPosXRange", new Vector2(-0.5f, 0.5f));
             SceneKit.Set(gold, "spawnAnchoredPosY", 1f);
-            InventoryDock inventoryDock = Find<InventoryDock>();
-            if (inventoryDock != null)
-            {
-                SceneKit.Set(gold, "inventoryDockTarget", inventoryDock.transform);
-            }
+            SceneKit.Set(gold, "inventoryDockTarget", Object.FindFirstObjectByType<InventoryDock>().transform);
             SceneKit.Set(rewards, "goldReward", gold);
 
             SceneKit.Set(rewards, "statsReward", SceneKit.Obj<StatsReward>("StatsReward", root));
@@ -217,8 +192,7 @@ namespace Host
 
         private static void BuildCampfire()
         {
-            Transform root = Root("CampfireRoot", "campfireRoot");
-            RedirectNavigation redirect = SceneKit.Obj("CampfireNavigation", root, typeof(Selectable), typeof(RedirectNavigation)).GetComponent<RedirectNavigation>();
+            Transform root = transition.campfireRoot;
             CampfireManager campfire = Place(SceneKit.Obj("Campfire", root, typeof(CampfireManager)), 0, 0).GetComponent<CampfireManager>();
             GameObject basePart = SceneKit.Obj("BasePart", campfire.transform);
             SceneKit.Set(campfire, "basePart", basePart);
@@ -232,7 +206,7 @@ namespace Host
             Button skip = SkipButton("CampfireSkipButton", root).GetComponent<Button>();
             SceneKit.Set(campfire, "skipButton", skip);
             SceneKit.Set(campfire, "skipButtonSelectable", skip);
-            SceneKit.Set(campfire, "redirectNavigation", redirect);
+            SceneKit.Set(campfire, "redirectNavigation", Redirect(SceneKit.Obj("CampfireNavigation", root, typeof(Selectable)), skip));
             SceneKit.Set(campfire, "possibleHPMaxItemSO", new[] { "GoldPouch", "SandVial", "Hourglass", "Magnet" }.Select(Item).ToArray());
         }
 
@@ -243,7 +217,7 @@ namespace Host
 
         private static void BuildShop()
         {
-            Transform root = Root("ShopRoot", "shopRoot");
+            Transform root = transition.shopRoot;
             ShopManager shop = SceneKit.Obj<ShopManager>("Shop", root);
             SkipWindowButton skip = SkipButton("ShopSkipButton", root);
             ItemShop(shop, root, skip, "Shop");
@@ -313,20 +287,16 @@ namespace Host
 
         private static void BuildChamberOfTime()
         {
-            Transform root = Root("ChamberOfTimeRoot", "chamberOfTimeRoot");
+            Transform root = transition.chamberOfTimeRoot;
             SpecificItemShop chamber = SceneKit.Obj<SpecificItemShop>("ChamberOfTime", root);
             ItemShop(chamber, root, SkipButton("ChamberSkipButton", root), "ChamberOfTime");
             SceneKit.Set(chamber, "itemsToDrop", new[] { "SandVial", "Hourglass", "FrozenClock" }.Select(Item).ToArray());
-            NodeMap nodeMap = Find<NodeMap>();
-            if (nodeMap != null)
-            {
-                SceneKit.Set(nodeMap, "chamberOfTimeManager", chamber);
-            }
+            SceneKit.Set(Object.FindFirstObjectByType<NodeMap>(), "chamberOfTimeManager", chamber);
         }
 
         private static void BuildWorkshop()
         {
-            Transform root = Root("WorkshopRoot", "workshopRoot");
+            Transform root = transition.workshopRoot;
             WorkshopManager workshop = SceneKit.Obj<WorkshopManager>("Workshop", root);
             SceneKit.Set(workshop, "artifactToSpawn", SceneKit.Asset<ArtifactSO>("ArtifactSO/Finished/MerchantBag"));
             ArtifactSlot(workshop, SkipButton("WorkshopSkipButton", root));
@@ -334,7 +304,7 @@ namespace Host
 
         private static void BuildAltar()
         {
-            Transform root = Root("AltarRoot", "altarRoot");
+            Transform root = transition.altarRoot;
             AutelManager altar = Place(SceneKit.Obj("Altar", root, typeof(Selectable), typeof(AutelManager)), 0, 0).GetComponent<AutelManager>();
             InventoryCase altarCase = Case("AltarCase", altar.transform, true, true);
             At(altarCase.gameObject, 0, -1);
@@ -355,22 +325,22 @@ namespace Host
 
         private static void BuildFloorIncrease()
         {
-            Transform root = Root("FloorIncreaseRoot", "floorIncreaseRoot");
-            RedirectNavigation redirect = SceneKit.Obj("FloorIncreaseNavigation", root, typeof(Selectable), typeof(RedirectNavigation)).GetComponent<RedirectNavigation>();
+            Transform root = transition.floorIncreaseRoot;
             FloorIncrease floor = SceneKit.Obj<FloorIncrease>("FloorIncrease", root);
-            SceneKit.Set(floor, "redirectNavigation", redirect);
             GameObject endless = Place(SceneKit.Obj("EndlessPart", root), 0, -2);
             SceneKit.Set(floor, "endlessPartTransform", endless.transform);
-            SceneKit.Set(floor, "continueButton", LabelledButton("ContinueButton", endless.transform, "Continue", floor, "ContinueButton"));
+            Button continueButton = LabelledButton("ContinueButton", endless.transform, "Continue", floor, "ContinueButton");
+            SceneKit.Set(floor, "continueButton", continueButton);
+            SceneKit.Set(floor, "redirectNavigation", Redirect(SceneKit.Obj("FloorIncreaseNavigation", root, typeof(Selectable)), continueButton));
             At(LabelledButton("QuitButton", endless.transform, "Quit", floor, "QuitButton").gameObject, 0, -1);
         }
 
         private static void BuildDefeat()
         {
-            Transform defeatRoot = Root("DefeatScreenRoot", "defeatScreenRoot");
+            Transform defeatRoot = transition.defeatScreenRoot;
             SceneKit.Obj<DefeatScreenManager>("DefeatScreen", defeatRoot);
 
-            Transform xpRoot = Root("XPScreenRoot", "xpScreenRoot");
+            Transform xpRoot = transition.xpScreenRoot;
             ClassLevel classLevel = SceneKit.Obj<ClassLevel>("ClassLevel", xpRoot);
             SceneKit.Set(classLevel, "radius", 2f);
             SceneKit.Set(classLevel, "artifactPrefab", MainPrefabs.Artifact);
@@ -383,7 +353,7 @@ namespace Host
             SceneKit.Set(classLevel, "classSelector", noSelector.AddComponent<ClassSelector>());
             Object.Destroy(noSelector);
 
-            Transform statsRoot = Root("DefeatStatsRoot", "defeatStatsRoot");
+            Transform statsRoot = transition.defeatStatsRoot;
             DefeatStats stats = SceneKit.Obj<DefeatStats>("DefeatStats", statsRoot);
             SceneKit.Set(stats, "homeButton", Place(LabelledButton("MenuButton", statsRoot, "Menu", stats, "MenuButton").gameObject, 0, -3).GetComponent<Button>());
             SceneKit.Set(stats, "puzzleCompletedContainer", SceneKit.Obj<VerticalLayoutGroup>("CompletedPuzzles", statsRoot).transform);
@@ -423,11 +393,7 @@ namespace Host
                 arrowsToActivate = new List<GameObject>(),
                 arrowsToDesactivate = new List<GameObject>(),
             }).ToList());
-            HPDock hpDock = Find<HPDock>();
-            if (hpDock != null)
-            {
-                SceneKit.Set(hpDock, "tutorialRoot", root);
-            }
+            SceneKit.Set(Object.FindFirstObjectByType<HPDock>(), "tutorialRoot", root);
         }
 
         private static void BuildBossDocks(Transform canvas)
@@ -443,41 +409,16 @@ namespace Host
             SceneKit.Set(boss, "damageColor", Color.red);
             SceneKit.Set(boss, "gainLoseArrow", SceneKit.Obj<GainLoseArrow>("BossGainLoseArrow", boss.transform));
             Transform details = SceneKit.Obj("BossDetailsRoot", null).transform;
-            details.localPosition = offScreen;
+            details.localPosition = (Vector2)SceneKit.Get(transition, "incomingPos");
             SceneKit.Set(boss, "bossDetailsRoot", details);
             SceneKit.Set(boss, "detailsBossDescription", SceneKit.Text("BossDescription", details));
 
             SceneKit.Obj<ExtraDock>("ExtraDock", canvas);
 
             GameObject invert = SceneKit.Obj("InvertScreen", canvas, typeof(InvertScreen), typeof(LookAxisInverter));
-            Camera camera = Find<Camera>();
-            if (camera != null)
-            {
-                SceneKit.Set(invert.GetComponent<InvertScreen>(), "cameraGO", camera.gameObject);
-            }
-            SceneKit.Set(invert.GetComponent<LookAxisInverter>(), "playerInput", Find<PlayerInput>());
+            SceneKit.Set(invert.GetComponent<InvertScreen>(), "cameraGO", Object.FindFirstObjectByType<Camera>().gameObject);
+            SceneKit.Set(invert.GetComponent<LookAxisInverter>(), "playerInput", Object.FindFirstObjectByType<PlayerInput>());
             SceneKit.Set(boss, "invertScreen", invert.GetComponent<InvertScreen>());
-        }
-
-        /// <summary>The pause button (also the Start action), the pause dock and Home's confirmation.</summary>
-        private static void BuildPause(Transform canvas)
-        {
-            PauseManager pause = SceneKit.Obj<PauseManager>("Pause", canvas);
-            Button pauseButton = LabelledButton("PauseButton", pause.transform, "||", pause, "PauseSwap");
-            At(pauseButton.gameObject, 1, 1);
-            PlayerInput playerInput = Find<PlayerInput>();
-            if (playerInput != null)
-            {
-                SceneKit.Set(SceneKit.Add<InputActionToUIButton>(pauseButton.gameObject), "actionReference", InputActionReference.Create(playerInput.actions["Start"]));
-            }
-            SceneKit.Set(pause, "pauseCache", SceneKit.Obj<Image>("PauseCache", pause.transform));
-            GameObject dock = SceneKit.Obj("PauseDock", pause.transform);
-            SceneKit.Set(pause, "pauseDockRectTransform", dock.transform);
-            SceneKit.Set(pause, "playSelectable", LabelledButton("PlayButton", dock.transform, "Play", pause, "PauseSwap"));
-            At(LabelledButton("HomeButton", dock.transform, "Home", pause, "HomeButton").gameObject, 0, -1);
-            GameObject validation = SceneKit.Obj("HomeValidation", dock.transform);
-            SceneKit.Set(pause, "homeValidationPart", validation.transform);
-            SceneKit.Set(pause, "homeValidationButton", At(LabelledButton("HomeValidationButton", validation.transform, "Confirm", pause, "HomeValidationButton").gameObject, 0, -2).GetComponent<Button>());
         }
 
         private static void BuildUnlockPopups(Transform canvas)

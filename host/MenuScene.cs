@@ -13,7 +13,7 @@ namespace Host
     /// </summary>
     public static class MenuScene
     {
-        private static readonly Vector2 offScreen = new Vector2(400, 0);
+        private static readonly Vector2 offScreen = new Vector2(4000, 0);
 
         public static void Build()
         {

@@ -318,16 +318,18 @@ namespace Host
             StringWriter w = new StringWriter();
             foreach (TMP_Text text in UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None))
             {
-                if (text.isActiveAndEnabled && !string.IsNullOrWhiteSpace(text.text))
+                // Clues are drawn with the grid below.
+                if (text.isActiveAndEnabled && !string.IsNullOrWhiteSpace(text.text) && text.GetComponentInParent<Indice>() == null
+                    && StaticUIMethods.IsOnScreen(text.gameObject))
                 {
                     w.WriteLine(text.gameObject.name + ": " + text.text.Replace("\n", " | "));
                 }
             }
-            foreach (Toggle toggle in UnityEngine.Object.FindObjectsByType<Toggle>(FindObjectsSortMode.None))
+            foreach (Toggle toggle in UnityEngine.Object.FindObjectsByType<Toggle>(FindObjectsSortMode.None).Where(t => StaticUIMethods.IsOnScreen(t.gameObject)))
             {
                 w.WriteLine(toggle.gameObject.name + ": " + (toggle.isOn ? "on" : "off"));
             }
-            foreach (Slider slider in UnityEngine.Object.FindObjectsByType<Slider>(FindObjectsSortMode.None))
+            foreach (Slider slider in UnityEngine.Object.FindObjectsByType<Slider>(FindObjectsSortMode.None).Where(t => StaticUIMethods.IsOnScreen(t.gameObject)))
             {
                 w.WriteLine(slider.gameObject.name + ": " + slider.value.ToString("0", CultureInfo.InvariantCulture));
             }
