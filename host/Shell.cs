@@ -180,7 +180,10 @@ namespace Host
                 index = int.Parse(name.Substring(hash + 1));
                 name = name.Substring(0, hash);
             }
-            List<GameObject> matches = ActiveObjects().Where(g => PathOf(g) == name || PathOf(g).EndsWith("/" + name)).ToList();
+            // Spaces in names may be left out: "CrystalOrb" finds "Crystal Orb".
+            string bare = name.Replace(" ", "");
+            List<GameObject> matches = ActiveObjects().Select(g => (g, path: PathOf(g).Replace(" ", "")))
+                .Where(m => m.path == bare || m.path.EndsWith("/" + bare)).Select(m => m.g).ToList();
             List<GameObject> handling = matches.Where(g => g.GetComponents<IEventSystemHandler>().Length > 0).ToList();
             List<GameObject> pool = handling.Count > index ? handling : matches;
             if (pool.Count <= index)
