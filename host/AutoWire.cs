@@ -92,6 +92,11 @@ namespace Host
             {
                 return LoadAsset(type, name);
             }
+            // An empty navigation target stays empty: a made-up selectable would take the gamepad focus.
+            if (type == typeof(UnityEngine.UI.Selectable))
+            {
+                return value;
+            }
             if (type == typeof(GameObject))
             {
                 return NewChild(owner, name).gameObject;

@@ -28,8 +28,13 @@ namespace Host
 
         public static void Build()
         {
-            Tile = SceneKit.Prefab("Tile", typeof(Button), typeof(Image), typeof(Animator), typeof(TilePicross));
+            Tile = SceneKit.Prefab("Tile", typeof(Button), typeof(Image), typeof(Animator), typeof(TilePicross), typeof(SelectableCall), typeof(SelectableColorByScheme));
             TilePicross tile = Tile.GetComponent<TilePicross>();
+            // Gamepad focus on a tile is the pointer over it (its Button would take the calls otherwise).
+            SelectableCall focusCall = Tile.GetComponent<SelectableCall>();
+            SceneKit.Set(focusCall, "monoBehaviourInterface", tile);
+            SceneKit.Set(focusCall, "manualEnterHandler", true);
+            SceneKit.Set(focusCall, "manualExitHandler", true);
             SceneKit.Set(tile, "goldDelayRange", new Vector2(10f, 20f));
             SceneKit.Set(tile, "huntDelayRange", new Vector2(10f, 15f));
 
@@ -64,9 +69,15 @@ namespace Host
             ArtifactSlot = SceneKit.Prefab("ArtifactSlot");
             ((RectTransform)ArtifactSlot.transform).sizeDelta = new Vector2(0.5f, 0.5f);
 
-            Artifact = SceneKit.Prefab("Artifact", typeof(Button), typeof(Image), typeof(Artifact));
+            Artifact = SceneKit.Prefab("Artifact", typeof(Button), typeof(Image), typeof(Artifact), typeof(SelectableCall));
             ((RectTransform)Artifact.transform).sizeDelta = new Vector2(0.5f, 0.5f);
             Artifact artifact = Artifact.GetComponent<Artifact>();
+            // Gamepad focus shows the artifact's info, and Submit takes it, as the pointer does.
+            SelectableCall artifactCall = Artifact.GetComponent<SelectableCall>();
+            SceneKit.Set(artifactCall, "monoBehaviourInterface", artifact);
+            SceneKit.Set(artifactCall, "manualEnterHandler", true);
+            SceneKit.Set(artifactCall, "manualExitHandler", true);
+            SceneKit.Set(artifactCall, "manualDownHandler", true);
             TextMeshProUGUI newText = SceneKit.Text("NewText", Artifact.transform, "New");
             SceneKit.Set(artifact, "newTextGO", newText.gameObject);
             SceneKit.Set(artifact, "newText", newText);

@@ -42,7 +42,8 @@ namespace Host
                 root.transform.localPosition = outPos;
                 field.SetValue(transition, root.transform);
             }
-            GameObject redirect = SceneKit.Obj("Redirect", canvas, typeof(Button), typeof(RedirectNavigation));
+            // Refocus must not land on the redirect: it would hand focus back to a map node off screen.
+            GameObject redirect = SceneKit.Obj("Redirect", canvas, typeof(Button), typeof(RedirectNavigation), typeof(NotAutoFocusSelectable));
             SceneKit.Set(transition, "redirectNavigation", redirect.GetComponent<RedirectNavigation>());
 
             BuildDocks(transition);
@@ -57,6 +58,7 @@ namespace Host
 
             JoinCountActions(Object.FindFirstObjectByType<ArtifactManager>(), Object.FindFirstObjectByType<Main>());
             MainScreens.Build(canvas);
+            InventoryCasesNavigation(redirect.GetComponent<Button>(), Object.FindFirstObjectByType<RerollArtifactButton>().GetComponent<Button>());
 
             // The chamber of time is the plain SpecificItemShop (the shop node's ShopManager derives from it).
             NodeMap nodeMap = Object.FindFirstObjectByType<NodeMap>();
@@ -144,7 +146,6 @@ namespace Host
             SwitchExplicitNavigation casesSwitch = casesDock.GetComponent<SwitchExplicitNavigation>();
             SceneKit.Set(casesSwitch, "selectable", casesDock.GetComponent<Button>());
             SceneKit.Set(casesSwitch, "selectableDock", casesDock.GetComponent<SelectableDock>());
-            SceneKit.Set(casesSwitch, "navigationArray", new Navigation[2]);
             SceneKit.Set(transition, "inventoryCasesSwitch", casesSwitch);
             SceneKit.Set(inventory, "itemContainer", SceneKit.Obj("ItemContainer", ui));
             SceneKit.Set(inventory, "holdItemCanvas", SceneKit.Obj("HoldItemCanvas", ui).transform);
@@ -168,11 +169,22 @@ namespace Host
             SceneKit.Set(left, "goLeft", true);
             SceneKit.Set(artifacts, "leftArrow", left);
             SceneKit.Set(artifacts, "rightArrow", At("ArtifactRightArrow", artifacts.transform, 5f, 0f, typeof(Image), typeof(ArtifactMoveArrow)).GetComponent<ArtifactMoveArrow>());
-            SceneKit.Set(artifacts, "selectableDock", SceneKit.Obj<SelectableDock>("ArtifactDock", artifacts.transform));
+            // A page of the dock is one line of ArtifactManager's maxArtifactByLine (18) artifacts.
+            SelectableDock artifactDock = SceneKit.Obj<SelectableDock>("ArtifactDock", artifacts.transform);
+            SceneKit.Set(artifactDock, "gridSize", new Vector2Int(18, 1));
+            SceneKit.Set(artifacts, "selectableDock", artifactDock);
 
             PuzzleControlsHelp help = SceneKit.Obj<PuzzleControlsHelp>("PuzzleControlsHelp", ui);
             SceneKit.Set(help, "inPos", new Vector2(8f, -1f));
             SceneKit.Set(help, "outPos", new Vector2(8f, 0.4f));
+            // The mouse-button glyphs beside the hints turn into the pad's A, X and Y under the gamepad.
+            string[][] glyphs = { new[] { "Heart_5x5", "House_5x5" }, new[] { "Arrow_5x5", "Mushroom_5x5" }, new[] { "Car_10x5", "Fish_10x5" } };
+            foreach (string[] glyph in glyphs)
+            {
+                ControllerImageSwap swap = SceneKit.Obj("Glyph", help.transform, typeof(Image), typeof(ControllerImageSwap)).GetComponent<ControllerImageSwap>();
+                SceneKit.Set(swap, "baseSprite", Glyph(glyph[0]));
+                SceneKit.Set(swap, "controllerSprite", Glyph(glyph[1]));
+            }
         }
 
         /// <summary>
@@ -231,6 +243,8 @@ namespace Host
             pauseButton.transform.localPosition = new Vector2(15.8f, 8.7f);
             InputActionToUIButton startAction = SceneKit.Add<InputActionToUIButton>(pauseButton.gameObject);
             SceneKit.Set(startAction, "actionReference", InputActionReference.Create(playerInput.actions["Start"]));
+            // The Start glyph over the button, shown only under the gamepad.
+            SceneKit.Set(startAction, "gamepadHintSprite", Glyph("Candle_5x10"));
             GameObject dock = At("PauseDock", pause.transform, 8f, 4.5f);
             SceneKit.Set(pause, "pauseDockRectTransform", dock.transform);
             SceneKit.Set(pause, "playSelectable", SceneKit.Button("ResumeButton", dock.transform, pause, "PauseSwap"));
@@ -238,6 +252,25 @@ namespace Host
             GameObject validation = SceneKit.Obj("HomeValidation", dock.transform);
             SceneKit.Set(pause, "homeValidationPart", validation.transform);
             SceneKit.Set(pause, "homeValidationButton", SceneKit.Button("HomeValidationButton", validation.transform, pause, "HomeValidationButton"));
+        }
+
+        /// <summary>
+        /// The inventory cases' edges (SwitchExplicitNavigation: 0 on the map and the puzzle, 1 on the
+        /// rewards): left leads to the map's redirect, on the rewards to the lever.
+        /// </summary>
+        private static void InventoryCasesNavigation(Button mapRedirect, Button lever)
+        {
+            SwitchExplicitNavigation casesSwitch = Object.FindFirstObjectByType<SwitchExplicitNavigation>();
+            Navigation toMap = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = mapRedirect };
+            Navigation toRewards = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = lever };
+            SceneKit.Set(casesSwitch, "navigationArray", new[] { toMap, toRewards });
+            ((Selectable)SceneKit.Get(casesSwitch, "selectable")).navigation = toMap;
+        }
+
+        /// <summary>Glyph art is missing: distinct PNG sprites of the game's data stand in, so a swap shows.</summary>
+        private static Sprite Glyph(string png)
+        {
+            return SceneKit.Asset<Sprite>("PicrossPNG/" + png);
         }
 
         /// <summary>ArtifactManager's count actions: each artifact with a counter fires Main's On{Name}CountAction.</summary>

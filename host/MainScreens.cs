@@ -119,10 +119,14 @@ namespace Host
             SceneKit.Set(reroll, "basePriceColor", Color.white);
             SceneKit.Set(reroll, "expensiveColor", Color.red);
             SceneKit.Set(rewards, "rerollButton", lever);
+            // Gamepad focus entering the screen goes to the lever (SceneTransition.MoveIn).
+            Redirect(root.gameObject, lever);
 
             // The artifact roulettes in a row, and the two markers of taken / allowed artifacts beside them.
             SelectableDock roulettes = Dock("Roulettes", root);
             Place(roulettes.gameObject, 0, 1);
+            // From the row of roulettes, down leads to Skip and right to the lever.
+            roulettes.GetComponent<Selectable>().navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = skip, selectOnRight = lever };
             SceneKit.Set(rewards, "artifactSelectableDock", roulettes);
             SceneKit.Set(rewards, "rouletteLootArray", Enumerable.Range(0, 8).Select(i => Roulette(i, roulettes.transform)).ToArray());
             Transform marks = Place(SceneKit.Obj("SlotMarks", root), -4.5f, 0).transform;
@@ -152,7 +156,8 @@ namespace Host
             SceneKit.Set(rewards, "statsReward", SceneKit.Obj<StatsReward>("StatsReward", root));
 
             // The item wheel: eight slices, and the three cases its items drop into.
-            ItemRoulette wheel = SceneKit.Obj<ItemRoulette>("ItemRoulette", root);
+            // Left of the three cases, not at the screen's corner where refocus looks first.
+            ItemRoulette wheel = Place(SceneKit.Obj("ItemRoulette", root, typeof(ItemRoulette)), -3, -2).GetComponent<ItemRoulette>();
             SceneKit.Set(wheel, "highlightColor", new[] { Color.grey, Color.white, Color.green, new Color(1f, 0.6f, 0f) });
             SceneKit.Set(wheel, "selectableDock", Dock("WheelDock", wheel.transform));
             SceneKit.Set(wheel, "textArray", Enumerable.Range(0, 8).Select(i => SceneKit.Text("Slice" + i, wheel.transform)).ToArray());
@@ -165,10 +170,11 @@ namespace Host
         /// <summary>One artifact reel: the loot lands in its Slot, where the player takes it.</summary>
         private static RouletteLoot Roulette(int index, Transform parent)
         {
-            GameObject go = At(SceneKit.Obj("Roulette" + index, parent, typeof(Selectable), typeof(Animator), typeof(RouletteLoot)), index - 3.5f, 0);
+            // The reel is itself the dock of its loot: focus given to it (after a pick) passes to its loot.
+            GameObject go = At(SceneKit.Obj("Roulette" + index, parent, typeof(Selectable), typeof(SelectableDock), typeof(Animator), typeof(RouletteLoot)), index - 3.5f, 0);
             RouletteLoot loot = go.GetComponent<RouletteLoot>();
             SceneKit.Set(loot, "animator", go.GetComponent<Animator>());
-            SceneKit.Set(loot, "selectableDock", Dock("Dock", go.transform));
+            SceneKit.Set(loot, "selectableDock", go.GetComponent<SelectableDock>());
             GameObject line = SceneKit.Obj("Line", go.transform);
             SceneKit.Set(loot, "lootVerticalLine", line);
             SceneKit.Set(loot, "emptyVerticalCell", SceneKit.Obj("EmptyCell", line.transform).transform);
@@ -338,7 +344,8 @@ namespace Host
         private static void BuildDefeat()
         {
             Transform defeatRoot = transition.defeatScreenRoot;
-            SceneKit.Obj<DefeatScreenManager>("DefeatScreen", defeatRoot);
+            // Its Selectable holds the gamepad focus while the defeat plays (HPDock's defeatSelectable).
+            SceneKit.Obj("DefeatScreen", defeatRoot, typeof(DefeatScreenManager), typeof(Selectable));
 
             Transform xpRoot = transition.xpScreenRoot;
             ClassLevel classLevel = SceneKit.Obj<ClassLevel>("ClassLevel", xpRoot);
@@ -356,7 +363,10 @@ namespace Host
             Transform statsRoot = transition.defeatStatsRoot;
             DefeatStats stats = SceneKit.Obj<DefeatStats>("DefeatStats", statsRoot);
             SceneKit.Set(stats, "homeButton", Place(LabelledButton("MenuButton", statsRoot, "Menu", stats, "MenuButton").gameObject, 0, -3).GetComponent<Button>());
-            SceneKit.Set(stats, "puzzleCompletedContainer", SceneKit.Obj<VerticalLayoutGroup>("CompletedPuzzles", statsRoot).transform);
+            // One row per puzzle difficulty, in a column on screen.
+            GameObject completed = Place(SceneKit.Obj("CompletedPuzzles", statsRoot, typeof(VerticalLayoutGroup)), 4, 0);
+            ((RectTransform)completed.transform).sizeDelta = new Vector2(1f, 3f);
+            SceneKit.Set(stats, "puzzleCompletedContainer", completed.transform);
             GameObject part = SceneKit.Prefab("CompletedPuzzle", typeof(PuzzleCompletedPartDefeatStats));
             ((RectTransform)part.transform).sizeDelta = new Vector2(1f, 0.5f);
             SceneKit.Set(part.GetComponent<PuzzleCompletedPartDefeatStats>(), "countText", SceneKit.Text("CompletedCount", part.transform));

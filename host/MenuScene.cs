@@ -18,7 +18,7 @@ namespace Host
         public static void Build()
         {
             Transform canvas = SceneBuilders.Common();
-            GameObject managers = SceneKit.Obj("MenuManager", null, typeof(MenuManager), typeof(SceneTransition), typeof(SelectIfController));
+            GameObject managers = SceneKit.Obj("MenuManager", null, typeof(MenuManager), typeof(SceneTransition), typeof(SelectIfController), typeof(AutoRefocusNavigation));
             SceneTransition transition = managers.GetComponent<SceneTransition>();
             SceneKit.Set(transition, "moveTweenVector", -offScreen);
             SceneKit.Set(transition, "incomingPos", offScreen);
@@ -47,12 +47,13 @@ namespace Host
             Transform settings = BuildSettings(transition, home);
             Transform classSelect = BuildClassSelect(transition, home, artifactPrefab, itemPrefab);
             Transform collection = BuildCollection(transition, home, artifactPrefab, itemPrefab);
-            NavigateButton("PlayButton", home, transition, home, classSelect, false);
-            NavigateButton("SettingsButton", home, transition, home, settings, false);
-            Button collectionButton = NavigateButton("CollectionButton", home, transition, home, collection, false);
+            // The home buttons stand in a column (screen pixels), so gamepad moves go from one to the next.
+            At(NavigateButton("PlayButton", home, transition, home, classSelect, false), 960, 400);
+            At(NavigateButton("SettingsButton", home, transition, home, settings, false), 960, 300);
+            Button collectionButton = At(NavigateButton("CollectionButton", home, transition, home, collection, false), 960, 200);
             GameObject collectionNew = SceneKit.Text("CollectionNewText", collectionButton.transform, "New").gameObject;
             SceneKit.Set(collection.GetComponentInChildren<CollectionSelector>(), "collectionButtonNewText", collectionNew);
-            Button linkButton = SceneKit.Button("LinkButton", home);
+            Button linkButton = At(SceneKit.Button("LinkButton", home), 1820, 60);
             URL_Button link = SceneKit.Add<URL_Button>(linkButton.gameObject);
             SceneKit.Set(link, "webURL", "https://example.com/nonogram-roguelike");
             linkButton.onClick.AddPersistentListener(link, "OpenURL");
@@ -62,6 +63,12 @@ namespace Host
             ClassLevel classLevel = classSelect.GetComponentInChildren<ClassLevel>(true);
             Object.DestroyImmediate(((Main)SceneKit.Get(classLevel, "main")).gameObject);
             SceneKit.Set(classLevel, "main", null);
+        }
+
+        private static T At<T>(T component, float x, float y) where T : Component
+        {
+            component.transform.localPosition = new Vector2(x, y);
+            return component;
         }
 
         private static Transform ScreenRoot(string name)
@@ -156,7 +163,9 @@ namespace Host
         private static Transform BuildClassSelect(SceneTransition transition, Transform home, GameObject artifactPrefab, GameObject itemPrefab)
         {
             Transform screen = ScreenRoot("ClassSelect");
-            Button back = NavigateButton("ClassBackButton", screen, transition, screen, home, true);
+            // Laid out for gamepad moves: the start button lowest (nearest the corner refocus aims at),
+            // the tutorial toggle and difficulty arrows above it, the class arrows higher, the docks aside.
+            Button back = At(NavigateButton("ClassBackButton", screen, transition, screen, home, true), 80, 1000);
 
             ClassSelector selector = SceneKit.Obj<ClassSelector>("ClassSelector", screen);
             ClassSO[] classes = { Class("Soldier"), Class("Archer"), Class("Vampire"), Class("Fisherman"), Class("Miser") };
@@ -174,8 +183,8 @@ namespace Host
             SceneKit.Set(selector, "easyDifficultyColor", Color.green);
             SceneKit.Set(selector, "hardDifficultyColor", Color.red);
             // The class nodes are spawned between the two arrows.
-            SceneKit.Set(selector, "leftButton", SceneKit.Button("PreviousClassButton", selector.transform, selector, "GoLeft").gameObject);
-            SceneKit.Set(selector, "rightButton", SceneKit.Button("NextClassButton", selector.transform, selector, "GoRight").gameObject);
+            SceneKit.Set(selector, "leftButton", At(SceneKit.Button("PreviousClassButton", selector.transform, selector, "GoLeft"), 660, 800).gameObject);
+            SceneKit.Set(selector, "rightButton", At(SceneKit.Button("NextClassButton", selector.transform, selector, "GoRight"), 1260, 800).gameObject);
             SceneKit.Set(selector, "nameText", SceneKit.Text("ClassName", screen));
             SceneKit.Set(selector, "newClass", SceneKit.Text("NewClassText", screen, "New").gameObject);
 
@@ -188,19 +197,19 @@ namespace Host
             SceneKit.Set(selector, "unlockedParent", unlocked.gameObject);
             SceneKit.Set(selector, "baseHPText", SceneKit.Text("BaseHPText", unlocked));
             SceneKit.Set(selector, "baseTimeText", SceneKit.Text("BaseTimeText", unlocked));
-            SceneKit.Set(selector, "artifactContainer", Dock("StartingArtifacts", unlocked, selector, "artifactSelectableDock"));
+            SceneKit.Set(selector, "artifactContainer", At(Dock("StartingArtifacts", unlocked, selector, "artifactSelectableDock"), 1600, 600));
             SceneKit.Set(selector, "noArtifactText", SceneKit.Text("NoArtifactText", unlocked, "-").gameObject);
-            SceneKit.Set(selector, "itemContainer", Dock("StartingItems", unlocked, selector, "itemSelectableDock"));
+            SceneKit.Set(selector, "itemContainer", At(Dock("StartingItems", unlocked, selector, "itemSelectableDock"), 1600, 450));
             SceneKit.Set(selector, "noItemText", SceneKit.Text("NoItemText", unlocked, "-").gameObject);
 
             Transform difficulty = SceneKit.Obj("Difficulty", unlocked).transform;
-            SceneKit.Set(selector, "difficultyLeftButton", SceneKit.Button("PreviousDifficultyButton", difficulty, selector, "DifficultyGoLeft").gameObject);
+            SceneKit.Set(selector, "difficultyLeftButton", At(SceneKit.Button("PreviousDifficultyButton", difficulty, selector, "DifficultyGoLeft"), 880, 450).gameObject);
             SceneKit.Set(selector, "difficultyNumberText", SceneKit.Text("DifficultyNumber", difficulty));
-            SceneKit.Set(selector, "difficultyRightButton", SceneKit.Button("NextDifficultyButton", difficulty, selector, "DifficultyGoRight").gameObject);
+            SceneKit.Set(selector, "difficultyRightButton", At(SceneKit.Button("NextDifficultyButton", difficulty, selector, "DifficultyGoRight"), 1040, 450).gameObject);
             SceneKit.Set(selector, "difficultyDescription", SceneKit.Text("DifficultyDescription", difficulty));
             SceneKit.Set(selector, "newDifficulty", SceneKit.Text("NewDifficultyText", difficulty, "New").gameObject);
 
-            ClassLevel classLevel = SceneKit.Obj<ClassLevel>("ClassLevel", unlocked);
+            ClassLevel classLevel = At(SceneKit.Obj<ClassLevel>("ClassLevel", unlocked), 1600, 850);
             SceneKit.Set(classLevel, "progressMask", SceneKit.Obj<Image>("ProgressMask", classLevel.transform));
             SceneKit.Set(classLevel, "levelText", SceneKit.Text("LevelText", classLevel.transform));
             SceneKit.Set(classLevel, "subLevelText", SceneKit.Text("SubLevelText", classLevel.transform));
@@ -211,8 +220,8 @@ namespace Host
             SceneKit.Set(classLevel, "artifactPrefab", artifactPrefab);
             SceneKit.Set(classLevel, "itemPrefab", itemPrefab);
 
-            SceneKit.Set(selector, "tutorialToggle", Toggle("TutorialToggle", unlocked, selector, "SetTutorialToggle"));
-            SceneKit.Set(selector, "startButton", SceneKit.Button("StartButton", unlocked, selector, "StartGame"));
+            SceneKit.Set(selector, "tutorialToggle", At(Toggle("TutorialToggle", unlocked, selector, "SetTutorialToggle"), 960, 200));
+            SceneKit.Set(selector, "startButton", At(SceneKit.Button("StartButton", unlocked, selector, "StartGame"), 960, 100));
             return screen;
         }
 
@@ -224,7 +233,7 @@ namespace Host
         /// <summary>A container whose SelectableDock gathers the cells spawned in it.</summary>
         private static Transform Dock(string name, Transform parent, Component owner, string dockField)
         {
-            GameObject go = SceneKit.Obj(name, parent, typeof(Selectable), typeof(SelectableDock));
+            GameObject go = SceneKit.Obj(name, parent, typeof(Selectable), typeof(SelectableDock), typeof(HorizontalLayoutGroup));
             SceneKit.Set(owner, dockField, go.GetComponent<SelectableDock>());
             return go.transform;
         }
@@ -261,7 +270,8 @@ namespace Host
             SceneKit.Set(mask.GetComponent<SelectableDock>(), "gridSize", new Vector2Int(6, 3));
             SceneKit.Set(selector, "selectableDock", mask.GetComponent<SelectableDock>());
             SceneKit.Set(selector, "gridContainerMaskRectTransform", mask.transform);
-            SceneKit.Set(selector, "gridContainerRectTransform", SceneKit.Obj("Grid", mask.transform).transform);
+            // The cells are spawned at the origin: the grid's layout places them in it.
+            SceneKit.Set(selector, "gridContainerRectTransform", SceneKit.Obj("Grid", mask.transform, typeof(HorizontalLayoutGroup)).transform);
             SceneKit.Set(selector, "gridLeftButton", SceneKit.Button("PreviousPageButton", screen, selector, "GridGoLeft").gameObject);
             SceneKit.Set(selector, "gridRightButton", SceneKit.Button("NextPageButton", screen, selector, "GridGoRight").gameObject);
             return screen;

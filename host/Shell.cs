@@ -19,7 +19,7 @@ namespace Host
     public class Shell
     {
         public const string Help = "commands: click <object|cell:x,y|\"name with spaces\"|slider@0.4> [left|right|middle] | down <object> [button] | up [button] | "
-            + "drag <from> <to> [button] | hover <object> | action <name> | gamepad | mouse | move <up|down|left|right> | "
+            + "drag <from> <to> [button] | hover <object> | action <name> | hold <action> | release <action> | gamepad | mouse | move <up|down|left|right> | "
             + "wait <seconds> | frames <n> | show | list [text] | quit";
 
         private readonly TextWriter output;
@@ -72,6 +72,12 @@ namespace Host
                     break;
                 case "action":
                     PressAction(arg1);
+                    break;
+                case "hold":
+                    HoldAction(arg1, true);
+                    break;
+                case "release":
+                    HoldAction(arg1, false);
                     break;
                 case "gamepad":
                     SwitchScheme("Gamepad");
@@ -278,6 +284,21 @@ namespace Host
             action.Press();
             Engine.Step();
             action.Release();
+            Engine.Step();
+        }
+
+        /// <summary>Holds an action down across the next commands (a gamepad drag: hold Submit, move), or lets it go.</summary>
+        public static void HoldAction(string actionName, bool hold)
+        {
+            InputAction action = UnityEngine.Object.FindFirstObjectByType<PlayerInput>().actions[actionName];
+            if (hold)
+            {
+                action.Press();
+            }
+            else
+            {
+                action.Release();
+            }
             Engine.Step();
         }
 

@@ -683,9 +683,9 @@ public class RewardsManager : MonoBehaviour
             {
                 if ( itemsToGive[i] == item )
                 {
-                    // Rewards are rechecked before this slot is nulled.
-                    CheckIfAllRewardsTake();
+                    // Rewards are rechecked after this slot is nulled, so taking the last item shows Continue.
                     itemsToGive[i] = null;
+                    CheckIfAllRewardsTake();
                     itemRoulette.StopHighlightParticle(i);
                     break;
                 }

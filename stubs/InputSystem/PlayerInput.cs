@@ -10,18 +10,21 @@ namespace UnityEngine.InputSystem
         public const string GamepadScheme = "Gamepad";
 
         private static readonly List<PlayerInput> enabledPlayers = new List<PlayerInput>();
+        // The scheme of the device last used: a PlayerInput made later (the next scene's) starts on it.
+        private static string lastScheme = KeyboardMouseScheme;
 
         [NonSerialized]
         private InputActionAsset actionAsset;
 
         public InputActionAsset actions => actionAsset ??= InputActionAsset.CreateDefault();
-        public string currentControlScheme { get; private set; } = KeyboardMouseScheme;
+        public string currentControlScheme { get; private set; } = lastScheme;
 
         public event Action<PlayerInput> onControlsChanged;
 
         // Raises onControlsChanged when the scheme really changes.
         public void SwitchControlScheme(string scheme)
         {
+            lastScheme = scheme;
             if (scheme == currentControlScheme)
             {
                 return;
@@ -41,6 +44,7 @@ namespace UnityEngine.InputSystem
         internal static void ClearAll()
         {
             enabledPlayers.Clear();
+            lastScheme = KeyboardMouseScheme;
         }
 
         private void OnEnable()

@@ -5,15 +5,22 @@ namespace UnityEngine
     {
         public float nearClipPlane { get; set; } = 0.3f;
 
-        // The first active, enabled camera tagged MainCamera.
+        private static Camera lastMain;
+
+        // The first active, enabled camera tagged MainCamera (the last one found while it still is).
         public static Camera main
         {
             get
             {
+                if (lastMain != null && lastMain.isActiveAndEnabled && lastMain.CompareTag("MainCamera"))
+                {
+                    return lastMain;
+                }
                 foreach (Camera camera in FindObjectsByType<Camera>(FindObjectsSortMode.None))
                 {
                     if (camera.isActiveAndEnabled && camera.CompareTag("MainCamera"))
                     {
+                        lastMain = camera;
                         return camera;
                     }
                 }

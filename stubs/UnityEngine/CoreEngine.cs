@@ -353,24 +353,32 @@ namespace UnityEngine
 
         internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
         {
-            foreach (GameObject go in gameObjects.ToArray())
+            bool wantsGameObjects = type.IsAssignableFrom(typeof(GameObject));
+            for (int i = 0; i < gameObjects.Count; i++)
             {
-                if (go.isDestroyed || !(includeInactive || go.activeInHierarchy) || go.transform.root.gameObject.sceneHandle == PrefabStorageHandle)
+                GameObject go = gameObjects[i];
+                if (go.isDestroyed)
                 {
                     continue;
                 }
-                if (type.IsInstanceOfType(go))
+                if (wantsGameObjects && IsFindable(go, includeInactive))
                 {
                     yield return go;
                 }
-                foreach (Component c in go.components.ToArray())
+                for (int j = 0; j < go.components.Count; j++)
                 {
-                    if (!c.isDestroyed && type.IsInstanceOfType(c))
+                    Component c = go.components[j];
+                    if (!c.isDestroyed && type.IsInstanceOfType(c) && IsFindable(go, includeInactive))
                     {
                         yield return c;
                     }
                 }
             }
+        }
+
+        private static bool IsFindable(GameObject go, bool includeInactive)
+        {
+            return (includeInactive || go.activeInHierarchy) && go.transform.root.gameObject.sceneHandle != PrefabStorageHandle;
         }
 
         /// <summary>Objects of loaded scenes of the type, inactive ones included (for the host).</summary>

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 
 /// <summary>Each test starts on a fresh engine with its own empty save folder.</summary>
 public abstract class EngineTest : IDisposable
@@ -15,6 +17,21 @@ public abstract class EngineTest : IDisposable
         saveFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(saveFolder);
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", saveFolder);
+    }
+
+    /// <summary>
+    /// Starts the game and loads "Main" straight from the menu's scene (default class Soldier,
+    /// tutorial off), then steps until the floor map takes clicks.
+    /// </summary>
+    protected void StartMainScene(int seed = 1)
+    {
+        Shell.Start(saveFolder, seed);
+        SceneManager.LoadScene("Main");
+        Engine.Step();
+        while (!(bool)SceneKit.Get(UnityEngine.Object.FindFirstObjectByType<NodeMap>(), "isGenerationEnd"))
+        {
+            Engine.Advance(0.25f);
+        }
     }
 
     public void Dispose()
