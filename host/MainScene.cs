@@ -178,7 +178,7 @@ namespace Host
             SceneKit.Set(help, "inPos", new Vector2(8f, -1f));
             SceneKit.Set(help, "outPos", new Vector2(8f, 0.4f));
             // The mouse-button glyphs beside the hints turn into the pad's A, X and Y under the gamepad.
-            string[][] glyphs = { new[] { "Heart_5x5", "House_5x5" }, new[] { "Arrow_5x5", "Mushroom_5x5" }, new[] { "Car_10x5", "Fish_10x5" } };
+            string[][] glyphs = { new[] { "Mouse_Left", "Pad_A" }, new[] { "Mouse_Right", "Pad_X" }, new[] { "Mouse_Middle", "Pad_Y" } };
             foreach (string[] glyph in glyphs)
             {
                 ControllerImageSwap swap = SceneKit.Obj("Glyph", help.transform, typeof(Image), typeof(ControllerImageSwap)).GetComponent<ControllerImageSwap>();
@@ -244,7 +244,7 @@ namespace Host
             InputActionToUIButton startAction = SceneKit.Add<InputActionToUIButton>(pauseButton.gameObject);
             SceneKit.Set(startAction, "actionReference", InputActionReference.Create(playerInput.actions["Start"]));
             // The Start glyph over the button, shown only under the gamepad.
-            SceneKit.Set(startAction, "gamepadHintSprite", Glyph("Candle_5x10"));
+            SceneKit.Set(startAction, "gamepadHintSprite", Glyph("Pad_Start"));
             GameObject dock = At("PauseDock", pause.transform, 8f, 4.5f);
             SceneKit.Set(pause, "pauseDockRectTransform", dock.transform);
             SceneKit.Set(pause, "playSelectable", SceneKit.Button("ResumeButton", dock.transform, pause, "PauseSwap"));
@@ -267,10 +267,10 @@ namespace Host
             ((Selectable)SceneKit.Get(casesSwitch, "selectable")).navigation = toMap;
         }
 
-        /// <summary>Glyph art is missing: distinct PNG sprites of the game's data stand in, so a swap shows.</summary>
+        /// <summary>Glyph art is missing: blank placeholder PNGs, one per glyph, so a swap shows.</summary>
         private static Sprite Glyph(string png)
         {
-            return SceneKit.Asset<Sprite>("PicrossPNG/" + png);
+            return SceneKit.Asset<Sprite>("Glyphs/" + png);
         }
 
         /// <summary>ArtifactManager's count actions: each artifact with a counter fires Main's On{Name}CountAction.</summary>

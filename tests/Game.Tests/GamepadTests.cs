@@ -1,0 +1,232 @@
+using System.Collections.Generic;
+using System.IO;
+using Host;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Gamepad play: the control scheme, navigation, actions on the focused object, the inverted screen.</summary>
+public class GamepadTests : EngineTest
+{
+    private readonly Shell shell = new Shell(new StringWriter());
+
+    private void Run(params string[] lines)
+    {
+        foreach (string line in lines)
+        {
+            Assert.True(shell.Run(line));
+        }
+    }
+
+    private static string Focus()
+    {
+        GameObject selected = EventSystem.current.currentSelectedGameObject;
+        return selected == null ? null : selected.name;
+    }
+
+    private static Vector2 CursorPosition()
+    {
+        return Object.FindFirstObjectByType<NavigationCursor>().transform.position;
+    }
+
+    /// <summary>The first puzzle of the map, opened with the pad, focus back in its grid (bottom left cell).</summary>
+    private void GamepadToPuzzle()
+    {
+        StartMainScene();
+        Run("gamepad", "wait 5", "action Submit", "wait 5");
+        Assert.Equal("Button_0_4", Focus());
+    }
+
+    [Fact]
+    public void GamepadModeTurnsOnAndOffWithTheSchemeWithItsHintsGlyphsAndSelectedLook()
+    {
+        StartMainScene();
+        Run("click Puzzle0_0_0", "wait 2");
+        GameObject hint = Shell.Find("PauseButton").transform.Find("GamepadHint").gameObject;
+        ControllerImageSwap glyph = Object.FindFirstObjectByType<ControllerImageSwap>();
+        Image glyphImage = glyph.GetComponent<Image>();
+        Selectable cell = Shell.Find("cell:0,0").GetComponent<Selectable>();
+        Assert.False(hint.activeSelf);
+        Assert.Same(SceneKit.Get(glyph, "baseSprite"), glyphImage.sprite);
+        Assert.Equal(Color.white, cell.colors.selectedColor);
+
+        Run("gamepad");
+        Assert.True(ManageOnlyController.IsControllerActive());
+        Assert.False(Cursor.visible);
+        Assert.True(hint.activeSelf);
+        Assert.Same(SceneKit.Get(glyph, "controllerSprite"), glyphImage.sprite);
+        Assert.Equal(new Color(1f, 0.9725491f, 0.3137255f, 1f), cell.colors.selectedColor);
+
+        // Using the mouse switches back: the selection left by the pad is cleared.
+        Run("wait 5");
+        Assert.NotNull(Focus());
+        Run("hover PauseButton");
+        Assert.False(ManageOnlyController.IsControllerActive());
+        Assert.True(Cursor.visible);
+        Assert.Null(Focus());
+        Assert.False(hint.activeSelf);
+        Assert.Same(SceneKit.Get(glyph, "baseSprite"), glyphImage.sprite);
+        Assert.Equal(Color.white, cell.colors.selectedColor);
+    }
+
+    [Fact]
+    public void FocusGoesFromTheMenuThroughTheMapAndTheInventoryCasesIntoThePuzzleGrid()
+    {
+        Shell.Start(saveFolder);
+        // Nothing is selected at first: the focus comes to the selectable nearest the corner.
+        Run("gamepad", "wait 7");
+        Assert.Equal("CollectionButton", Focus());
+        Run("move up", "move up");
+        Assert.Equal("PlayButton", Focus());
+        Run("action Submit", "wait 4");
+        Assert.Equal("StartButton", Focus());
+        Run("move up", "action Submit", "move down");
+        Assert.Equal("StartButton", Focus());
+        Run("action Submit", "wait 15");
+        Assert.False(Object.FindFirstObjectByType<Main>().GetTutorialBool());
+
+        // The map: along the bottom row, on to the inventory cases, back through the map's redirect.
+        Assert.Equal("Puzzle0_0_0", Focus());
+        Run("move right", "move right");
+        Assert.Equal("Case0", Focus());
+        Run("move right");
+        Assert.Equal("Case1", Focus());
+        Run("move left", "move left");
+        Assert.Equal("Puzzle0_0_0", Focus());
+
+        // The node goes off screen with the map: focus comes back in the grid, the cursor on it.
+        Run("action Submit", "wait 5");
+        Assert.Equal("Button_0_4", Focus());
+        Run("move right", "move up");
+        Assert.Equal("Button_1_3", Focus());
+        Assert.Equal((Vector2)Shell.Find("cell:1,3").transform.position, CursorPosition());
+    }
+
+    [Fact]
+    public void SubmitXAndYActOnTheFocusedCellAsTheMouseButtonsDragsIncluded()
+    {
+        GamepadToPuzzle();
+        // Solution rows: .###. / ##.## / ##### / ..#.. / .###.
+        Run("move right", "hold Submit", "move right", "move right", "release Submit");
+        Run("move up", "move left", "action Submit");
+        Run("move left", "action X", "move left", "action Y", "wait 1");
+        Assert.Contains("ox#..  1\n.###.  3\n", Shell.Screen());
+
+        // A pressed button fires its button: Start pauses and unpauses.
+        Run("action Start");
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(Shell.Find("PauseDock").activeInHierarchy);
+        Run("action Start");
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void DropdownOpensAndPicksWithSubmit()
+    {
+        Shell.Start(saveFolder);
+        Run("click SettingsButton", "wait 1", "gamepad");
+        TMP_Dropdown language = Shell.Find("LanguageDropdown").GetComponent<TMP_Dropdown>();
+        SelectIfController.StaticSelect(language);
+        Run("action Submit", "wait 1");
+        Assert.StartsWith("Item 0", Focus());
+        // Cancel closes the list and leaves the choice as it was.
+        Run("move down", "action Cancel", "frames 1");
+        Assert.Null(language.transform.Find("Dropdown List"));
+        Assert.Equal("LanguageDropdown", Focus());
+        Assert.Equal("en", UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocale.Identifier.Code);
+
+        Run("action Submit", "wait 1", "move down", "action Submit", "wait 1");
+        Assert.Equal("fr", UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocale.Identifier.Code);
+        Assert.Null(language.transform.Find("Dropdown List"));
+        Assert.Equal("LanguageDropdown", Focus());
+    }
+
+    [Fact]
+    public void FocusInTheArtifactDockStaysInItsPageAndFollowsThePageArrows()
+    {
+        StartMainScene();
+        string[] names = { "AncientNecklace", "AntiqueBox", "Apple", "Banner", "BloodAxe", "BloodMirror", "CorrodedDagger", "CrossSword", "CrystalOrb",
+            "CrystalSpear", "DamagedRudder", "EsterNecklace", "EyePatch", "FireWand", "FriendshipNecklace", "Furnace", "GoldenArrows", "GoldenBow" };
+        foreach (string name in names)
+        {
+            Artifact given = Object.Instantiate(MainPrefabs.Artifact).GetComponent<Artifact>();
+            given.SetArtifactSO(Resources.Load<ArtifactSO>("ArtifactSO/Finished/" + name));
+            given.AddArtifactToDock(true);
+        }
+        Run("gamepad", "wait 1");
+        // The class's Shield and 18 more: a page of 18, and one on the second page.
+        List<Artifact> docked = Object.FindFirstObjectByType<ArtifactManager>().GetArtifactObtainedList();
+        SelectIfController.StaticSelect(docked[16].GetComponent<Selectable>());
+        // The second move stops at the page's end; the arrow's page change takes the focus along.
+        Run("move right", "move right");
+        Assert.Equal(docked[17].name, Focus());
+
+        Shell.Find("ArtifactRightArrow").GetComponent<ArtifactMoveArrow>().OnPointerDown(new PointerEventData(EventSystem.current));
+        Run("frames 2");
+        Assert.Equal(docked[18].name, Focus());
+        Run("move left");
+        Assert.Equal(docked[18].name, Focus());
+
+        Run("wait 1");
+        Shell.Find("ArtifactLeftArrow").GetComponent<ArtifactMoveArrow>().OnPointerDown(new PointerEventData(EventSystem.current));
+        Run("frames 2");
+        Assert.Equal(docked[0].name, Focus());
+    }
+
+    [Fact]
+    public void RewardsFocusTheLeverThenTheRoulettesLootAndPassOnToSkip()
+    {
+        GamepadToPuzzle();
+        // Lets the refocus checks that brought the focus into the grid run out.
+        Run("wait 2");
+        Main main = Object.FindFirstObjectByType<Main>();
+        foreach (TilePicross tile in Object.FindFirstObjectByType<TableauUIManager>().casesList.ToArray())
+        {
+            if (main.GetSolutionTableau().GetCase(tile.GetListPos().x, tile.GetListPos().y))
+            {
+                tile.Fill();
+            }
+        }
+        // The screen's redirect hands focus to the lever.
+        Run("wait 4");
+        Assert.Equal("Lever", Focus());
+
+        // Pulled, the lever stops taking the focus: it comes back near the corner, by the wheel.
+        Run("action Submit", "wait 5");
+        Assert.Equal("WheelDock", Focus());
+        Run("move up");
+        Assert.Equal("Roulette0", Focus());
+        Run("move right");
+        Artifact loot = EventSystem.current.currentSelectedGameObject.GetComponent<Artifact>();
+        Assert.NotNull(loot);
+        Run("action Submit", "wait 2");
+        Assert.Contains(loot, Object.FindFirstObjectByType<ArtifactManager>().GetArtifactObtainedList());
+        Assert.Equal("Roulette1", Focus());
+
+        Run("move down");
+        Assert.Equal("RewardsSkipButton", Focus());
+        Run("action Submit", "wait 2");
+        Assert.True(Object.FindFirstObjectByType<SceneTransition>().IsTransformRootFocus(Object.FindFirstObjectByType<SceneTransition>().nodeMapRoot));
+    }
+
+    [Fact]
+    public void NavigationIsInvertedWhileTheScreenIsInverted()
+    {
+        GamepadToPuzzle();
+        Run("move right", "move right", "move up", "move up");
+        Assert.Equal("Button_2_2", Focus());
+
+        InvertScreen invert = Object.FindFirstObjectByType<InvertScreen>();
+        invert.SwapInvertScreen();
+        Run("wait 1.1", "move up", "move left");
+        Assert.Equal("Button_3_3", Focus());
+
+        invert.SwapInvertScreen();
+        Run("move up");
+        Assert.Equal("Button_3_4", Focus());
+        Run("wait 1.1", "move up");
+        Assert.Equal("Button_3_3", Focus());
+    }
+}
