@@ -413,7 +413,7 @@ namespace Host
             SceneKit.Set(boss, "lifeBackgroundSprites", new Sprite[4]);
             SceneKit.Set(boss, "M_BlendFullscreen", new Material { name = "M_BlendFullscreen" });
             SceneKit.Set(boss, "M_Shield", new Material { name = "M_Shield" });
-            SceneKit.Set(boss, "outInPosX", new Vector2(8f, 20f));
+            SceneKit.Set(boss, "outInPosX", new Vector2(8f, 2000f));
             SceneKit.Set(boss, "clampMaskPosY", new Vector2(-1f, 0f));
             SceneKit.Set(boss, "baseTextColor", Color.white);
             SceneKit.Set(boss, "damageColor", Color.red);

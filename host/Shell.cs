@@ -336,7 +336,7 @@ namespace Host
             Engine.Step();
         }
 
-        /// <summary>What the screen shows: the active texts, then the puzzle grid if one is up.</summary>
+        /// <summary>What the screen shows: the active texts on screen, then the puzzle grid if one is up.</summary>
         public static string Screen()
         {
             StringWriter w = new StringWriter();
@@ -358,7 +358,7 @@ namespace Host
                 w.WriteLine(slider.gameObject.name + ": " + slider.value.ToString("0", CultureInfo.InvariantCulture));
             }
             TableauUIManager tableau = UnityEngine.Object.FindFirstObjectByType<TableauUIManager>();
-            if (tableau != null && tableau.casesList.Count > 0)
+            if (tableau != null && tableau.casesList.Count > 0 && StaticUIMethods.IsOnScreen(tableau.gameObject))
             {
                 w.WriteLine(GridView.Draw(tableau));
             }
