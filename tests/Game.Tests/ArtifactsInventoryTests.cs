@@ -13,24 +13,9 @@ using Xunit;
 /// </summary>
 public class ArtifactsInventoryTests : EngineTest
 {
-    private readonly Shell shell = new Shell(new StringWriter());
-
     public ArtifactsInventoryTests()
     {
         StartMainScene();
-    }
-
-    private void Run(params string[] lines)
-    {
-        foreach (string line in lines)
-        {
-            Assert.True(shell.Run(line));
-        }
-    }
-
-    private static T Find<T>() where T : Object
-    {
-        return Object.FindFirstObjectByType<T>();
     }
 
     /// <summary>An artifact taken as the game takes one (a reward, a class artifact).</summary>

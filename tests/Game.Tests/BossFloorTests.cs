@@ -14,21 +14,6 @@ using Xunit;
 /// </summary>
 public class BossFloorTests : EngineTest
 {
-    private readonly Shell shell = new Shell(new StringWriter());
-
-    private void Run(params string[] lines)
-    {
-        foreach (string line in lines)
-        {
-            Assert.True(shell.Run(line));
-        }
-    }
-
-    private static T Find<T>() where T : Object
-    {
-        return Object.FindFirstObjectByType<T>();
-    }
-
     private void ToMap(bool tutorial = false)
     {
         Shell.Start(saveFolder);

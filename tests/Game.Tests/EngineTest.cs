@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Xunit;
 using Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -32,6 +33,22 @@ public abstract class EngineTest : IDisposable
         {
             Engine.Advance(0.25f);
         }
+    }
+
+    /// <summary>The typed commands of the start program, as a player enters them.</summary>
+    protected Shell shell = new Shell(new StringWriter());
+
+    protected void Run(params string[] lines)
+    {
+        foreach (string line in lines)
+        {
+            Assert.True(shell.Run(line));
+        }
+    }
+
+    protected static T Find<T>() where T : UnityEngine.Object
+    {
+        return UnityEngine.Object.FindFirstObjectByType<T>();
     }
 
     public void Dispose()

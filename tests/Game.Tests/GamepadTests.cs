@@ -10,16 +10,6 @@ using Xunit;
 /// <summary>Gamepad play: the control scheme, navigation, actions on the focused object, the inverted screen.</summary>
 public class GamepadTests : EngineTest
 {
-    private readonly Shell shell = new Shell(new StringWriter());
-
-    private void Run(params string[] lines)
-    {
-        foreach (string line in lines)
-        {
-            Assert.True(shell.Run(line));
-        }
-    }
-
     private static string Focus()
     {
         GameObject selected = EventSystem.current.currentSelectedGameObject;

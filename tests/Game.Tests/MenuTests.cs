@@ -13,13 +13,9 @@ public class MenuTests : EngineTest
 {
     private readonly StringWriter output = new StringWriter();
 
-    private void Run(params string[] lines)
+    public MenuTests()
     {
-        Shell shell = new Shell(output);
-        foreach (string line in lines)
-        {
-            shell.Run(line);
-        }
+        shell = new Shell(output);
     }
 
     /// <summary>A global stats save left by earlier games.</summary>

@@ -14,31 +14,15 @@ using Xunit;
 /// </summary>
 public class PlacesTests : EngineTest
 {
-    private readonly Shell shell;
-
     public PlacesTests()
     {
         Shell.Start(saveFolder);
-        shell = new Shell(new StringWriter());
         UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
         Engine.Step();
         while (!(bool)SceneKit.Get(Find<NodeMap>(), "isGenerationEnd"))
         {
             Engine.Advance(0.25f);
         }
-    }
-
-    private void Run(params string[] lines)
-    {
-        foreach (string line in lines)
-        {
-            Assert.True(shell.Run(line));
-        }
-    }
-
-    private static T Find<T>() where T : Object
-    {
-        return Object.FindFirstObjectByType<T>();
     }
 
     /// <summary>Picks the map node of that name, made into the given place first if one is named, and waits out the slide.</summary>

@@ -18,7 +18,6 @@ using Xunit;
 public class ProgressTests : EngineTest
 {
     private readonly StringWriter output = new StringWriter();
-    private Shell shell;
 
     private static readonly string[] toMap = { "click PlayButton", "wait 2", "click TutorialToggle", "click StartButton", "wait 10" };
 
@@ -40,14 +39,6 @@ public class ProgressTests : EngineTest
         shell = new Shell(output);
     }
 
-    private void Run(params string[] lines)
-    {
-        foreach (string line in lines)
-        {
-            Assert.True(shell.Run(line));
-        }
-    }
-
     private string Saved(string file)
     {
         return File.ReadAllText(Path.Combine(saveFolder, file + ".json"));
@@ -64,11 +55,6 @@ public class ProgressTests : EngineTest
         Start(stats);
         SceneManager.LoadScene("Main");
         Engine.Advance(1);
-    }
-
-    private static T Find<T>() where T : UnityEngine.Object
-    {
-        return UnityEngine.Object.FindFirstObjectByType<T>();
     }
 
     private static bool OnScreen(Transform root)

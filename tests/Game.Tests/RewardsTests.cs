@@ -11,21 +11,6 @@ using Xunit;
 /// </summary>
 public class RewardsTests : EngineTest
 {
-    private readonly Shell shell = new Shell(new StringWriter());
-
-    private void Run(params string[] lines)
-    {
-        foreach (string line in lines)
-        {
-            Assert.True(shell.Run(line));
-        }
-    }
-
-    private static T Find<T>() where T : Object
-    {
-        return Object.FindFirstObjectByType<T>();
-    }
-
     private static bool OnScreen(Transform root)
     {
         return Find<SceneTransition>().IsTransformRootFocus(root);

@@ -13,20 +13,9 @@ using Xunit;
 /// </summary>
 public class RunTests : EngineTest
 {
-    private readonly Shell shell;
-
     public RunTests()
     {
         Shell.Start(saveFolder);
-        shell = new Shell(new StringWriter());
-    }
-
-    private void Run(params string[] lines)
-    {
-        foreach (string line in lines)
-        {
-            Assert.True(shell.Run(line));
-        }
     }
 
     private void ToMap(bool tutorial = false)
@@ -48,11 +37,6 @@ public class RunTests : EngineTest
     private static string Row(int y)
     {
         return GridView.Draw(Object.FindFirstObjectByType<TableauUIManager>()).Split('\n')[y];
-    }
-
-    private static T Find<T>() where T : Object
-    {
-        return Object.FindFirstObjectByType<T>();
     }
 
     private static bool OnScreen(Transform root)
