@@ -60,13 +60,6 @@ namespace Host
             MainScreens.Build(canvas);
             InventoryCasesNavigation(redirect.GetComponent<Button>(), Object.FindFirstObjectByType<RerollArtifactButton>().GetComponent<Button>());
 
-            // The chamber of time is the plain SpecificItemShop (the shop node's ShopManager derives from it).
-            NodeMap nodeMap = Object.FindFirstObjectByType<NodeMap>();
-            SpecificItemShop chamber = Engine.FindAll(typeof(SpecificItemShop)).Cast<SpecificItemShop>().FirstOrDefault(s => s.GetType() == typeof(SpecificItemShop));
-            if (SceneKit.Get(nodeMap, "chamberOfTimeManager") == null && chamber != null)
-            {
-                SceneKit.Set(nodeMap, "chamberOfTimeManager", chamber);
-            }
             Selectable defeatSelectable = transition.defeatScreenRoot.GetComponentInChildren<Selectable>(true);
             if (defeatSelectable != null)
             {

@@ -273,7 +273,7 @@ namespace Host
         /// <summary>Sets an enum field from the name of its value.</summary>
         private static void SetEnum(object target, string field, string enumName)
         {
-            System.Reflection.FieldInfo f = target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            System.Reflection.FieldInfo f = SceneKit.Field(target, field);
             f.SetValue(target, System.Enum.Parse(f.FieldType, enumName));
         }
 
