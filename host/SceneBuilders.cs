@@ -25,7 +25,8 @@ namespace Host
         {
             GameObject camera = SceneKit.Obj("Main Camera", null, typeof(Camera));
             camera.tag = "MainCamera";
-            SceneKit.Obj("EventSystem", null, typeof(EventSystem), typeof(PlayerInput));
+            GameObject eventSystem = SceneKit.Obj("EventSystem", null, typeof(EventSystem), typeof(PlayerInput));
+            SceneKit.Set(eventSystem.GetComponent<PlayerInput>(), "actionAsset", SceneKit.Asset<InputActionAsset>("InputActions"));
             return SceneKit.Obj("Canvas", null, typeof(Canvas)).transform;
         }
     }

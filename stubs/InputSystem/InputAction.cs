@@ -12,18 +12,20 @@ namespace UnityEngine.InputSystem
         PassThrough
     }
 
+    [Serializable]
     public struct InputBinding
     {
-        public string name { get; set; }
-        public string path { get; set; }
-        public string processors { get; set; }
-        public string overrideProcessors { get; set; }
-        public bool isComposite { get; set; }
-        public bool isPartOfComposite { get; set; }
+        public string name;
+        public string path;
+        public string processors;
+        public string overrideProcessors;
+        public bool isComposite;
+        public bool isPartOfComposite;
 
         public string effectiveProcessors => overrideProcessors ?? processors;
     }
 
+    [Serializable]
     public class InputAction
     {
         public struct CallbackContext
@@ -38,38 +40,19 @@ namespace UnityEngine.InputSystem
 
         private const float pressPoint = 0.5f;
 
-        private readonly List<InputBinding> bindingList = new List<InputBinding>();
-        private readonly InputActionType type;
-        private bool pressed;
-        private Vector2 value;
-        private bool simulatedPressed;
+        // Set from the actions asset; a composite binding ("2DVector") is followed by its parts
+        // (named up, down, left, right).
+        public string name;
+        [SerializeField] private InputActionType type;
+        [SerializeField] private List<InputBinding> bindings;
+        [NonSerialized] private bool pressed;
+        [NonSerialized] private Vector2 value;
+        [NonSerialized] private bool simulatedPressed;
 
-        public string name { get; }
         public bool enabled { get; private set; }
         public bool triggered { get; private set; }
-        public IReadOnlyList<InputBinding> bindings => bindingList;
 
         public event Action<CallbackContext> performed;
-
-        internal InputAction(string name, InputActionType type, params string[] bindingPaths)
-        {
-            this.name = name;
-            this.type = type;
-            foreach (string bindingPath in bindingPaths)
-            {
-                bindingList.Add(new InputBinding { path = bindingPath });
-            }
-        }
-
-        // A 2D vector made of four buttons (parts named up, down, left, right).
-        internal void AddVector2Composite(string up, string down, string left, string right)
-        {
-            bindingList.Add(new InputBinding { path = "2DVector", isComposite = true });
-            bindingList.Add(new InputBinding { name = "up", path = up, isPartOfComposite = true });
-            bindingList.Add(new InputBinding { name = "down", path = down, isPartOfComposite = true });
-            bindingList.Add(new InputBinding { name = "left", path = left, isPartOfComposite = true });
-            bindingList.Add(new InputBinding { name = "right", path = right, isPartOfComposite = true });
-        }
 
         public void Enable()
         {
@@ -124,15 +107,15 @@ namespace UnityEngine.InputSystem
         // The mask's path picks the bindings it applies to; no path means every binding.
         public void ApplyBindingOverride(InputBinding bindingOverride)
         {
-            for (int i = 0; i < bindingList.Count; i++)
+            for (int i = 0; i < bindings.Count; i++)
             {
-                InputBinding binding = bindingList[i];
+                InputBinding binding = bindings[i];
                 if (binding.isPartOfComposite || (bindingOverride.path != null && bindingOverride.path != binding.path))
                 {
                     continue;
                 }
                 binding.overrideProcessors = bindingOverride.overrideProcessors;
-                bindingList[i] = binding;
+                bindings[i] = binding;
             }
         }
 
@@ -151,9 +134,9 @@ namespace UnityEngine.InputSystem
         internal void Update()
         {
             Vector2 newValue = simulatedPressed ? new Vector2(1f, 0f) : Vector2.zero;
-            for (int i = 0; i < bindingList.Count; i++)
+            for (int i = 0; i < bindings.Count; i++)
             {
-                InputBinding binding = bindingList[i];
+                InputBinding binding = bindings[i];
                 if (binding.isPartOfComposite)
                 {
                     continue;
@@ -187,13 +170,13 @@ namespace UnityEngine.InputSystem
         private Vector2 ReadComposite(int headIndex)
         {
             Vector2 result = Vector2.zero;
-            for (int i = headIndex + 1; i < bindingList.Count && bindingList[i].isPartOfComposite; i++)
+            for (int i = headIndex + 1; i < bindings.Count && bindings[i].isPartOfComposite; i++)
             {
-                if (ReadControl(bindingList[i].path).magnitude < pressPoint)
+                if (ReadControl(bindings[i].path).magnitude < pressPoint)
                 {
                     continue;
                 }
-                switch (bindingList[i].name)
+                switch (bindings[i].name)
                 {
                     case "up": result.y += 1f; break;
                     case "down": result.y -= 1f; break;
@@ -253,38 +236,18 @@ namespace UnityEngine.InputSystem
         }
     }
 
-    public class InputActionAsset
+    // The game's actions asset, loaded from Resources like any ScriptableObject asset.
+    public class InputActionAsset : ScriptableObject
     {
-        private readonly Dictionary<string, InputAction> actions = new Dictionary<string, InputAction>(StringComparer.OrdinalIgnoreCase);
+        [SerializeField] private List<InputAction> actions;
 
         // Throws KeyNotFoundException for a name the asset lacks.
-        public InputAction this[string actionName] => actions[actionName];
-
-        internal IEnumerable<InputAction> allActions => actions.Values;
-
-        private void Add(InputAction action)
+        public InputAction this[string actionName]
         {
-            actions.Add(action.name, action);
-            action.Enable();
+            get { return actions.Find(action => string.Equals(action.name, actionName, StringComparison.OrdinalIgnoreCase)) ?? throw new KeyNotFoundException(actionName); }
         }
 
-        // The game's actions: UI navigation, the face buttons and the pointer.
-        internal static InputActionAsset CreateDefault()
-        {
-            InputActionAsset asset = new InputActionAsset();
-            asset.Add(new InputAction("Submit", InputActionType.Button, "<Gamepad>/buttonSouth", "<Keyboard>/enter"));
-            asset.Add(new InputAction("Cancel", InputActionType.Button, "<Gamepad>/buttonEast", "<Keyboard>/escape"));
-            asset.Add(new InputAction("B", InputActionType.Button, "<Gamepad>/buttonEast"));
-            asset.Add(new InputAction("X", InputActionType.Button, "<Gamepad>/buttonWest"));
-            asset.Add(new InputAction("Y", InputActionType.Button, "<Gamepad>/buttonNorth"));
-            asset.Add(new InputAction("Start", InputActionType.Button, "<Gamepad>/start", "<Keyboard>/escape"));
-            asset.Add(new InputAction("TutorialSubmit", InputActionType.Button, "<Gamepad>/buttonSouth", "<Keyboard>/enter"));
-            asset.Add(new InputAction("Point", InputActionType.PassThrough, "<Mouse>/position"));
-            InputAction navigate = new InputAction("Navigate", InputActionType.Value, "<Gamepad>/leftStick", "<Gamepad>/dpad");
-            navigate.AddVector2Composite("<Keyboard>/upArrow", "<Keyboard>/downArrow", "<Keyboard>/leftArrow", "<Keyboard>/rightArrow");
-            asset.Add(navigate);
-            return asset;
-        }
+        internal IEnumerable<InputAction> allActions => actions;
     }
 
     public class InputActionReference : ScriptableObject

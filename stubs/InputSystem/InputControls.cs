@@ -65,11 +65,9 @@ namespace UnityEngine.InputSystem.Controls
     {
         private bool pending;
         private bool pendingPress;
-        private bool pendingRelease;
 
         public bool isPressed { get; private set; }
         public bool wasPressedThisFrame { get; private set; }
-        public bool wasReleasedThisFrame { get; private set; }
 
         // Host side: takes effect when the next frame starts.
         public void Press()
@@ -83,10 +81,6 @@ namespace UnityEngine.InputSystem.Controls
 
         public void Release()
         {
-            if (pending)
-            {
-                pendingRelease = true;
-            }
             pending = false;
         }
 
@@ -94,10 +88,8 @@ namespace UnityEngine.InputSystem.Controls
         {
             isPressed = pending;
             wasPressedThisFrame = pendingPress;
-            wasReleasedThisFrame = pendingRelease;
             actuatedThisFrame = pendingPress;
             pendingPress = false;
-            pendingRelease = false;
         }
 
         internal override Vector2 ReadVector2()

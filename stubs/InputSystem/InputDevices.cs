@@ -37,7 +37,6 @@ namespace UnityEngine.InputSystem
         public ButtonControl leftArrowKey { get; }
         public ButtonControl rightArrowKey { get; }
         public ButtonControl enterKey { get; }
-        public ButtonControl escapeKey { get; }
 
         internal Keyboard() : base("Keyboard")
         {
@@ -46,7 +45,7 @@ namespace UnityEngine.InputSystem
             leftArrowKey = AddControl("leftArrow", new ButtonControl());
             rightArrowKey = AddControl("rightArrow", new ButtonControl());
             enterKey = AddControl("enter", new ButtonControl());
-            escapeKey = AddControl("escape", new ButtonControl());
+            AddControl("escape", new ButtonControl());
         }
     }
 

@@ -13,10 +13,10 @@ namespace UnityEngine.InputSystem
         // The scheme of the device last used: a PlayerInput made later (the next scene's) starts on it.
         private static string lastScheme = KeyboardMouseScheme;
 
-        [NonSerialized]
-        private InputActionAsset actionAsset;
+        // The actions asset set in the inspector (the host's scene builder).
+        [SerializeField] private InputActionAsset actionAsset;
 
-        public InputActionAsset actions => actionAsset ??= InputActionAsset.CreateDefault();
+        public InputActionAsset actions => actionAsset;
         public string currentControlScheme { get; private set; } = lastScheme;
 
         public event Action<PlayerInput> onControlsChanged;
@@ -50,6 +50,10 @@ namespace UnityEngine.InputSystem
         private void OnEnable()
         {
             enabledPlayers.Add(this);
+            foreach (InputAction action in actionAsset.allActions)
+            {
+                action.Enable();
+            }
         }
 
         private void OnDisable()
@@ -59,12 +63,9 @@ namespace UnityEngine.InputSystem
 
         private void OnDestroy()
         {
-            if (actionAsset != null)
+            foreach (InputAction action in actionAsset.allActions)
             {
-                foreach (InputAction action in actionAsset.allActions)
-                {
-                    action.Disable();
-                }
+                action.Disable();
             }
         }
     }

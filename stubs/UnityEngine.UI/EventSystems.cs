@@ -63,18 +63,6 @@ namespace UnityEngine.EventSystems
         {
             this.eventSystem = eventSystem;
         }
-
-        public GameObject selectedObject
-        {
-            get { return eventSystem != null ? eventSystem.currentSelectedGameObject : null; }
-            set
-            {
-                if (eventSystem != null)
-                {
-                    eventSystem.SetSelectedGameObject(value, this);
-                }
-            }
-        }
     }
 
     public class PointerEventData : BaseEventData

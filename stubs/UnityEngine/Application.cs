@@ -62,20 +62,7 @@ namespace UnityEngine
 
     public static class Screen
     {
-        private static readonly Resolution[] available =
-        {
-            new Resolution { width = 1280, height = 720 },
-            new Resolution { width = 1600, height = 900 },
-            new Resolution { width = 1920, height = 1080 },
-            new Resolution { width = 2560, height = 1440 },
-        };
-
-        private static Resolution current = available[2];
-
-        public static Resolution[] resolutions
-        {
-            get { return (Resolution[])available.Clone(); }
-        }
+        private static Resolution current = new Resolution { width = 1920, height = 1080 };
 
         public static Resolution currentResolution
         {
@@ -102,7 +89,7 @@ namespace UnityEngine
 
         internal static void ResetState()
         {
-            current = available[2];
+            current = new Resolution { width = 1920, height = 1080 };
             fullScreen = true;
         }
     }

@@ -74,7 +74,6 @@ namespace UnityEngine
             GameObject copy = new GameObject(source.name, true);
             copy.activeSelfValue = source.activeSelfValue;
             copy.tag = source.tag;
-            copy.layer = source.layer;
             map[source] = copy;
             foreach (Component c in source.components)
             {

@@ -17,13 +17,7 @@ namespace UnityEngine
         public static float unscaledDeltaTime;
         public static float timeScale = 1f;
         public static float maximumDeltaTime = 0.3333333f;
-        public static float fixedDeltaTime = 0.02f;
         public static int frameCount;
-
-        public static float realtimeSinceStartup
-        {
-            get { return unscaledTime; }
-        }
     }
 
     public static class Engine
@@ -40,9 +34,6 @@ namespace UnityEngine
 
         /// <summary>Script execution order: lower runs first (Awake at scene load, Update); default 0.</summary>
         public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
-
-        /// <summary>Called at the start of each frame (input latching), before any script runs.</summary>
-        public static event Action BeforeFrame;
 
         private static readonly List<GameObject> gameObjects = new List<GameObject>();
         private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -109,7 +100,6 @@ namespace UnityEngine
             Time.deltaTime = Mathf.Min(FrameTime, Time.maximumDeltaTime) * Time.timeScale;
             Time.time += Time.deltaTime;
             InputSystem.InputState.NextFrame();
-            BeforeFrame?.Invoke();
 
             foreach (MonoBehaviour b in Snapshot())
             {
@@ -471,7 +461,7 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            Coroutine coroutine = new Coroutine { owner = owner, root = routine };
+            Coroutine coroutine = new Coroutine { owner = owner };
             coroutine.stack.Push(routine);
             owner.coroutines.Add(coroutine);
             Advance(coroutine);

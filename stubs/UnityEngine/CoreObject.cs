@@ -9,7 +9,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum FindObjectsSortMode { None, InstanceID }
-    public enum FindObjectsInactive { Exclude, Include }
 
     public class Object
     {
@@ -33,11 +32,6 @@ namespace UnityEngine
                     objectName = value;
                 }
             }
-        }
-
-        public int GetInstanceID()
-        {
-            return instanceId;
         }
 
         internal void NewInstanceId()
@@ -148,11 +142,6 @@ namespace UnityEngine
             return Engine.FindObjects(typeof(T), false).Cast<T>().FirstOrDefault();
         }
 
-        public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-        {
-            return Engine.FindObjects(typeof(T), findObjectsInactive == FindObjectsInactive.Include).Cast<T>().FirstOrDefault();
-        }
-
         public static T FindAnyObjectByType<T>() where T : Object
         {
             return FindFirstObjectByType<T>();
@@ -161,11 +150,6 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
         {
             return Engine.FindObjects(typeof(T), false).Cast<T>().ToArray();
-        }
-
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
-        {
-            return Engine.FindObjects(typeof(T), findObjectsInactive == FindObjectsInactive.Include).Cast<T>().ToArray();
         }
     }
 
@@ -191,7 +175,6 @@ namespace UnityEngine
         [NonSerialized] internal int sceneHandle;
         [NonSerialized] private RectTransform rectTransform;
         public string tag = "Untagged";
-        public int layer;
 
         public GameObject() : this("New Game Object")
         {
@@ -319,12 +302,6 @@ namespace UnityEngine
             return component != null && (object)component is Component c && c;
         }
 
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component;
-        }
-
         public T[] GetComponents<T>()
         {
             return components.Where(c => !c.isDestroyed && c is T).Cast<T>().ToArray();
@@ -371,27 +348,9 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            List<T> result = new List<T>();
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                {
-                    result.AddRange(t.gameObject.GetComponents<T>());
-                }
-            }
-            return result.ToArray();
-        }
-
         public static GameObject Find(string name)
         {
             return Engine.FindObjects(typeof(GameObject), false).Cast<GameObject>().FirstOrDefault(g => g.name == name);
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return Engine.FindObjects(typeof(GameObject), false).Cast<GameObject>().FirstOrDefault(g => g.tag == tag);
         }
     }
 
@@ -454,11 +413,6 @@ namespace UnityEngine
         {
             return gameObjectRef.GetComponentInParent<T>(includeInactive);
         }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            return gameObjectRef.GetComponentsInParent<T>(includeInactive);
-        }
     }
 
     public class Behaviour : Component
@@ -512,17 +466,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in coroutines.ToArray())
-            {
-                if (c.root == routine)
-                {
-                    StopCoroutine(c);
-                }
-            }
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in coroutines.ToArray())
@@ -540,54 +483,10 @@ namespace UnityEngine
         {
             invokes.Add(new Engine.InvokeEntry { methodName = methodName, dueTime = Time.time + time, repeatRate = repeatRate });
         }
-
-        public void CancelInvoke()
-        {
-            invokes.Clear();
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            invokes.RemoveAll(i => i.methodName == methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return invokes.Any(i => i.methodName == methodName);
-        }
-
-        public bool IsInvoking()
-        {
-            return invokes.Count > 0;
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
     }
 
     public class YieldInstruction
     {
-    }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-
-        public object Current
-        {
-            get { return null; }
-        }
-
-        public bool MoveNext()
-        {
-            return keepWaiting;
-        }
-
-        public virtual void Reset()
-        {
-        }
     }
 
     public sealed class WaitForSeconds : YieldInstruction
@@ -614,44 +513,9 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private Func<bool> predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return !predicate(); }
-        }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return predicate(); }
-        }
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool stopped;
         internal bool finished;

@@ -3,12 +3,9 @@
 // at the start of the next frame and builds the next scene with its Awake calls deferred to the end.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
-
     public struct Scene
     {
         internal int handle;
@@ -23,22 +20,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex
         {
             get { return index; }
-        }
-
-        public bool isLoaded
-        {
-            get { return handle != 0; }
-        }
-
-        public bool IsValid()
-        {
-            return handle != 0;
-        }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            int h = handle;
-            return Engine.AllGameObjects().Where(g => g.transform.parent == null && g.sceneHandle == h).ToArray();
         }
     }
 
@@ -87,11 +68,6 @@ namespace UnityEngine.SceneManagement
             return activeScene;
         }
 
-        public static int sceneCountInBuildSettings
-        {
-            get { return builders.Count; }
-        }
-
         public static void LoadScene(string sceneName)
         {
             int index = builders.FindIndex(b => b.name == sceneName);
@@ -106,11 +82,6 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(int sceneBuildIndex)
         {
             pendingLoad = sceneBuildIndex;
-        }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            LoadScene(sceneName);
         }
 
         internal static void ProcessPendingLoad()

@@ -13,16 +13,6 @@ namespace UnityEngine
             System.Console.Error.WriteLine(message);
         }
 
-        public static void LogWarning(object message)
-        {
-            System.Console.Error.WriteLine("Warning: " + message);
-        }
-
-        public static void LogWarning(object message, Object context)
-        {
-            System.Console.Error.WriteLine("Warning: " + message);
-        }
-
         public static void LogError(object message)
         {
             System.Console.Error.WriteLine("Error: " + message);

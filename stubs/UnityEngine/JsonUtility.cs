@@ -85,10 +85,11 @@ namespace UnityEngine
             return result;
         }
 
-        // The engine's own Object classes (Object, ScriptableObject, MonoBehaviour...) add no fields.
+        // The engine's own Object classes (Object, ScriptableObject, MonoBehaviour...) add no fields;
+        // a package's asset (the input actions) does.
         private static bool IsEngineBase(Type type)
         {
-            return type.Assembly == typeof(Object).Assembly && typeof(Object).IsAssignableFrom(type);
+            return type.Namespace == "UnityEngine" && typeof(Object).IsAssignableFrom(type);
         }
 
         private static bool IsBuiltinStruct(Type type)

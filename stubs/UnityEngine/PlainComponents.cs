@@ -18,30 +18,16 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        private readonly Dictionary<string, int> ints = new Dictionary<string, int>();
         private AnimatorStateInfo stateInfo;
-
-        public float speed = 1f;
 
         public void SetBool(string name, bool value)
         {
             bools[name] = value;
         }
 
-        // Also reads a trigger: set until ResetTrigger (no state machine consumes it).
-        public bool GetBool(string name)
-        {
-            return bools.TryGetValue(name, out bool value) && value;
-        }
-
         public void SetTrigger(string name)
         {
             bools[name] = true;
-        }
-
-        public void ResetTrigger(string name)
-        {
-            bools[name] = false;
         }
 
         public void SetFloat(string name, float value)
@@ -52,16 +38,6 @@ namespace UnityEngine
         public float GetFloat(string name)
         {
             return floats.TryGetValue(name, out float value) ? value : 0f;
-        }
-
-        public void SetInteger(string name, int value)
-        {
-            ints[name] = value;
-        }
-
-        public int GetInteger(string name)
-        {
-            return ints.TryGetValue(name, out int value) ? value : 0;
         }
 
         public void Play(int stateNameHash, int layer, float normalizedTime)
@@ -188,16 +164,6 @@ namespace UnityEngine
         public void WakeUp()
         {
             sleeping = false;
-        }
-
-        public bool IsSleeping()
-        {
-            return sleeping;
-        }
-
-        public bool IsAwake()
-        {
-            return !sleeping;
         }
     }
 

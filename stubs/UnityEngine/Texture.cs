@@ -47,11 +47,6 @@ namespace UnityEngine
         {
             return (Color[])pixels.Clone();
         }
-
-        public Color GetPixel(int x, int y)
-        {
-            return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        }
     }
 
     public class Sprite : Object
@@ -59,12 +54,10 @@ namespace UnityEngine
         private static Sprite blankSprite;
 
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
         internal Sprite(Texture2D texture)
         {
             this.texture = texture;
-            rect = new Rect(0, 0, texture.width, texture.height);
             name = texture.name;
         }
 

@@ -68,11 +68,6 @@ namespace UnityEngine.Events
             PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument });
         }
 
-        public int GetPersistentEventCount()
-        {
-            return PersistentCalls.Count;
-        }
-
         protected void InvokePersistent(object eventArgument, bool hasEventArgument)
         {
             foreach (PersistentCall call in PersistentCalls.ToArray())
@@ -93,16 +88,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call)
         {
             Listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            Listeners.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            Listeners.Clear();
         }
 
         public void Invoke()
@@ -126,16 +111,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             Listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            Listeners.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            Listeners.Clear();
         }
 
         public void Invoke(T0 arg0)

@@ -396,12 +396,12 @@ public class BossFloorTests : EngineTest
         Fight("BlackCat");
         Transform camera = Camera.main.transform;
         Run("wait 12");
-        Assert.Equal(0f, camera.localEulerAngles.z, 1);
+        Assert.Equal(0f, camera.rotation.eulerAngles.z, 1);
         Run("wait 3");
-        Assert.Equal(180f, camera.localEulerAngles.z, 1);
+        Assert.Equal(180f, camera.rotation.eulerAngles.z, 1);
         Find<BossDock>().AddHP(-100);
         Run("wait 2");
-        Assert.Equal(0f, camera.localEulerAngles.z, 1);
+        Assert.Equal(0f, camera.rotation.eulerAngles.z, 1);
     }
 
     private static int HuntCells()

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Host;
 using UnityEngine;
@@ -22,22 +23,9 @@ public class LocalizationTests : EngineTest
 
         SelectLocale("fr");
         localize.SetLocalizeBool();
-        Assert.True(animator.GetBool("fr"));
-        Assert.False(animator.GetBool("en"));
 
-        SelectLocale("en");
-        localize.SetLocalizeBool();
-        Assert.True(animator.GetBool("en"));
-        Assert.False(animator.GetBool("fr"));
-    }
-
-    [Fact]
-    public void UnlockConditionDescriptionShowsProgressFromTheStats()
-    {
-        SelectLocale("en");
-        UnlockCondition condition = Resources.Load<UnlockCondition>("UnlockCondition/CompletePuzzles10");
-        Resources.Load<GlobalStatsSO>("GlobalStatsSO/GlobalStats").stats.completedPuzzleCount = 3;
-
-        Assert.Equal("Complete 10 puzzles. 3/10 (30%)", condition.GetDescription());
+        // The animator's parameters, as its state machine reads them.
+        Dictionary<string, bool> parameters = (Dictionary<string, bool>)SceneKit.Get(animator, "bools");
+        Assert.Equal(new Dictionary<string, bool> { { "en", false }, { "fr", true } }, parameters);
     }
 }

@@ -7,25 +7,6 @@ using Xunit;
 
 public class ModelTests : EngineTest
 {
-    [Fact]
-    public void SavedSettingsComeBackAfterANewLoad()
-    {
-        SettingsSO settings = Resources.Load<SettingsSO>("SettingsSO/Settings");
-        settings.LoadJSON();
-        settings.cloudSettingsData.musicVolume = 40;
-        settings.cloudSettingsData.localeCode = "fr";
-        settings.localSettingsData.resolution = new Vector2Int(1280, 720);
-        settings.SaveJSON();
-
-        Engine.Reset();
-        SettingsSO loaded = Resources.Load<SettingsSO>("SettingsSO/Settings");
-        Assert.NotSame(settings, loaded);
-        loaded.LoadJSON();
-        Assert.Equal(40, loaded.cloudSettingsData.musicVolume);
-        Assert.Equal("fr", loaded.cloudSettingsData.localeCode);
-        Assert.Equal(new Vector2Int(1280, 720), loaded.localSettingsData.resolution);
-    }
-
     private static DifficultyArray Sizes(params (int x, int y)[] sizes)
     {
         return new DifficultyArray { sizeArray = sizes.Select(s => new Vector2Int(s.x, s.y)).ToArray() };

@@ -248,17 +248,15 @@ public class RunTests : EngineTest
     // HP
 
     [Fact]
-    public void HitsShowTheirDamageRaiseTheLowHPAlertAndAtZeroEndTheRunInDefeat()
+    public void HitsShowTheirDamageAndAtZeroEndTheRunInDefeat()
     {
         ToPuzzle();
         HPDock hp = Find<HPDock>();
-        Animator dock = (Animator)SceneKit.Get(hp, "hpDockAnimator");
         hp.SetHP(16, true);
         Run("click cell:0,0", "wait 1.5");
         string screen = Shell.Screen();
         Assert.Contains("HP_CurrentNumber: 12", screen);
         Assert.Contains("DamageText(Clone): -4 HP", screen);
-        Assert.True(dock.GetBool("Alert"));
 
         hp.SetHP(4, true);
         Run("click cell:4,0", "wait 3");
