@@ -56,9 +56,6 @@ namespace UnityEngine.InputSystem
         public Vector2Control leftStick { get; }
         public DpadControl dpad { get; }
         public ButtonControl buttonSouth { get; }
-        public ButtonControl buttonEast { get; }
-        public ButtonControl buttonWest { get; }
-        public ButtonControl buttonNorth { get; }
         public ButtonControl startButton { get; }
 
         internal Gamepad() : base("Gamepad")
@@ -66,9 +63,9 @@ namespace UnityEngine.InputSystem
             leftStick = AddControl("leftStick", new Vector2Control());
             dpad = AddControl("dpad", new DpadControl());
             buttonSouth = AddControl("buttonSouth", new ButtonControl());
-            buttonEast = AddControl("buttonEast", new ButtonControl());
-            buttonWest = AddControl("buttonWest", new ButtonControl());
-            buttonNorth = AddControl("buttonNorth", new ButtonControl());
+            AddControl("buttonEast", new ButtonControl());
+            AddControl("buttonWest", new ButtonControl());
+            AddControl("buttonNorth", new ButtonControl());
             startButton = AddControl("start", new ButtonControl());
         }
     }
