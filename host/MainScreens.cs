@@ -323,6 +323,8 @@ namespace Host
             SceneKit.Set(altar, "sacrificeButton", sacrifice.gameObject);
             SceneKit.Set(altar, "sacrificeSelectable", sacrifice);
             SkipWindowButton skip = SkipButton("AltarSkipButton", root);
+            // An item left on the altar goes under its case, which hides with the altar.
+            skip.GetComponent<Button>().onClick.AddPersistentListener(altar, "SetItemInCase");
             SceneKit.Set(altar, "skipWindowButton", skip);
             SceneKit.Set(altar, "skipButtonSelectable", skip.GetComponent<Selectable>());
             SceneKit.Set(altar, "autelSelectable", altar.GetComponent<Selectable>());

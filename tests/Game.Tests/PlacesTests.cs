@@ -261,4 +261,14 @@ public class PlacesTests : EngineTest
         Assert.True(reward.inDock);
         LeaveTo("AltarSkipButton", Find<SceneTransition>().altarRoot);
     }
+
+    [Fact]
+    public void AnItemLeftOnTheAltarLeavesWithItOnSkip()
+    {
+        Find<InventoryDock>().AddItemInInventoryWithItemSO(Resources.Load<ItemSO>("ItemSO/Finished/GoldPouch"));
+        Open("Altar_2_2");
+        Run("drag Case0/GoldPouch AltarCase", "wait 0.5");
+        LeaveTo("AltarSkipButton", Find<SceneTransition>().altarRoot);
+        Assert.False(StaticUIMethods.IsOnScreen(ItemIn("AltarCase").gameObject));
+    }
 }
