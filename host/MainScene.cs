@@ -24,7 +24,7 @@ namespace Host
             HashSet<GameObject> before = new HashSet<GameObject>(Roots());
             Transform canvas = SceneBuilders.Common();
             PlayerInput playerInput = Object.FindFirstObjectByType<PlayerInput>();
-            SceneKit.Obj("SoundManager", null, typeof(SoundManager));
+            MenuScene.Sound();
             SceneKit.Obj("SteamStatsManager", null, typeof(SteamStatsManager));
             SceneKit.Obj("Navigation", canvas, typeof(SelectIfController), typeof(AutoRefocusNavigation));
             SceneKit.Obj("NavigationCursor", canvas, typeof(NavigationCursor));

@@ -23,9 +23,7 @@ namespace Host
             SceneKit.Set(transition, "moveTweenVector", -offScreen);
             SceneKit.Set(transition, "incomingPos", offScreen);
             SceneKit.Set(transition, "moveTweenDuration", 0.5f);
-            SoundManager sound = SceneKit.Obj<SoundManager>("SoundManager", null);
-            SceneKit.Set(sound, "sfxMixerGroup", new AudioMixerGroup { name = "SFX" });
-            SceneKit.Set(sound, "musicMixerGroup", new AudioMixerGroup { name = "Music" });
+            SoundManager sound = Sound();
             SceneKit.Obj<SteamStatsManager>("SteamStatsManager", null);
 
             InfoDock infoDock = SceneKit.Obj<InfoDock>("InfoDock", canvas);
@@ -63,6 +61,15 @@ namespace Host
             ClassLevel classLevel = classSelect.GetComponentInChildren<ClassLevel>(true);
             Object.DestroyImmediate(((Main)SceneKit.Get(classLevel, "main")).gameObject);
             SceneKit.Set(classLevel, "main", null);
+        }
+
+        /// <summary>The sound manager of either scene: effects and music go out through the mixer groups the volume settings set.</summary>
+        public static SoundManager Sound()
+        {
+            SoundManager sound = SceneKit.Obj<SoundManager>("SoundManager", null);
+            SceneKit.Set(sound, "sfxMixerGroup", new AudioMixerGroup { name = "SFX" });
+            SceneKit.Set(sound, "musicMixerGroup", new AudioMixerGroup { name = "Music" });
+            return sound;
         }
 
         private static T At<T>(T component, float x, float y) where T : Component

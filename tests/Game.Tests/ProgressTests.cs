@@ -383,6 +383,9 @@ public class ProgressTests : EngineTest
         Assert.Single(Playing("Puzzle"));
         Run("click cell:0,0", "click cell:4,0");
         Assert.Single(Playing("Hurt"));
+        // The game's sounds go out through the mixer groups whose volumes the settings set, as the menu's do.
+        Assert.Equal("SFX", Playing("Hurt")[0].outputAudioMixerGroup.name);
+        Assert.Equal("Music", Playing("Puzzle")[0].outputAudioMixerGroup.name);
         // The music and one hurt sound: the other sounds the clicks asked for have no clip.
         Assert.Equal(2, SoundManager.Instance.GetComponents<AudioSource>().Length);
     }
