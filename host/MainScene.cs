@@ -208,7 +208,15 @@ namespace Host
             SceneKit.Set(tableau, "indiceVParent", SceneKit.Obj("ColumnClues", picross));
             SceneKit.Set(tableau, "tilePoolParent", SceneKit.Obj("TilePool", picross).transform);
             SceneKit.Set(tableau, "sizeText", At("SizeText", picross, 8f, 7.2f, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
-            SceneKit.Set(tableau, "selectableDock", SceneKit.Obj<SelectableDock>("TableauDock", picross));
+            // The grid's dock: focus given to it passes to a cell, and past the grid's right edge lies the inventory.
+            Selectable tableauDock = SceneKit.Obj("TableauDock", picross, typeof(Selectable), typeof(SelectableDock)).GetComponent<Selectable>();
+            Button cases = Object.FindFirstObjectByType<InventoryDock>().transform.Find("InventoryCases").GetComponent<Button>();
+            tableauDock.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnRight = cases };
+            SceneKit.Set(tableau, "selectableDock", tableauDock.GetComponent<SelectableDock>());
+            // The puzzle coming in (SceneTransition.MoveIn) hands the focus to the grid, as does the map's
+            // redirect (left of the inventory) while the puzzle is up.
+            SceneKit.Add<Selectable>(picross.gameObject);
+            SceneKit.Add<RedirectNavigation>(picross.gameObject).SetRedirectSelectable(tableauDock);
         }
 
         /// <summary>The floor map: nodes within a 3.5 radius around (8, 4.5), the boss above.</summary>

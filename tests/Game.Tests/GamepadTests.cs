@@ -21,11 +21,11 @@ public class GamepadTests : EngineTest
         return Object.FindFirstObjectByType<NavigationCursor>().transform.position;
     }
 
-    /// <summary>The first puzzle of the map, opened with the pad, focus back in its grid (bottom left cell).</summary>
+    /// <summary>The first puzzle of the map, opened with the pad, focus moved to the bottom left cell of its grid.</summary>
     private void GamepadToPuzzle()
     {
         StartMainScene();
-        Run("gamepad", "wait 5", "action Submit", "wait 5");
+        Run("gamepad", "wait 5", "action Submit", "wait 5", "move down", "move down", "move down", "move down");
         Assert.Equal("Button_0_4", Focus());
     }
 
@@ -86,12 +86,12 @@ public class GamepadTests : EngineTest
         Run("move left", "move left");
         Assert.Equal("Puzzle0_0_0", Focus());
 
-        // The node goes off screen with the map: focus comes back in the grid, the cursor on it.
-        Run("action Submit", "wait 5");
-        Assert.Equal("Button_0_4", Focus());
-        Run("move right", "move up");
-        Assert.Equal("Button_1_3", Focus());
-        Assert.Equal((Vector2)Shell.Find("cell:1,3").transform.position, CursorPosition());
+        // The puzzle coming in hands the focus to its grid's first cell at once, the cursor on it.
+        Run("action Submit");
+        Assert.Equal("Button_0_0", Focus());
+        Run("wait 1", "move right", "move down");
+        Assert.Equal("Button_1_1", Focus());
+        Assert.Equal((Vector2)Shell.Find("cell:1,1").transform.position, CursorPosition());
     }
 
     [Fact]
