@@ -239,20 +239,33 @@ namespace Host
         /// <summary>The pause button (also the Start action) and the pause dock with its buttons.</summary>
         private static void BuildPause(Transform canvas, PlayerInput playerInput)
         {
-            PauseManager pause = SceneKit.Obj<PauseManager>("Pause", canvas);
+            // The dock slides up to the Pause object's position (its anchoredPosition 0), the middle of the view.
+            PauseManager pause = At("Pause", canvas, 8f, 4.5f, typeof(PauseManager)).GetComponent<PauseManager>();
             Button pauseButton = SceneKit.Button("PauseButton", pause.transform, pause, "PauseSwap");
-            pauseButton.transform.localPosition = new Vector2(15.8f, 8.7f);
+            pauseButton.transform.localPosition = new Vector2(7.8f, 4.2f);
             InputActionToUIButton startAction = SceneKit.Add<InputActionToUIButton>(pauseButton.gameObject);
             SceneKit.Set(startAction, "actionReference", InputActionReference.Create(playerInput.actions["Start"]));
+            // Start leaves the focus where the pause puts it (Resume) and the unpause puts it back: the
+            // button takes no focus, neither from the action nor from its own press (no navigation).
+            SceneKit.Set(startAction, "selectOnAction", false);
+            pauseButton.navigation = new Navigation { mode = Navigation.Mode.None };
             // The Start glyph over the button, shown only under the gamepad.
             SceneKit.Set(startAction, "gamepadHintSprite", Glyph("Pad_Start"));
-            GameObject dock = At("PauseDock", pause.transform, 8f, 4.5f);
+            GameObject dock = SceneKit.Obj("PauseDock", pause.transform);
             SceneKit.Set(pause, "pauseDockRectTransform", dock.transform);
-            SceneKit.Set(pause, "playSelectable", SceneKit.Button("ResumeButton", dock.transform, pause, "PauseSwap"));
-            SceneKit.Button("HomeButton", dock.transform, pause, "HomeButton");
-            GameObject validation = SceneKit.Obj("HomeValidation", dock.transform);
+            Button resume = SceneKit.Button("ResumeButton", dock.transform, pause, "PauseSwap");
+            SceneKit.Set(pause, "playSelectable", resume);
+            Button home = SceneKit.Button("HomeButton", dock.transform, pause, "HomeButton");
+            GameObject validation = At("HomeValidation", dock.transform, 1.5f, -0.5f);
             SceneKit.Set(pause, "homeValidationPart", validation.transform);
-            SceneKit.Set(pause, "homeValidationButton", SceneKit.Button("HomeValidationButton", validation.transform, pause, "HomeValidationButton"));
+            Button validate = SceneKit.Button("HomeValidationButton", validation.transform, pause, "HomeValidationButton");
+            SceneKit.Set(pause, "homeValidationButton", validate);
+            // Resume over Home, the confirmation beside Home; gamepad moves stay within the dock.
+            resume.transform.localPosition = new Vector2(0f, 0.5f);
+            home.transform.localPosition = new Vector2(0f, -0.5f);
+            resume.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = home };
+            home.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = resume, selectOnRight = validate };
+            validate.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = home };
         }
 
         /// <summary>

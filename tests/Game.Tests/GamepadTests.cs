@@ -104,12 +104,16 @@ public class GamepadTests : EngineTest
         Run("move left", "action X", "move left", "action Y", "wait 1");
         Assert.Contains("ox#..  1\n.###.  3\n", Shell.Screen());
 
-        // A pressed button fires its button: Start pauses and unpauses.
-        Run("action Start");
+        // A pressed button fires its button: Start pauses with Resume focused, over Home, and unpauses back to the grid.
+        Run("action Start", "wait 1.5");
         Assert.Equal(0f, Time.timeScale);
         Assert.True(Shell.Find("PauseDock").activeInHierarchy);
-        Run("action Start");
+        Assert.Equal("ResumeButton", Focus());
+        Run("move down");
+        Assert.Equal("HomeButton", Focus());
+        Run("action Start", "wait 0.5");
         Assert.Equal(1f, Time.timeScale);
+        Assert.Equal("Button_0_3", Focus());
     }
 
     [Fact]
