@@ -16,6 +16,7 @@ namespace Host
             SceneKit.Set(artifact, "extraCopiesShade", SceneKit.Obj<Image>("CopiesShade", go.transform));
             SceneKit.Set(artifact, "newTextGO", newText.gameObject);
             SceneKit.Set(artifact, "newText", newText);
+            SceneKit.Set(artifact, "valueColor", new Color(1f, 0.8f, 0.2f));
             return Wired(go);
         }
 

@@ -72,6 +72,25 @@ namespace Host
             return sound;
         }
 
+        /// <summary>
+        /// The collection grid's layout: its cells in pages of 6 columns by 3 rows, 26 units apart
+        /// (16-unit cells, 10-unit gaps), row by row as the dock links them, each page 6 columns right
+        /// of the one before: the 156 units CollectionSelector slides the grid by.
+        /// </summary>
+        private class PagedGrid : MonoBehaviour
+        {
+            private void LateUpdate()
+            {
+                int i = 0;
+                foreach (Transform cell in transform)
+                {
+                    int page = i / 18, slot = i % 18;
+                    ((RectTransform)cell).anchoredPosition = new Vector2(-65 + 26 * (page * 6 + slot % 6), 26 - 26 * (slot / 6));
+                    i++;
+                }
+            }
+        }
+
         private static T At<T>(T component, float x, float y) where T : Component
         {
             component.transform.localPosition = new Vector2(x, y);
@@ -273,12 +292,13 @@ namespace Host
             SceneKit.Set(selector, "categoryText", SceneKit.Text("CategoryText", screen));
             SceneKit.Set(selector, "foundCountText", SceneKit.Text("FoundCount", screen));
 
-            GameObject mask = SceneKit.Obj("GridMask", screen, typeof(Selectable), typeof(SelectableDock));
+            // The mask shows one page of the grid in the middle of the screen.
+            GameObject mask = At(SceneKit.Obj("GridMask", screen, typeof(Selectable), typeof(SelectableDock)).transform, 960, 540).gameObject;
             SceneKit.Set(mask.GetComponent<SelectableDock>(), "gridSize", new Vector2Int(6, 3));
             SceneKit.Set(selector, "selectableDock", mask.GetComponent<SelectableDock>());
             SceneKit.Set(selector, "gridContainerMaskRectTransform", mask.transform);
             // The cells are spawned at the origin: the grid's layout places them in it.
-            SceneKit.Set(selector, "gridContainerRectTransform", SceneKit.Obj("Grid", mask.transform, typeof(HorizontalLayoutGroup)).transform);
+            SceneKit.Set(selector, "gridContainerRectTransform", SceneKit.Obj("Grid", mask.transform, typeof(PagedGrid)).transform);
             SceneKit.Set(selector, "gridLeftButton", SceneKit.Button("PreviousPageButton", screen, selector, "GridGoLeft").gameObject);
             SceneKit.Set(selector, "gridRightButton", SceneKit.Button("NextPageButton", screen, selector, "GridGoRight").gameObject);
             return screen;

@@ -85,6 +85,20 @@ public class MenuTests : EngineTest
     }
 
     [Fact]
+    public void CollectionPagesLieOnScreenOneSlideApartAndValuesAreColoured()
+    {
+        SaveStats("{\"artifactsCE\":[{\"itemID\":\"FireWand\",\"count\":1}]}");
+        Shell.Start(saveFolder);
+        Run("click CollectionButton", "wait 1", "hover FireWand", "wait 1");
+        Assert.Contains("Every <color=#FFCC33>", Shell.Screen());
+        Transform grid = Shell.Find("GridMask/Grid").transform;
+        // Entry 17 ends the first page's third row; entry 18 starts the next page, one slide (156) right of entry 0.
+        Assert.True(StaticUIMethods.IsOnScreen(grid.GetChild(0).gameObject));
+        Assert.Equal(grid.GetChild(5).position.y - 52, grid.GetChild(17).position.y);
+        Assert.Equal(grid.GetChild(0).position + new Vector3(156, 0), grid.GetChild(18).position);
+    }
+
+    [Fact]
     public void VolumeAndLowHPSoundAreSetAndBackOnTheNextStart()
     {
         Shell.Start(saveFolder);
