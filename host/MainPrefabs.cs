@@ -85,8 +85,15 @@ namespace Host
             SceneKit.Set(artifact, "valueColor", new Color(1f, 0.8f, 0.2f));
             SceneKit.Set(artifact, "rarityColor", new[] { Color.white, Color.green, new Color(0.3f, 0.5f, 1f), new Color(1f, 0.6f, 0f) });
 
-            Item = SceneKit.Prefab("Item", typeof(Button), typeof(Image), typeof(InventoryItem));
+            Item = SceneKit.Prefab("Item", typeof(Button), typeof(Image), typeof(InventoryItem), typeof(SelectableCall));
             ((RectTransform)Item.transform).sizeDelta = new Vector2(0.6f, 0.6f);
+            // Gamepad focus and Submit/X reach the item as the pointer does (its Button would take the calls otherwise).
+            SelectableCall itemCall = Item.GetComponent<SelectableCall>();
+            SceneKit.Set(itemCall, "monoBehaviourInterface", Item.GetComponent<InventoryItem>());
+            foreach (string handler in new[] { "manualEnterHandler", "manualExitHandler", "manualDownHandler", "manualUpHandler" })
+            {
+                SceneKit.Set(itemCall, handler, true);
+            }
 
             DamageText = SceneKit.Prefab("DamageText", typeof(TextMeshProUGUI), typeof(DamageText));
 

@@ -143,8 +143,8 @@ namespace Host
             SceneKit.Set(inventory, "itemContainer", SceneKit.Obj("ItemContainer", ui));
             SceneKit.Set(inventory, "holdItemCanvas", SceneKit.Obj("HoldItemCanvas", ui).transform);
 
-            // The trash slides in (x 15.5) while an item is held and out (x 17.5) otherwise.
-            ItemTrash trash = At("ItemTrash", ui, 17.5f, 1f, typeof(Button), typeof(Animator), typeof(RedirectNavigation), typeof(ItemTrash)).GetComponent<ItemTrash>();
+            // The trash, above the cases, slides in (x 15.5) while an item is held and out (x 17.5) otherwise.
+            ItemTrash trash = At("ItemTrash", ui, 17.5f, 5.3f, typeof(Button), typeof(Animator), typeof(RedirectNavigation), typeof(ItemTrash)).GetComponent<ItemTrash>();
             SceneKit.Set(trash, "posXRange", new Vector2(15.5f, 17.5f));
             SceneKit.Set(trash, "minDistance", 0.5f);
 
@@ -270,15 +270,21 @@ namespace Host
 
         /// <summary>
         /// The inventory cases' edges (SwitchExplicitNavigation: 0 on the map and the puzzle, 1 on the
-        /// rewards): left leads to the map's redirect, on the rewards to the lever.
+        /// rewards): left leads to the map's redirect, on the rewards to the lever; up to the trash,
+        /// which leads back down to them (ItemTrash selects its down once an item is thrown) and,
+        /// hidden, passes the focus back to them.
         /// </summary>
         private static void InventoryCasesNavigation(Button mapRedirect, Button lever)
         {
             SwitchExplicitNavigation casesSwitch = Object.FindFirstObjectByType<SwitchExplicitNavigation>();
-            Navigation toMap = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = mapRedirect };
-            Navigation toRewards = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = lever };
+            Selectable cases = (Selectable)SceneKit.Get(casesSwitch, "selectable");
+            Selectable trash = Object.FindFirstObjectByType<ItemTrash>().GetComponent<Selectable>();
+            trash.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = cases };
+            trash.GetComponent<RedirectNavigation>().SetRedirectSelectable(cases);
+            Navigation toMap = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = mapRedirect, selectOnUp = trash };
+            Navigation toRewards = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = lever, selectOnUp = trash };
             SceneKit.Set(casesSwitch, "navigationArray", new[] { toMap, toRewards });
-            ((Selectable)SceneKit.Get(casesSwitch, "selectable")).navigation = toMap;
+            cases.navigation = toMap;
         }
 
         /// <summary>Glyph art is missing: blank placeholder PNGs, one per glyph, so a swap shows.</summary>

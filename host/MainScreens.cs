@@ -94,6 +94,12 @@ namespace Host
             return inventoryCase;
         }
 
+        /// <summary>The inventory cases' dock, which leads into the cases.</summary>
+        private static Selectable InventoryCases()
+        {
+            return Object.FindFirstObjectByType<InventoryDock>().transform.Find("InventoryCases").GetComponent<Selectable>();
+        }
+
         /// <summary>A gamepad navigation group, on an object that is itself selectable.</summary>
         private static SelectableDock Dock(string name, Transform parent)
         {
@@ -163,7 +169,21 @@ namespace Host
             SceneKit.Set(wheel, "textArray", Enumerable.Range(0, 8).Select(i => SceneKit.Text("Slice" + i, wheel.transform)).ToArray());
             SceneKit.Set(wheel, "highlightArray", Enumerable.Range(0, 8).Select(i => SceneKit.Obj<Image>("SliceHighlight" + i, wheel.transform)).ToArray());
             SceneKit.Set(wheel, "highlightParticles", Enumerable.Range(0, 3).Select(i => SceneKit.Obj<ParticleSystem>("CaseParticles" + i, wheel.transform)).ToArray());
-            SceneKit.Set(wheel, "inventoryCases", Enumerable.Range(0, 3).Select(i => Place(Case("RewardCase" + i, root, false).gameObject, i - 1, -2).GetComponent<InventoryCase>()).ToArray());
+            InventoryCase[] rewardCases = Enumerable.Range(0, 3).Select(i => Place(Case("RewardCase" + i, root, false).gameObject, i - 1, -2).GetComponent<InventoryCase>()).ToArray();
+            SceneKit.Set(wheel, "inventoryCases", rewardCases);
+            // The cases' edges are their items' (each case is the dock of its item): in a row from the
+            // wheel to the inventory, the roulettes above, Skip below.
+            for (int i = 0; i < 3; i++)
+            {
+                rewardCases[i].GetComponent<Selectable>().navigation = new Navigation
+                {
+                    mode = Navigation.Mode.Explicit,
+                    selectOnLeft = i > 0 ? rewardCases[i - 1].GetComponent<Selectable>() : wheel.transform.Find("WheelDock").GetComponent<Selectable>(),
+                    selectOnRight = i < 2 ? rewardCases[i + 1].GetComponent<Selectable>() : InventoryCases(),
+                    selectOnUp = roulettes.GetComponent<Selectable>(),
+                    selectOnDown = skip,
+                };
+            }
             SceneKit.Set(rewards, "itemRoulette", wheel);
         }
 
@@ -210,6 +230,7 @@ namespace Host
             SceneKit.Set(campfire, "inventoryCase", campfireCase);
             SceneKit.Set(campfire, "caseSelectable", campfireCase.GetComponent<Selectable>());
             Button skip = SkipButton("CampfireSkipButton", root).GetComponent<Button>();
+            campfireCase.GetComponent<Selectable>().navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = skip, selectOnRight = InventoryCases() };
             SceneKit.Set(campfire, "skipButton", skip);
             SceneKit.Set(campfire, "skipButtonSelectable", skip);
             SceneKit.Set(campfire, "redirectNavigation", Redirect(SceneKit.Obj("CampfireNavigation", root, typeof(Selectable)), skip));
@@ -245,7 +266,10 @@ namespace Host
             Place(stands.gameObject, 0, 1);
             SceneKit.Set(shop, "itemStandContainerTransform", stands.transform);
             SceneKit.Set(shop, "itemCanvas", SceneKit.Obj("Items", root).transform);
-            SceneKit.Set(shop, "selectableDock", Dock("StandsDock", root));
+            // The stands' outer edges: Skip below, the inventory on the right.
+            SelectableDock standsDock = Dock("StandsDock", root);
+            standsDock.GetComponent<Selectable>().navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = skip.GetComponent<Button>(), selectOnRight = InventoryCases() };
+            SceneKit.Set(shop, "selectableDock", standsDock);
         }
 
         /// <summary>A stand: the item's name and price over the case its item sits in.</summary>

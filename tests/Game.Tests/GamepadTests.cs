@@ -206,6 +206,35 @@ public class GamepadTests : EngineTest
     }
 
     [Fact]
+    public void HeldWithSubmitARewardItemFollowsTheMovesIntoTheInventoryAndThenTheTrash()
+    {
+        GamepadToPuzzle();
+        Run("wait 2");
+        Main main = Object.FindFirstObjectByType<Main>();
+        foreach (TilePicross tile in Object.FindFirstObjectByType<TableauUIManager>().casesList.ToArray())
+        {
+            if (main.GetSolutionTableau().GetCase(tile.GetListPos().x, tile.GetListPos().y))
+            {
+                tile.Fill();
+            }
+        }
+        Run("wait 4", "action Submit", "wait 5", "move right");
+        Assert.Equal("Gold Pouch", Focus());
+
+        // Out of its case along the reward cases to the first inventory case, dropped there on release.
+        Run("hold Submit", "move right", "move right", "move right", "release Submit", "wait 1");
+        InventoryCase first = Shell.Find("Case0").GetComponent<InventoryCase>();
+        Assert.Equal("Gold Pouch", first.GetInventoryItem().name);
+        Assert.Equal("Gold Pouch", Focus());
+
+        // Up from the cases lies the trash.
+        long thrown = main.globalStatsSO.stats.thrownInTrashItemCount;
+        Run("hold Submit", "move up", "release Submit", "wait 1");
+        Assert.False(first.hasItem());
+        Assert.Equal(thrown + 1, main.globalStatsSO.stats.thrownInTrashItemCount);
+    }
+
+    [Fact]
     public void NavigationIsInvertedWhileTheScreenIsInverted()
     {
         GamepadToPuzzle();
