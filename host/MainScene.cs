@@ -24,7 +24,7 @@ namespace Host
             HashSet<GameObject> before = new HashSet<GameObject>(Roots());
             Transform canvas = SceneBuilders.Common();
             PlayerInput playerInput = Object.FindFirstObjectByType<PlayerInput>();
-            SceneKit.Obj("SoundManager", null, typeof(SoundManager));
+            MenuScene.Sound();
             SceneKit.Obj("SteamStatsManager", null, typeof(SteamStatsManager));
             SceneKit.Obj("Navigation", canvas, typeof(SelectIfController), typeof(AutoRefocusNavigation));
             SceneKit.Obj("NavigationCursor", canvas, typeof(NavigationCursor));
@@ -143,8 +143,8 @@ namespace Host
             SceneKit.Set(inventory, "itemContainer", SceneKit.Obj("ItemContainer", ui));
             SceneKit.Set(inventory, "holdItemCanvas", SceneKit.Obj("HoldItemCanvas", ui).transform);
 
-            // The trash slides in (x 15.5) while an item is held and out (x 17.5) otherwise.
-            ItemTrash trash = At("ItemTrash", ui, 17.5f, 1f, typeof(Button), typeof(Animator), typeof(RedirectNavigation), typeof(ItemTrash)).GetComponent<ItemTrash>();
+            // The trash, above the cases, slides in (x 15.5) while an item is held and out (x 17.5) otherwise.
+            ItemTrash trash = At("ItemTrash", ui, 17.5f, 5.3f, typeof(Button), typeof(Animator), typeof(RedirectNavigation), typeof(ItemTrash)).GetComponent<ItemTrash>();
             SceneKit.Set(trash, "posXRange", new Vector2(15.5f, 17.5f));
             SceneKit.Set(trash, "minDistance", 0.5f);
 
@@ -208,7 +208,15 @@ namespace Host
             SceneKit.Set(tableau, "indiceVParent", SceneKit.Obj("ColumnClues", picross));
             SceneKit.Set(tableau, "tilePoolParent", SceneKit.Obj("TilePool", picross).transform);
             SceneKit.Set(tableau, "sizeText", At("SizeText", picross, 8f, 7.2f, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
-            SceneKit.Set(tableau, "selectableDock", SceneKit.Obj<SelectableDock>("TableauDock", picross));
+            // The grid's dock: focus given to it passes to a cell, and past the grid's right edge lies the inventory.
+            Selectable tableauDock = SceneKit.Obj("TableauDock", picross, typeof(Selectable), typeof(SelectableDock)).GetComponent<Selectable>();
+            Button cases = Object.FindFirstObjectByType<InventoryDock>().transform.Find("InventoryCases").GetComponent<Button>();
+            tableauDock.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnRight = cases };
+            SceneKit.Set(tableau, "selectableDock", tableauDock.GetComponent<SelectableDock>());
+            // The puzzle coming in (SceneTransition.MoveIn) hands the focus to the grid, as does the map's
+            // redirect (left of the inventory) while the puzzle is up.
+            SceneKit.Add<Selectable>(picross.gameObject);
+            SceneKit.Add<RedirectNavigation>(picross.gameObject).SetRedirectSelectable(tableauDock);
         }
 
         /// <summary>The floor map: nodes within a 3.5 radius around (8, 4.5), the boss above.</summary>
@@ -231,33 +239,52 @@ namespace Host
         /// <summary>The pause button (also the Start action) and the pause dock with its buttons.</summary>
         private static void BuildPause(Transform canvas, PlayerInput playerInput)
         {
-            PauseManager pause = SceneKit.Obj<PauseManager>("Pause", canvas);
+            // The dock slides up to the Pause object's position (its anchoredPosition 0), the middle of the view.
+            PauseManager pause = At("Pause", canvas, 8f, 4.5f, typeof(PauseManager)).GetComponent<PauseManager>();
             Button pauseButton = SceneKit.Button("PauseButton", pause.transform, pause, "PauseSwap");
-            pauseButton.transform.localPosition = new Vector2(15.8f, 8.7f);
+            pauseButton.transform.localPosition = new Vector2(7.8f, 4.2f);
             InputActionToUIButton startAction = SceneKit.Add<InputActionToUIButton>(pauseButton.gameObject);
             SceneKit.Set(startAction, "actionReference", InputActionReference.Create(playerInput.actions["Start"]));
+            // Start leaves the focus where the pause puts it (Resume) and the unpause puts it back: the
+            // button takes no focus, neither from the action nor from its own press (no navigation).
+            SceneKit.Set(startAction, "selectOnAction", false);
+            pauseButton.navigation = new Navigation { mode = Navigation.Mode.None };
             // The Start glyph over the button, shown only under the gamepad.
             SceneKit.Set(startAction, "gamepadHintSprite", Glyph("Pad_Start"));
-            GameObject dock = At("PauseDock", pause.transform, 8f, 4.5f);
+            GameObject dock = SceneKit.Obj("PauseDock", pause.transform);
             SceneKit.Set(pause, "pauseDockRectTransform", dock.transform);
-            SceneKit.Set(pause, "playSelectable", SceneKit.Button("ResumeButton", dock.transform, pause, "PauseSwap"));
-            SceneKit.Button("HomeButton", dock.transform, pause, "HomeButton");
-            GameObject validation = SceneKit.Obj("HomeValidation", dock.transform);
+            Button resume = SceneKit.Button("ResumeButton", dock.transform, pause, "PauseSwap");
+            SceneKit.Set(pause, "playSelectable", resume);
+            Button home = SceneKit.Button("HomeButton", dock.transform, pause, "HomeButton");
+            GameObject validation = At("HomeValidation", dock.transform, 1.5f, -0.5f);
             SceneKit.Set(pause, "homeValidationPart", validation.transform);
-            SceneKit.Set(pause, "homeValidationButton", SceneKit.Button("HomeValidationButton", validation.transform, pause, "HomeValidationButton"));
+            Button validate = SceneKit.Button("HomeValidationButton", validation.transform, pause, "HomeValidationButton");
+            SceneKit.Set(pause, "homeValidationButton", validate);
+            // Resume over Home, the confirmation beside Home; gamepad moves stay within the dock.
+            resume.transform.localPosition = new Vector2(0f, 0.5f);
+            home.transform.localPosition = new Vector2(0f, -0.5f);
+            resume.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = home };
+            home.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = resume, selectOnRight = validate };
+            validate.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = home };
         }
 
         /// <summary>
         /// The inventory cases' edges (SwitchExplicitNavigation: 0 on the map and the puzzle, 1 on the
-        /// rewards): left leads to the map's redirect, on the rewards to the lever.
+        /// rewards): left leads to the map's redirect, on the rewards to the lever; up to the trash,
+        /// which leads back down to them (ItemTrash selects its down once an item is thrown) and,
+        /// hidden, passes the focus back to them.
         /// </summary>
         private static void InventoryCasesNavigation(Button mapRedirect, Button lever)
         {
             SwitchExplicitNavigation casesSwitch = Object.FindFirstObjectByType<SwitchExplicitNavigation>();
-            Navigation toMap = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = mapRedirect };
-            Navigation toRewards = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = lever };
+            Selectable cases = (Selectable)SceneKit.Get(casesSwitch, "selectable");
+            Selectable trash = Object.FindFirstObjectByType<ItemTrash>().GetComponent<Selectable>();
+            trash.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = cases };
+            trash.GetComponent<RedirectNavigation>().SetRedirectSelectable(cases);
+            Navigation toMap = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = mapRedirect, selectOnUp = trash };
+            Navigation toRewards = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = lever, selectOnUp = trash };
             SceneKit.Set(casesSwitch, "navigationArray", new[] { toMap, toRewards });
-            ((Selectable)SceneKit.Get(casesSwitch, "selectable")).navigation = toMap;
+            cases.navigation = toMap;
         }
 
         /// <summary>Glyph art is missing: blank placeholder PNGs, one per glyph, so a swap shows.</summary>

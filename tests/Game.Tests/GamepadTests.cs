@@ -21,11 +21,11 @@ public class GamepadTests : EngineTest
         return Object.FindFirstObjectByType<NavigationCursor>().transform.position;
     }
 
-    /// <summary>The first puzzle of the map, opened with the pad, focus back in its grid (bottom left cell).</summary>
+    /// <summary>The first puzzle of the map, opened with the pad, focus moved to the bottom left cell of its grid.</summary>
     private void GamepadToPuzzle()
     {
         StartMainScene();
-        Run("gamepad", "wait 5", "action Submit", "wait 5");
+        Run("gamepad", "wait 5", "action Submit", "wait 5", "move down", "move down", "move down", "move down");
         Assert.Equal("Button_0_4", Focus());
     }
 
@@ -86,12 +86,12 @@ public class GamepadTests : EngineTest
         Run("move left", "move left");
         Assert.Equal("Puzzle0_0_0", Focus());
 
-        // The node goes off screen with the map: focus comes back in the grid, the cursor on it.
-        Run("action Submit", "wait 5");
-        Assert.Equal("Button_0_4", Focus());
-        Run("move right", "move up");
-        Assert.Equal("Button_1_3", Focus());
-        Assert.Equal((Vector2)Shell.Find("cell:1,3").transform.position, CursorPosition());
+        // The puzzle coming in hands the focus to its grid's first cell at once, the cursor on it.
+        Run("action Submit");
+        Assert.Equal("Button_0_0", Focus());
+        Run("wait 1", "move right", "move down");
+        Assert.Equal("Button_1_1", Focus());
+        Assert.Equal((Vector2)Shell.Find("cell:1,1").transform.position, CursorPosition());
     }
 
     [Fact]
@@ -104,12 +104,16 @@ public class GamepadTests : EngineTest
         Run("move left", "action X", "move left", "action Y", "wait 1");
         Assert.Contains("ox#..  1\n.###.  3\n", Shell.Screen());
 
-        // A pressed button fires its button: Start pauses and unpauses.
-        Run("action Start");
+        // A pressed button fires its button: Start pauses with Resume focused, over Home, and unpauses back to the grid.
+        Run("action Start", "wait 1.5");
         Assert.Equal(0f, Time.timeScale);
         Assert.True(Shell.Find("PauseDock").activeInHierarchy);
-        Run("action Start");
+        Assert.Equal("ResumeButton", Focus());
+        Run("move down");
+        Assert.Equal("HomeButton", Focus());
+        Run("action Start", "wait 0.5");
         Assert.Equal(1f, Time.timeScale);
+        Assert.Equal("Button_0_3", Focus());
     }
 
     [Fact]
@@ -199,6 +203,35 @@ public class GamepadTests : EngineTest
         Assert.Equal("RewardsSkipButton", Focus());
         Run("action Submit", "wait 2");
         Assert.True(Object.FindFirstObjectByType<SceneTransition>().IsTransformRootFocus(Object.FindFirstObjectByType<SceneTransition>().nodeMapRoot));
+    }
+
+    [Fact]
+    public void HeldWithSubmitARewardItemFollowsTheMovesIntoTheInventoryAndThenTheTrash()
+    {
+        GamepadToPuzzle();
+        Run("wait 2");
+        Main main = Object.FindFirstObjectByType<Main>();
+        foreach (TilePicross tile in Object.FindFirstObjectByType<TableauUIManager>().casesList.ToArray())
+        {
+            if (main.GetSolutionTableau().GetCase(tile.GetListPos().x, tile.GetListPos().y))
+            {
+                tile.Fill();
+            }
+        }
+        Run("wait 4", "action Submit", "wait 5", "move right");
+        Assert.Equal("Gold Pouch", Focus());
+
+        // Out of its case along the reward cases to the first inventory case, dropped there on release.
+        Run("hold Submit", "move right", "move right", "move right", "release Submit", "wait 1");
+        InventoryCase first = Shell.Find("Case0").GetComponent<InventoryCase>();
+        Assert.Equal("Gold Pouch", first.GetInventoryItem().name);
+        Assert.Equal("Gold Pouch", Focus());
+
+        // Up from the cases lies the trash.
+        long thrown = main.globalStatsSO.stats.thrownInTrashItemCount;
+        Run("hold Submit", "move up", "release Submit", "wait 1");
+        Assert.False(first.hasItem());
+        Assert.Equal(thrown + 1, main.globalStatsSO.stats.thrownInTrashItemCount);
     }
 
     [Fact]
