@@ -554,7 +554,7 @@ public class NodeMap : MonoBehaviour
                 currentColKeep.keep = true;
 
                 lastColKeep = currentColKeep;
-                firstColIdKeepTrue = currentColIdKeepTrue;
+                firstColIdKeepTrue = currentColKeep.mapPos.x;
             }
         }
 

@@ -77,6 +77,21 @@ public class RunTests : EngineTest
     }
 
     [Fact]
+    public void EveryLinkOfTheFloorMapGoesToAnAdjacentColumn()
+    {
+        // With seed 18 a path once stepped from column 2 to column 0 between rows 1 and 2.
+        StartMainScene(18);
+        List<NodeMapRow> map = (List<NodeMapRow>)SceneKit.Get(Find<NodeMap>(), "map");
+        foreach (MapNode node in map.SelectMany(r => r.row))
+        {
+            foreach (MapNode next in node.nextNodes.Where(n => n.mapPos.y < map.Count))
+            {
+                Assert.InRange(next.mapPos.x - node.mapPos.x, -1, 1);
+            }
+        }
+    }
+
+    [Fact]
     public void HoveringAPuzzleNodeShowsItsSizeGoldTimeArtifactsAndItemLuck()
     {
         ToMap();
