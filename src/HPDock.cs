@@ -290,8 +290,7 @@ public class HPDock : MonoBehaviour
         // gives 7.
         if(HP.x <= HP.y / 4 && HP.x > 0)
         {
-            // wasInDanger is never reset here, so the alert animation and sound start only on the
-            // first entry.
+            // The alert animation and sound start on each entry into the danger zone.
             if(!wasInDanger)
             {
                 wasInDanger = true;
@@ -308,6 +307,7 @@ public class HPDock : MonoBehaviour
         }
         else
         {
+            wasInDanger = false;
             hpDockAnimator.SetBool("Alert", false);
             SoundManager.Instance.StopSoundLoop2D("HP_Alert");
         }

@@ -283,4 +283,21 @@ public class RunTests : EngineTest
         Assert.False(OnScreen(transition.picrossRoot));
         Assert.DoesNotContain("HP_CurrentNumber", Shell.Screen());
     }
+
+    [Fact]
+    public void TheLowHPAlertComesAgainAfterAHealAboveAQuarter()
+    {
+        ToMap();
+        HPDock hp = Find<HPDock>();
+        Animator dock = (Animator)SceneKit.Get(hp, "hpDockAnimator");
+        hp.SetHP(10, true);
+        Run("wait 0.5");
+        Assert.True(dock.GetBool("Alert"));
+        hp.AddHP(15);
+        Run("wait 1.5");
+        Assert.False(dock.GetBool("Alert"));
+        hp.SetHP(9, true);
+        Run("wait 0.5");
+        Assert.True(dock.GetBool("Alert"));
+    }
 }
