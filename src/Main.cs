@@ -1121,7 +1121,7 @@ public class Main : MonoBehaviour
         // A dodge covers one mistake only.
         dodgeNextError = false;
 
-        StartCoroutine(RemoveErrorAnim(colIndex, lineIndex));
+        StartCoroutine(RemoveErrorAnim(tableauUi.casesList[lineIndex * GetDimensions().x + colIndex].GetComponent<Animator>()));
     }
 
     public float GetItemErrorShakeForce()
@@ -1796,12 +1796,11 @@ public class Main : MonoBehaviour
         }
     }
 
-    IEnumerator RemoveErrorAnim(int x, int y)
+    IEnumerator RemoveErrorAnim(Animator tileAnimator)
     {
-        // The error flag is cleared 3 seconds later by indexing with the current dimensions. If
-        // the grid changes in between, this can hit another cell.
+        // The error flag is cleared 3 seconds later on the tile that erred.
         yield return new WaitForSeconds(3);
-        tableauUi.casesList[y * GetDimensions().x + x].GetComponent<Animator>().SetBool("error", false);
+        tileAnimator.SetBool("error", false);
     }
 
     public bool IsHoldingItem()

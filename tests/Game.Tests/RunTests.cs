@@ -160,6 +160,18 @@ public class RunTests : EngineTest
     }
 
     [Fact]
+    public void AMistakeJustBeforeThePuzzleEndsStillClearsTheErrorFlagOfItsTile()
+    {
+        ToPuzzle();
+        Run("click cell:0,0");
+        Animator tile = Find<TableauUIManager>().casesList[0].GetComponent<Animator>();
+        Assert.True(tile.GetBool("error"));
+        Run(solveSteps);
+        Run("wait 2");
+        Assert.False(tile.GetBool("error"));
+    }
+
+    [Fact]
     public void ARightClickCrossesAnEmptyCellAndOnASolutionCellIsAMistakeThatPutsTheBlock()
     {
         ToPuzzle();
