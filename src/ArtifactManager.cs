@@ -123,19 +123,17 @@ public class ArtifactManager : MonoBehaviour
     
     /// <summary>
     /// Subtracts one child for the placeholder. Example: 37 children and 18 per line give
-    /// ceil(36/18) = 2 pages.
+    /// ceil(36/18) = 2 pages. An empty dock is one page.
     /// </summary>
     private int GetPageCount()
     {
-        return Mathf.CeilToInt((float)(gridLayout.transform.childCount - 1) / (maxArtifactByLine));
+        return Mathf.Max(1, Mathf.CeilToInt((float)(gridLayout.transform.childCount - 1) / (maxArtifactByLine)));
     }
 
     public void MoveContainer(int amount, bool instant = false, bool firstSetup = false)
     {
         int artifactCount = gridLayout.transform.childCount;
         RectTransform gridRect = gridLayout.GetComponent<RectTransform>();
-        // With an empty dock the page count is 0, so the upper bound is -1; Mathf.Clamp then
-        // returns the max, -1, giving a page index of -1.
         pageIndex = Mathf.Clamp(pageIndex + amount, 0, GetPageCount() - 1);
         // Stops a running page tween so two tweens never fight over the anchored position.
         if (pageTween.isAlive)

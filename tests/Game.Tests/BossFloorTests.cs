@@ -607,6 +607,18 @@ public class BossFloorTests : EngineTest
     }
 
     [Fact]
+    public void TheTutorialsEmptyArtifactDockShowsNoArrowsNorAfterItsFirstArtifact()
+    {
+        ToMap(true);
+        Assert.Equal("", Shell.List("Arrow"));
+        Artifact artifact = Object.Instantiate(MainPrefabs.Artifact).GetComponent<Artifact>();
+        artifact.SetArtifactSO(Resources.Load<ArtifactSO>("ArtifactSO/Finished/Apple"));
+        artifact.AddArtifactToDock(true);
+        Run("wait 1");
+        Assert.Equal("", Shell.List("Arrow"));
+    }
+
+    [Fact]
     public void AGuidedStepTakesInputOnlyOnTheLineItNames()
     {
         ToMap(true);
