@@ -562,6 +562,7 @@ public class BossDock : MonoBehaviour
         puzzleControlsHelp.ExitDock(false);
         defeatedBool = true;
         main.SetIsInPuzzle(false);
+        main.ResetSelection();
 
         SoundManager.Instance.PlaySound2D("Boss_Death");
 

@@ -187,6 +187,17 @@ public class BossFloorTests : EngineTest
     }
 
     [Fact]
+    public void ADragHeldAsTheBossFallsIsDroppedWithTheFight()
+    {
+        Fight("Dragon");
+        Run("down " + Cell(SolutionCell(true)), "hover " + Cell(SolutionCell(true, 1)));
+        Find<BossDock>().AddHP(-BossHP());
+        Run("wait 3", "up", "frames 2");
+        Assert.True(Find<BossDock>().IsDefeated());
+        Assert.Null(Find<Main>().firstSelected);
+    }
+
+    [Fact]
     public void TheBossHPGrowsBy65PercentAFloorPastTheFirst()
     {
         Fight("Dragon", 3);
