@@ -83,10 +83,10 @@ public class PauseManager : MonoBehaviour
         }
         else
         {
-            // Both calls rely on main and selectIfController set in Start, which itself unpauses
-            // instantly.
+            // main is set in Start, which itself unpauses instantly with no selection to restore.
             main.SetPausingDelay();
-            selectIfController.Select(selectableBeforePause);
+            if(!instant)
+                selectIfController.Select(selectableBeforePause);
         }
     }
 

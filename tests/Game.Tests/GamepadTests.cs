@@ -95,6 +95,19 @@ public class GamepadTests : EngineTest
     }
 
     [Fact]
+    public void AGameStartedWithThePadLogsNoError()
+    {
+        StringWriter log = new StringWriter();
+        TextWriter standardError = System.Console.Error;
+        System.Console.SetError(log);
+        Shell.Start(saveFolder);
+        Run("gamepad", "wait 7", "move up", "move up", "action Submit", "wait 4", "action Submit", "wait 3");
+        System.Console.SetError(standardError);
+        Assert.NotNull(Object.FindFirstObjectByType<Main>());
+        Assert.Equal("", log.ToString());
+    }
+
+    [Fact]
     public void SubmitXAndYActOnTheFocusedCellAsTheMouseButtonsDragsIncluded()
     {
         GamepadToPuzzle();
