@@ -1,7 +1,7 @@
 /// <summary>
-/// Facts about this build. The release build is not the demo.
+/// Facts about this build. This build is the demo.
 /// </summary>
 public static class BuildInfo
 {
-    public const bool IsDemo = false;
+    public const bool IsDemo = true;
 }

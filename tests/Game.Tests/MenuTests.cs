@@ -149,7 +149,7 @@ public class MenuTests : EngineTest
     public void HomeShowsVersionAndTimeAndLinkGoesToTheBrowser()
     {
         Shell.Start(saveFolder);
-        Assert.Contains("VersionText: 1.0.0", Shell.Screen());
+        Assert.Contains("VersionText: Demo 1.0.0", Shell.Screen());
         string hour = ((TMPro.TMP_Text)SceneKit.Get(UnityEngine.Object.FindFirstObjectByType<HourDock>(), "hourText")).text;
         Assert.True(Math.Abs((DateTime.Now - DateTime.Parse(hour, CultureInfo.CurrentCulture)).TotalMinutes) < 1);
 

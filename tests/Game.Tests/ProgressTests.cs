@@ -256,10 +256,8 @@ public class ProgressTests : EngineTest
     {
         StartMain();
         GlobalStatsSO stats = Find<Main>().globalStatsSO;
-        // The demo condition holds in the full game: its artifact is unlocked at the start, not as new.
-        CountSOEntry sword = stats.GetArtifactCE_Entry(Resources.Load<ArtifactSO>("ArtifactSO/Finished/CrossSword"));
-        Assert.True(sword.isUnlocked);
-        Assert.False(sword.isNewInCollection);
+        // This build is the demo: the full game's artifact is not unlocked at the start.
+        Assert.False(stats.GetArtifactCE_Entry(Resources.Load<ArtifactSO>("ArtifactSO/Finished/CrossSword"))?.isUnlocked ?? false);
 
         // Spending 300 gold unlocks the Merchant Book and the Mystery Box; spending more unlocks nothing again.
         Find<InventoryDock>().AddMoney(-300);

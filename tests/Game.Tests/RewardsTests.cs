@@ -98,15 +98,15 @@ public class RewardsTests : EngineTest
     [Fact]
     public void OnlyTheAllowedNumberOfArtifactsCanBeTakenThenTheLeverCloses()
     {
-        // Seed 3: the first pull offers a Gold Coin and a Golden Bow, one to take.
-        SolveFirstPuzzle(3);
+        // Seed 9: the first pull offers a Gold Coin and a Sif Bow, one to take.
+        SolveFirstPuzzle(9);
         Run("click Lever", "wait 4");
         Assert.Contains("artifactChooseText: 0/<color=#FFA157>1</color> selected", Shell.Screen());
 
-        Run("click GoldCoin", "click GoldenBow", "wait 1");
+        Run("click GoldCoin", "click SifBow", "wait 1");
         Assert.Contains("artifactChooseText: 1/<color=#FFA157>1</color> selected", Shell.Screen());
         Assert.True(HasArtifact("Gold Coin"));
-        Assert.False(HasArtifact("Golden Bow"));
+        Assert.False(HasArtifact("Sif Bow"));
         Assert.Contains("RewardsRoot/Lever (not interactable)", Shell.List("Lever"));
     }
 
