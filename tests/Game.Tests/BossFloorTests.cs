@@ -187,6 +187,17 @@ public class BossFloorTests : EngineTest
     }
 
     [Fact]
+    public void ADragHeldAsTheBossFallsIsDroppedWithTheFight()
+    {
+        Fight("Dragon");
+        Run("down " + Cell(SolutionCell(true)), "hover " + Cell(SolutionCell(true, 1)));
+        Find<BossDock>().AddHP(-BossHP());
+        Run("wait 3", "up", "frames 2");
+        Assert.True(Find<BossDock>().IsDefeated());
+        Assert.Null(Find<Main>().firstSelected);
+    }
+
+    [Fact]
     public void TheBossHPGrowsBy65PercentAFloorPastTheFirst()
     {
         Fight("Dragon", 3);
@@ -604,6 +615,18 @@ public class BossFloorTests : EngineTest
         Assert.Contains("moneyText: 0", screen);
         Assert.Equal(new[] { "Shield" }, Shell.List("ArtifactGrid/").Split('\n', System.StringSplitOptions.RemoveEmptyEntries).Select(a => a.Substring(a.LastIndexOf('/') + 1)).ToArray());
         Assert.Equal("HealthPotion", Find<InventoryDock>().GetCasesList()[0].GetInventoryItem()?.GetItemSO().name);
+    }
+
+    [Fact]
+    public void TheTutorialsEmptyArtifactDockShowsNoArrowsNorAfterItsFirstArtifact()
+    {
+        ToMap(true);
+        Assert.Equal("", Shell.List("Arrow"));
+        Artifact artifact = Object.Instantiate(MainPrefabs.Artifact).GetComponent<Artifact>();
+        artifact.SetArtifactSO(Resources.Load<ArtifactSO>("ArtifactSO/Finished/Apple"));
+        artifact.AddArtifactToDock(true);
+        Run("wait 1");
+        Assert.Equal("", Shell.List("Arrow"));
     }
 
     [Fact]

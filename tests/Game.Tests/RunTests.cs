@@ -77,6 +77,21 @@ public class RunTests : EngineTest
     }
 
     [Fact]
+    public void EveryLinkOfTheFloorMapGoesToAnAdjacentColumn()
+    {
+        // With seed 18 a path once stepped from column 2 to column 0 between rows 1 and 2.
+        StartMainScene(18);
+        List<NodeMapRow> map = (List<NodeMapRow>)SceneKit.Get(Find<NodeMap>(), "map");
+        foreach (MapNode node in map.SelectMany(r => r.row))
+        {
+            foreach (MapNode next in node.nextNodes.Where(n => n.mapPos.y < map.Count))
+            {
+                Assert.InRange(next.mapPos.x - node.mapPos.x, -1, 1);
+            }
+        }
+    }
+
+    [Fact]
     public void HoveringAPuzzleNodeShowsItsSizeGoldTimeArtifactsAndItemLuck()
     {
         ToMap();
@@ -142,6 +157,18 @@ public class RunTests : EngineTest
         // errorDamage 5 at this difficulty, less the Soldier's 20 % shield.
         Assert.Contains("HP_CurrentNumber: 46", Shell.Screen());
         Assert.Equal(1, Find<Main>().GetMistakeCount());
+    }
+
+    [Fact]
+    public void AMistakeJustBeforeThePuzzleEndsStillClearsTheErrorFlagOfItsTile()
+    {
+        ToPuzzle();
+        Run("click cell:0,0");
+        Animator tile = Find<TableauUIManager>().casesList[0].GetComponent<Animator>();
+        Assert.True(tile.GetBool("error"));
+        Run(solveSteps);
+        Run("wait 2");
+        Assert.False(tile.GetBool("error"));
     }
 
     [Fact]
@@ -265,5 +292,22 @@ public class RunTests : EngineTest
         Assert.True(OnScreen(transition.defeatScreenRoot));
         Assert.False(OnScreen(transition.picrossRoot));
         Assert.DoesNotContain("HP_CurrentNumber", Shell.Screen());
+    }
+
+    [Fact]
+    public void TheLowHPAlertComesAgainAfterAHealAboveAQuarter()
+    {
+        ToMap();
+        HPDock hp = Find<HPDock>();
+        Animator dock = (Animator)SceneKit.Get(hp, "hpDockAnimator");
+        hp.SetHP(10, true);
+        Run("wait 0.5");
+        Assert.True(dock.GetBool("Alert"));
+        hp.AddHP(15);
+        Run("wait 1.5");
+        Assert.False(dock.GetBool("Alert"));
+        hp.SetHP(9, true);
+        Run("wait 0.5");
+        Assert.True(dock.GetBool("Alert"));
     }
 }
