@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Xunit;
 using Host;
@@ -49,6 +50,12 @@ public abstract class EngineTest : IDisposable
     protected static T Find<T>() where T : UnityEngine.Object
     {
         return UnityEngine.Object.FindFirstObjectByType<T>();
+    }
+
+    /// <summary>An animator parameter, as its state machine reads it.</summary>
+    protected static bool AnimatorFlag(Animator animator, string name)
+    {
+        return ((Dictionary<string, bool>)SceneKit.Get(animator, "bools")).GetValueOrDefault(name);
     }
 
     public void Dispose()

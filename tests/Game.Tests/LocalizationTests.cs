@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Host;
 using UnityEngine;
@@ -24,8 +23,7 @@ public class LocalizationTests : EngineTest
         SelectLocale("fr");
         localize.SetLocalizeBool();
 
-        // The animator's parameters, as its state machine reads them.
-        Dictionary<string, bool> parameters = (Dictionary<string, bool>)SceneKit.Get(animator, "bools");
-        Assert.Equal(new Dictionary<string, bool> { { "en", false }, { "fr", true } }, parameters);
+        Assert.True(AnimatorFlag(animator, "fr"));
+        Assert.False(AnimatorFlag(animator, "en"));
     }
 }

@@ -389,7 +389,7 @@ public class ProgressTests : EngineTest
     }
 
     [Fact]
-    public void TheLowHPAlertStopsAfterFourSecondsUnlessContinuousAndStopsWhenHealed()
+    public void TheLowHPAlertStopsAfterFourSecondsUnlessContinuousStopsWhenHealedAndComesBack()
     {
         StartMain();
         GiveClips("HP_Alert");
@@ -408,5 +408,9 @@ public class ProgressTests : EngineTest
         Find<HPDock>().AddHP(30);
         Engine.Advance(1);
         Assert.Empty(Playing("HP_Alert"));
+        // Falling to a quarter again starts the alert again.
+        Find<HPDock>().SetHP(9, true);
+        Engine.Advance(1);
+        Assert.Single(Playing("HP_Alert"));
     }
 }

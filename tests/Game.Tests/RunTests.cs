@@ -165,10 +165,10 @@ public class RunTests : EngineTest
         ToPuzzle();
         Run("click cell:0,0");
         Animator tile = Find<TableauUIManager>().casesList[0].GetComponent<Animator>();
-        Assert.True(tile.GetBool("error"));
+        Assert.True(AnimatorFlag(tile, "error"));
         Run(solveSteps);
         Run("wait 2");
-        Assert.False(tile.GetBool("error"));
+        Assert.False(AnimatorFlag(tile, "error"));
     }
 
     [Fact]
@@ -292,22 +292,5 @@ public class RunTests : EngineTest
         Assert.True(OnScreen(transition.defeatScreenRoot));
         Assert.False(OnScreen(transition.picrossRoot));
         Assert.DoesNotContain("HP_CurrentNumber", Shell.Screen());
-    }
-
-    [Fact]
-    public void TheLowHPAlertComesAgainAfterAHealAboveAQuarter()
-    {
-        ToMap();
-        HPDock hp = Find<HPDock>();
-        Animator dock = (Animator)SceneKit.Get(hp, "hpDockAnimator");
-        hp.SetHP(10, true);
-        Run("wait 0.5");
-        Assert.True(dock.GetBool("Alert"));
-        hp.AddHP(15);
-        Run("wait 1.5");
-        Assert.False(dock.GetBool("Alert"));
-        hp.SetHP(9, true);
-        Run("wait 0.5");
-        Assert.True(dock.GetBool("Alert"));
     }
 }
