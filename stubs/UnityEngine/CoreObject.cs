@@ -289,6 +289,13 @@ namespace UnityEngine
             {
                 return rectTransform;
             }
+            foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                if (GetComponent(require.requiredType) == null)
+                {
+                    AddComponent(require.requiredType);
+                }
+            }
             Component component = (Component)Activator.CreateInstance(componentType, true);
             component.gameObjectRef = this;
             components.Add(component);
