@@ -225,7 +225,7 @@ namespace Host
                 position.x += (pointerFraction.Value - rt.pivot.x) * rt.sizeDelta.x;
                 pointerFraction = null;
             }
-            Mouse.current.position.SetValue(position);
+            Mouse.current.position.SetValue(Camera.main.WorldToScreenPoint(position));
             PointerInput.Enter(target);
         }
 

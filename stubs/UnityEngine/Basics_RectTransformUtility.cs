@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.RectTransformUtility: world to screen point; screen and world coordinates are the same here.
+// Stand-in for UnityEngine.RectTransformUtility: world to screen point through a camera.
 namespace UnityEngine
 {
     public static class RectTransformUtility

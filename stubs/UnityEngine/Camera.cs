@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Camera (Unity engine): no rendering; screen and world coordinates are the same.
+// Stand-in for UnityEngine.Camera (Unity engine): no rendering; the view maps the 1920x1080 layout onto
+// the screen's size, as a canvas scaled to its reference resolution.
 namespace UnityEngine
 {
     public class Camera : Behaviour
@@ -28,14 +29,20 @@ namespace UnityEngine
             }
         }
 
+        // The canvas's reference height. A camera canvas follows the camera, so its moves (shakes)
+        // leave the UI where it is on screen.
+        private const float referenceHeight = 1080f;
+
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
-            return position;
+            float scale = referenceHeight / Screen.height;
+            return new Vector3(position.x * scale, position.y * scale, position.z);
         }
 
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
-            return position;
+            float scale = Screen.height / referenceHeight;
+            return new Vector3(position.x * scale, position.y * scale, position.z);
         }
     }
 }

@@ -118,6 +118,16 @@ public class MenuTests : EngineTest
     }
 
     [Fact]
+    public void AtASmallerResolutionTheRightOfTheScreenIsStillOnScreen()
+    {
+        Shell.Start(saveFolder);
+        Run("click SettingsButton", "wait 1", "click ResolutionDropdown", "click \"Item 0: 1280x720\"", "click ConfirmResolutionButton",
+            "click SettingsBackButton", "wait 1", "click PlayButton", "wait 1");
+        // The class level stands at x=1600 of the 1920x1080 layout.
+        Assert.Contains("LevelText: Level 1", Shell.Screen());
+    }
+
+    [Fact]
     public void FrenchChangesTheTextsNowAndOnTheNextStart()
     {
         Shell.Start(saveFolder);
