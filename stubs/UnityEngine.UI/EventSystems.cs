@@ -124,10 +124,15 @@ namespace UnityEngine.EventSystems
             systems.Remove(this);
         }
 
-        // The UI input module's part: the PlayerInput's Navigate moves the selection (a Slider takes
-        // left/right as steps) and Submit goes to the selected object's submit handler.
+        // The UI input module's part: the pointer's raycast ends a hover, the PlayerInput's Navigate
+        // moves the selection (a Slider takes left/right as steps) and Submit goes to the selected
+        // object's submit handler.
         private void Update()
         {
+            if (this == current)
+            {
+                PointerInput.Raycast();
+            }
             UnityEngine.InputSystem.PlayerInput playerInput = FindFirstObjectByType<UnityEngine.InputSystem.PlayerInput>();
             if (this != current || playerInput == null || selected == null || !selected.activeInHierarchy)
             {
@@ -371,6 +376,25 @@ namespace UnityEngine.EventSystems
         public static void Exit()
         {
             Enter(null);
+        }
+
+        // Each frame: the hover ends once its object is switched off or no longer covers the
+        // pointer (a screen slid over it or it slid away).
+        internal static void Raycast()
+        {
+            if (hovered != null && !(hovered.activeInHierarchy && UnderPointer(hovered)))
+            {
+                Exit();
+            }
+        }
+
+        private static bool UnderPointer(GameObject go)
+        {
+            Vector2 point = UnityEngine.InputSystem.Mouse.current.position.ReadValue();
+            Rect rect = ((RectTransform)go.transform).rect;
+            Vector2 min = Camera.main.WorldToScreenPoint((Vector2)go.transform.position + rect.min);
+            Vector2 max = Camera.main.WorldToScreenPoint((Vector2)go.transform.position + rect.max);
+            return point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y;
         }
 
         // Presses a button over target: the selection is dropped unless target (or a parent)

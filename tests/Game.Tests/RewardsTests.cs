@@ -134,4 +134,16 @@ public class RewardsTests : EngineTest
         Assert.Contains("LeverText: 60 <sprite", Shell.Screen());
         Assert.True(offer != null && roulette.GetLootObject() == offer);
     }
+
+    [Fact]
+    public void TheLastClickedCellOfAPuzzleDoesNotStartADragInTheNextGrid()
+    {
+        SolveFirstPuzzle();
+        Run("wait 6", "click Lever", "wait 4", "click RewardsSkipButton", "wait 3");
+        // A 20x20 grid takes every tile of the pool, the last one clicked too.
+        MapNode next = (MapNode)SceneKit.Get(Shell.Find("Puzzle1_0_1").GetComponent<MapNodeButton>(), "mapNode");
+        next.mapNodeSO = Resources.Load<MapNodeSO>("MapNodeSO/Place/Puzzle5");
+        Run("click Puzzle1_0_1", "wait 2", "click cell:3,3", "wait 1");
+        Assert.Equal(1, GridView.Draw(Find<TableauUIManager>()).Count(c => c == 'x' || c == '#'));
+    }
 }
