@@ -7,7 +7,7 @@ namespace Host
 {
     /// <summary>
     /// Draws the puzzle grid as text: # filled, x crossed, o marked, . empty; each row's clues at its
-    /// right, then each column's clues (column: clues, top first).
+    /// right, then each column's clues (column: clues, top first); ? a clue under its veil.
     /// </summary>
     public static class GridView
     {
@@ -32,7 +32,7 @@ namespace Host
             return sb.ToString();
         }
 
-        /// <summary>A line's clue numbers as shown, in their on-screen order.</summary>
+        /// <summary>A line's clue numbers as shown, in their on-screen order; Indice's hide overlay covers one as "?".</summary>
         private static string Clues(TableauUIManager tableau, string listField, int index)
         {
             List<IndicesContainer> containers = (List<IndicesContainer>)SceneKit.Get(tableau, listField);
@@ -40,7 +40,7 @@ namespace Host
             {
                 return "";
             }
-            return string.Join(" ", containers[index].GetComponentsInChildren<Indice>().Select(c => c.GetTextMeshProUGUI().text));
+            return string.Join(" ", containers[index].GetComponentsInChildren<Indice>().Select(c => ((GameObject)SceneKit.Get(c, "hideGO")).activeSelf ? "?" : c.GetTextMeshProUGUI().text));
         }
 
         /// <summary>The tile at column x, row y of the grid on screen.</summary>

@@ -313,6 +313,8 @@ public class BossFloorTests : EngineTest
         Fight("Harpy");
         Assert.Equal(Clues("indiceRowList"), HiddenClues("indiceRowList"));
         Assert.Equal(0, HiddenClues("indiceColList"));
+        // show prints a veiled clue as the screen shows it.
+        Assert.Matches(@"^[.#xo]+  \?( \?)*$", GridView.Draw(Find<TableauUIManager>()).Split('\n')[0]);
         Run("wait 6");
         Assert.Equal(0, HiddenClues("indiceRowList"));
         Assert.Equal(Clues("indiceColList"), HiddenClues("indiceColList"));
