@@ -13,7 +13,8 @@ namespace Host
             {
                 saveFolder = Path.Combine(Environment.CurrentDirectory, "save");
             }
-            Shell.Start(saveFolder);
+            // Unity seeds Random differently on each launch.
+            Shell.Start(saveFolder, Environment.TickCount);
             Shell shell = new Shell(Console.Out);
             Console.WriteLine("Game started (save folder: " + saveFolder + "). " + Shell.Help);
             Console.Write(Shell.Screen());
