@@ -379,9 +379,10 @@ namespace UnityEngine.EventSystems
         private static bool UnderPointer(GameObject go)
         {
             Vector2 point = UnityEngine.InputSystem.Mouse.current.position.ReadValue();
-            Rect rect = ((RectTransform)go.transform).rect;
-            Vector2 min = Camera.main.WorldToScreenPoint((Vector2)go.transform.position + rect.min);
-            Vector2 max = Camera.main.WorldToScreenPoint((Vector2)go.transform.position + rect.max);
+            RectTransform rt = (RectTransform)go.transform;
+            Vector2 bottomLeft = (Vector2)rt.position - new Vector2(rt.pivot.x * rt.sizeDelta.x, rt.pivot.y * rt.sizeDelta.y);
+            Vector2 min = Camera.main.WorldToScreenPoint(bottomLeft);
+            Vector2 max = Camera.main.WorldToScreenPoint(bottomLeft + rt.sizeDelta);
             return point.x >= min.x && point.x <= max.x && point.y >= min.y && point.y <= max.y;
         }
 
