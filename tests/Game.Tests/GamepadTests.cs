@@ -182,8 +182,8 @@ public class GamepadTests : EngineTest
         Assert.Equal(docked[0].name, Focus());
     }
 
-    [Fact]
-    public void RewardsFocusTheLeverThenTheRoulettesLootAndPassOnToSkip()
+    /// <summary>The first puzzle reached with the pad, then solved.</summary>
+    private Main GamepadToSolvedPuzzle()
     {
         GamepadToPuzzle();
         // Lets the refocus checks that brought the focus into the grid run out.
@@ -196,6 +196,13 @@ public class GamepadTests : EngineTest
                 tile.Fill();
             }
         }
+        return main;
+    }
+
+    [Fact]
+    public void RewardsFocusTheLeverThenTheRoulettesLootAndPassOnToSkip()
+    {
+        GamepadToSolvedPuzzle();
         // The screen's redirect hands focus to the lever.
         Run("wait 4");
         Assert.Equal("Lever", Focus());
@@ -221,16 +228,7 @@ public class GamepadTests : EngineTest
     [Fact]
     public void HeldWithSubmitARewardItemFollowsTheMovesIntoTheInventoryAndThenTheTrash()
     {
-        GamepadToPuzzle();
-        Run("wait 2");
-        Main main = Object.FindFirstObjectByType<Main>();
-        foreach (TilePicross tile in Object.FindFirstObjectByType<TableauUIManager>().casesList.ToArray())
-        {
-            if (main.GetSolutionTableau().GetCase(tile.GetListPos().x, tile.GetListPos().y))
-            {
-                tile.Fill();
-            }
-        }
+        Main main = GamepadToSolvedPuzzle();
         Run("wait 4", "action Submit", "wait 5", "move right");
         Assert.Equal("Gold Pouch", Focus());
 
