@@ -11,7 +11,7 @@ namespace UnityEngine.InputSystem
 
         // Latches what the host set since the last frame (wasPressedThisFrame holds for this frame
         // only), switches the control scheme to the device used, then updates the enabled actions.
-        public static void NextFrame()
+        internal static void NextFrame()
         {
             string usedScheme = null;
             foreach (InputDevice device in devices)

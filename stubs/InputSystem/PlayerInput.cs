@@ -6,8 +6,8 @@ namespace UnityEngine.InputSystem
 {
     public class PlayerInput : MonoBehaviour
     {
-        public const string KeyboardMouseScheme = "Keyboard&Mouse";
-        public const string GamepadScheme = "Gamepad";
+        internal const string KeyboardMouseScheme = "Keyboard&Mouse";
+        internal const string GamepadScheme = "Gamepad";
 
         private static readonly List<PlayerInput> enabledPlayers = new List<PlayerInput>();
         // The scheme of the device last used: a PlayerInput made later (the next scene's) starts on it.

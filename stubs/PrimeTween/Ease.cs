@@ -40,7 +40,7 @@ namespace PrimeTween
         private const double ElasticC5 = 2 * Math.PI / 4.5;
 
         // Progress t in [0, 1] to eased progress; 0 and 1 map exactly to 0 and 1.
-        public static float Evaluate(Ease ease, float t)
+        internal static float Evaluate(Ease ease, float t)
         {
             if (t <= 0f)
             {

@@ -361,7 +361,7 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public static void Exit()
+        internal static void Exit()
         {
             Enter(null);
         }

@@ -20,7 +20,7 @@ namespace UnityEngine.UI
         }
 
         // Places the active children now.
-        public void ApplyLayout()
+        internal void ApplyLayout()
         {
             RectTransform group = (RectTransform)transform;
             List<RectTransform> children = new List<RectTransform>();

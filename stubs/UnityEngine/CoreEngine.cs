@@ -30,7 +30,7 @@ namespace UnityEngine
         }
 
         /// <summary>Length of one host frame in seconds.</summary>
-        public static float FrameTime = 1f / 30f;
+        internal static float FrameTime = 1f / 30f;
 
         /// <summary>Script execution order: lower runs first (Awake at scene load, Update); default 0.</summary>
         public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
@@ -260,7 +260,7 @@ namespace UnityEngine
         }
 
         /// <summary>Runs the body with Awake/OnEnable deferred, then runs them in execution order.</summary>
-        public static void BuildDeferred(Action build)
+        internal static void BuildDeferred(Action build)
         {
             List<MonoBehaviour> outer = pendingAwake;
             pendingAwake = new List<MonoBehaviour>();
@@ -403,7 +403,7 @@ namespace UnityEngine
             }
         }
 
-        public static void DestroyNow(Object obj)
+        internal static void DestroyNow(Object obj)
         {
             if (obj is null || obj.isDestroyed)
             {

@@ -96,7 +96,7 @@ namespace UnityEngine.SceneManagement
         }
 
         /// <summary>Unloads the active scene and builds the given one now.</summary>
-        public static void LoadNow(int index)
+        internal static void LoadNow(int index)
         {
             int oldHandle = activeScene.handle;
             foreach (GameObject go in Engine.AllGameObjects())
