@@ -210,8 +210,7 @@ namespace Host
             SceneKit.Set(tableau, "sizeText", At("SizeText", picross, 8f, 7.2f, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
             // The grid's dock: focus given to it passes to a cell, and past the grid's right edge lies the inventory.
             Selectable tableauDock = SceneKit.Obj("TableauDock", picross, typeof(Selectable), typeof(SelectableDock)).GetComponent<Selectable>();
-            Button cases = Object.FindFirstObjectByType<InventoryDock>().transform.Find("InventoryCases").GetComponent<Button>();
-            tableauDock.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnRight = cases };
+            tableauDock.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnRight = MainScreens.InventoryCases() };
             SceneKit.Set(tableau, "selectableDock", tableauDock.GetComponent<SelectableDock>());
             // The puzzle coming in (SceneTransition.MoveIn) hands the focus to the grid, as does the map's
             // redirect (left of the inventory) while the puzzle is up.
@@ -231,7 +230,7 @@ namespace Host
             SceneKit.Set(nodeMap, "pathPrefab", MainPrefabs.Path);
             SceneKit.Set(nodeMap, "selectableBossAnimator", SceneKit.Obj<Animator>("BossSpawn", map));
             SceneKit.Set(nodeMap, "redirectNavigation", redirect);
-            SceneKit.Set(nodeMap, "inventoryCasesSelectable", Object.FindFirstObjectByType<InventoryDock>().transform.Find("InventoryCases").GetComponent<Button>());
+            SceneKit.Set(nodeMap, "inventoryCasesSelectable", MainScreens.InventoryCases());
             SceneKit.Set(nodeMap, "MNSO_Picross_List", Enumerable.Range(0, 6).Select(i => SceneKit.Asset<MapNodeSO>("MapNodeSO/Place/Puzzle" + i)).ToList());
             SceneKit.Set(nodeMap, "MNSO_ExtraRandomPlacesList", new[] { "Campfire", "Shop", "Altar" }.Select(n => SceneKit.Asset<MapNodeSO>("MapNodeSO/Place/" + n)).ToList());
         }

@@ -95,7 +95,7 @@ namespace Host
         }
 
         /// <summary>The inventory cases' dock, which leads into the cases.</summary>
-        private static Selectable InventoryCases()
+        public static Selectable InventoryCases()
         {
             return Object.FindFirstObjectByType<InventoryDock>().transform.Find("InventoryCases").GetComponent<Selectable>();
         }
