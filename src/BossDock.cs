@@ -442,7 +442,7 @@ public class BossDock : MonoBehaviour
 
     public void Hit(TilePicross tilePicross, int damage)
     {
-        // Each tile deals damage at most once per encounter. The list is cleared in StartBossDock.
+        // Each tile deals damage at most once per puzzle. The list is cleared in StartPicross.
         if (!hitTiles.Contains(tilePicross))
         {
             AddHP(-damage);
@@ -483,6 +483,7 @@ public class BossDock : MonoBehaviour
             return;
         }
 
+        hitTiles.Clear();
         sceneTransition.MoveIn(sceneTransition.picrossRoot);
         main.SelectPicrossPNG(nodeMap.GetMNSOIndexPicrossDifficulty());
         main.StartPuzzle();

@@ -308,6 +308,7 @@ public class HPDock : MonoBehaviour
         else
         {
             wasInDanger = false;
+            CancelInvoke(nameof(DisableAlertSound));
             hpDockAnimator.SetBool("Alert", false);
             SoundManager.Instance.StopSoundLoop2D("HP_Alert");
         }

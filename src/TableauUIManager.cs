@@ -550,12 +550,14 @@ public class TableauUIManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Sends every tile back to the pool and drops the selectables for the old grid.
+	/// Sends every tile back to the pool, destroys the rows they stood in and drops the selectables
+	/// for the old grid.
 	/// </summary>
 	public void ClearTableauUI()
 	{
 		for (int i = 0; i < casesList.Count; i++)
 		{
+			Object.Destroy(casesList[i].transform.parent.gameObject);
 			casesList[i].ReleaseInPool();
 		}
 		casesList.Clear();

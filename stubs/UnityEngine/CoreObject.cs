@@ -490,6 +490,11 @@ namespace UnityEngine
         {
             invokes.Add(new Engine.InvokeEntry { methodName = methodName, dueTime = Time.time + time, repeatRate = repeatRate });
         }
+
+        public void CancelInvoke(string methodName)
+        {
+            invokes.RemoveAll(entry => entry.methodName == methodName);
+        }
     }
 
     public class YieldInstruction

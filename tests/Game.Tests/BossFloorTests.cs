@@ -237,6 +237,23 @@ public class BossFloorTests : EngineTest
     }
 
     [Fact]
+    public void ChainedGridsKeepOnlyTheirOwnRowsAndEveryGridsCellsHitTheBoss()
+    {
+        // Past the 225 tiles of the pool, each new grid is made of tiles that earlier grids used.
+        Fight("Dragon", 5);
+        for (int used = 0; used < 225; Solve())
+        {
+            used += Find<Main>().GetDimensions().x * Find<Main>().GetDimensions().y;
+        }
+        Assert.Equal(Find<Main>().GetDimensions().y, Find<TableauUIManager>().transform.childCount);
+        int hp = BossHP();
+        int cells = Find<Main>().TotalCasesNumber();
+        Solve();
+        Run("wait 1");
+        Assert.Equal(hp - 2 * cells, BossHP());
+    }
+
+    [Fact]
     public void UnderTheGoblinNoCrossCanBePlaced()
     {
         Fight("Gobelin");

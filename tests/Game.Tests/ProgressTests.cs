@@ -194,6 +194,9 @@ public class ProgressTests : EngineTest
             xpShown |= OnScreen(Find<SceneTransition>().xpScreenRoot);
         }
         Assert.False(xpShown);
+        // The level rewards hold no artifact that the demo locks.
+        Assert.Equal(6, Find<ArtifactManager>().GetArtifactObtainedList().Count);
+        Assert.All(Find<ArtifactManager>().GetArtifactObtainedList(), a => Assert.True(a.GetArtifactSO().CanUnlock(Find<Main>().globalStatsSO)));
         Assert.Contains("classXPText: Lvl<color=#c68c76>20</color> (Max)", Shell.Screen());
         Assert.Contains("difficultyText: Difficulty <color=#c68c76>0</color> : <color=#4b7c52>Success</color>", Shell.Screen());
         Assert.Contains("\"gamePlayedCount\":1", Saved("Soldier"));
@@ -396,7 +399,13 @@ public class ProgressTests : EngineTest
         Find<HPDock>().SetHP(10, true);
         Engine.Step(2);
         Assert.Single(Playing("HP_Alert"));
-        Engine.Advance(4);
+        // Healed out of the zone and back within the 4 s: the new entry gets 4 s of its own.
+        Find<HPDock>().AddHP(30);
+        Engine.Advance(1);
+        Find<HPDock>().SetHP(10, true);
+        Engine.Advance(3.5f);
+        Assert.Single(Playing("HP_Alert"));
+        Engine.Advance(1);
         Assert.Empty(Playing("HP_Alert"));
 
         File.WriteAllText(Path.Combine(saveFolder, "Settings_Cloud.json"), "{\"sfxVolume\":100,\"musicVolume\":100,\"continousLowSound\":true,\"localeCode\":\"\"}");
