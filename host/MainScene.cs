@@ -46,7 +46,7 @@ namespace Host
             GameObject redirect = SceneKit.Obj("Redirect", canvas, typeof(Button), typeof(RedirectNavigation), typeof(NotAutoFocusSelectable));
             SceneKit.Set(transition, "redirectNavigation", redirect.GetComponent<RedirectNavigation>());
 
-            BuildDocks(transition);
+            BuildDocks(transition, redirect.GetComponent<Button>());
             BuildPuzzle(transition.picrossRoot, playerInput);
             BuildMap(transition.nodeMapRoot, redirect.GetComponent<RedirectNavigation>());
             BuildPause(canvas, playerInput);
@@ -100,7 +100,7 @@ namespace Host
         }
 
         /// <summary>HP, time, floor, info, inventory (cases, trash), artifacts and the puzzle controls help.</summary>
-        private static void BuildDocks(SceneTransition transition)
+        private static void BuildDocks(SceneTransition transition, Button redirect)
         {
             Transform ui = transition.uiRoot;
             HPDock hp = At("HPDock", ui, 1.5f, 8f, typeof(HPDock)).GetComponent<HPDock>();
@@ -163,7 +163,9 @@ namespace Host
             SceneKit.Set(artifacts, "leftArrow", left);
             SceneKit.Set(artifacts, "rightArrow", At("ArtifactRightArrow", artifacts.transform, 5f, 0f, typeof(Image), typeof(ArtifactMoveArrow)).GetComponent<ArtifactMoveArrow>());
             // A page of the dock is one line of ArtifactManager's maxArtifactByLine (18) artifacts.
-            SelectableDock artifactDock = SceneKit.Obj<SelectableDock>("ArtifactDock", artifacts.transform);
+            // Down from the row leads to the shared redirect, which leads to the screen in view.
+            SelectableDock artifactDock = SceneKit.Obj("ArtifactDock", artifacts.transform, typeof(Selectable), typeof(SelectableDock)).GetComponent<SelectableDock>();
+            artifactDock.GetComponent<Selectable>().navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = redirect };
             SceneKit.Set(artifactDock, "gridSize", new Vector2Int(18, 1));
             SceneKit.Set(artifacts, "selectableDock", artifactDock);
 

@@ -83,6 +83,18 @@ namespace Host
             return redirect;
         }
 
+        /// <summary>
+        /// Gamepad focus entering the screen (SceneTransition.MoveIn), or led to it by the shared redirect
+        /// (left of the inventory, below the artifact row), passes on to the given selectable. Refocus
+        /// does not land on the screen's root, which lies at the view's corner.
+        /// </summary>
+        private static void ScreenRedirect(Transform root, Selectable to)
+        {
+            SceneKit.Add<Selectable>(root.gameObject);
+            SceneKit.Add<NotAutoFocusSelectable>(root.gameObject);
+            Redirect(root.gameObject, to);
+        }
+
         /// <summary>A slot holding one item: the shared inventory case, not fillable by hand unless said.</summary>
         private static InventoryCase Case(string name, Transform parent, bool manualFill, bool forAltar = false)
         {
@@ -125,8 +137,9 @@ namespace Host
             SceneKit.Set(reroll, "basePriceColor", Color.white);
             SceneKit.Set(reroll, "expensiveColor", Color.red);
             SceneKit.Set(rewards, "rerollButton", lever);
-            // Gamepad focus entering the screen goes to the lever (SceneTransition.MoveIn).
-            Redirect(root.gameObject, lever);
+            // Gamepad focus entering the screen goes to the lever (SceneTransition.MoveIn), as does the
+            // shared redirect (below the artifact row) while the screen is up.
+            ScreenRedirect(root, lever);
 
             // The artifact roulettes in a row, and the two markers of taken / allowed artifacts beside them.
             SelectableDock roulettes = Dock("Roulettes", root);
@@ -270,6 +283,7 @@ namespace Host
             SelectableDock standsDock = Dock("StandsDock", root);
             standsDock.GetComponent<Selectable>().navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = skip.GetComponent<Button>(), selectOnRight = InventoryCases() };
             SceneKit.Set(shop, "selectableDock", standsDock);
+            ScreenRedirect(root, standsDock.GetComponent<Selectable>());
         }
 
         /// <summary>A stand: the item's name and price over the case its item sits in.</summary>
@@ -302,17 +316,20 @@ namespace Host
         }
 
         /// <summary>An artifact for sale: it appears at SpawnPos, under Artifacts, where the player takes it.</summary>
-        private static void ArtifactSlot(ArtifactShop slot, SkipWindowButton skip)
+        private static Selectable ArtifactSlot(ArtifactShop slot, SkipWindowButton skip)
         {
             SceneKit.Set(slot, "spawnPos", SceneKit.Obj("SpawnPos", slot.transform).transform);
             SceneKit.Set(slot, "artifactCanvas", SceneKit.Obj("Artifacts", slot.transform).transform);
             SelectableDock dock = Dock("ArtifactDock", slot.transform);
+            // The artifact's outer edges, as the stands': Skip below, the inventory on the right.
+            dock.GetComponent<Selectable>().navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = skip.GetComponent<Button>(), selectOnRight = InventoryCases() };
             SceneKit.Set(slot, "caseSelectableDock", dock);
             SceneKit.Set(slot, "caseSelectable", dock.GetComponent<Selectable>());
             SceneKit.Set(slot, "priceText", SceneKit.Text("ArtifactPrice", slot.transform));
             SceneKit.Set(slot, "basePriceTextColor", Color.white);
             SceneKit.Set(slot, "overPriceTextColor", Color.red);
             SceneKit.Set(slot, "skipWindowButton", skip);
+            return dock.GetComponent<Selectable>();
         }
 
         private static void BuildChamberOfTime()
@@ -329,13 +346,14 @@ namespace Host
             Transform root = transition.workshopRoot;
             WorkshopManager workshop = SceneKit.Obj<WorkshopManager>("Workshop", root);
             SceneKit.Set(workshop, "artifactToSpawn", SceneKit.Asset<ArtifactSO>("ArtifactSO/Finished/MerchantBag"));
-            ArtifactSlot(workshop, SkipButton("WorkshopSkipButton", root));
+            ScreenRedirect(root, ArtifactSlot(workshop, SkipButton("WorkshopSkipButton", root)));
         }
 
         private static void BuildAltar()
         {
             Transform root = transition.altarRoot;
-            AutelManager altar = Place(SceneKit.Obj("Altar", root, typeof(Selectable), typeof(AutelManager)), 0, 0).GetComponent<AutelManager>();
+            // The altar is the dock of what lies on it (its case, then the reward).
+            AutelManager altar = Place(SceneKit.Obj("Altar", root, typeof(Selectable), typeof(SelectableDock), typeof(AutelManager)), 0, 0).GetComponent<AutelManager>();
             InventoryCase altarCase = Case("AltarCase", altar.transform, true, true);
             At(altarCase.gameObject, 0, -1);
             SceneKit.Set(altar, "altarCase", altarCase);
@@ -351,8 +369,12 @@ namespace Host
             skip.GetComponent<Button>().onClick.AddPersistentListener(altar, "SetItemInCase");
             SceneKit.Set(altar, "skipWindowButton", skip);
             SceneKit.Set(altar, "skipButtonSelectable", skip.GetComponent<Selectable>());
-            SceneKit.Set(altar, "autelSelectable", altar.GetComponent<Selectable>());
-            SceneKit.Set(altar, "autelSelectableDock", Dock("AltarDock", root));
+            // Down leads to Skip (to the sacrifice while an item lies on the altar: SetAutelNavigation), right to the inventory.
+            Selectable autel = altar.GetComponent<Selectable>();
+            autel.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = skip.GetComponent<Button>(), selectOnRight = InventoryCases() };
+            SceneKit.Set(altar, "autelSelectable", autel);
+            SceneKit.Set(altar, "autelSelectableDock", altar.GetComponent<SelectableDock>());
+            ScreenRedirect(root, autel);
         }
 
         private static void BuildFloorIncrease()

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Host;
 using TMPro;
 using UnityEngine;
@@ -262,5 +263,52 @@ public class GamepadTests : EngineTest
         Assert.Equal("Button_3_4", Focus());
         Run("wait 1.1", "move up");
         Assert.Equal("Button_3_3", Focus());
+    }
+
+    /// <summary>A node of the seed-1 map picked as its button does (the places lie rows of puzzles away), the slide waited out.</summary>
+    private void OpenPlace(string node)
+    {
+        MapNodeButton button = Object.FindObjectsByType<MapNodeButton>(FindObjectsSortMode.None).First(b => b.name == node);
+        Find<NodeMap>().SelectNode((MapNode)SceneKit.Get(button, "mapNode"));
+        Run("wait 1.5");
+    }
+
+    [Fact]
+    public void TheShopAndTheWorkshopTakeTheFocusOnEntryAndTheInventoryLeadsBackToThem()
+    {
+        StartMainScene();
+        Run("gamepad", "wait 5");
+        OpenPlace("Shop_0_4");
+        Transform shop = Find<SceneTransition>().shopRoot;
+        Assert.Equal(shop, EventSystem.current.currentSelectedGameObject.transform.root);
+        Run("move down", "action Submit", "wait 1.5");
+        OpenPlace("Workshop_2_7");
+        Assert.Equal("Merchant Bag", Focus());
+        Run("move right");
+        Assert.Equal("Case0", Focus());
+        Run("move left", "move down");
+        Assert.Equal("WorkshopSkipButton", Focus());
+    }
+
+    [Fact]
+    public void AnItemCarriedOntoTheAltarIsSacrificedAndItsRewardTakenWithThePad()
+    {
+        StartMainScene();
+        Find<InventoryDock>().AddItemInInventoryWithItemSO(Resources.Load<ItemSO>("ItemSO/Finished/GoldPouch"));
+        Run("gamepad", "wait 5");
+        OpenPlace("Altar_2_2");
+        Assert.Equal("AltarCase", Focus());
+        Run("move right", "hold Submit", "move left", "release Submit", "wait 1", "move down");
+        Assert.Equal("SacrificeButton", Focus());
+        Run("action Submit", "wait 2");
+        Artifact reward = EventSystem.current.currentSelectedGameObject.GetComponent<Artifact>();
+        Run("action Submit", "wait 1");
+        Assert.True(reward.inDock);
+
+        // Down from the artifact row leads back to the altar, and on to Skip.
+        Run("move down");
+        Assert.Equal("Altar", Focus());
+        Run("move down");
+        Assert.Equal("AltarSkipButton", Focus());
     }
 }
