@@ -57,8 +57,13 @@ namespace Host
 
         private static GameObject Cell(string name, System.Type type)
         {
-            GameObject go = SceneKit.Prefab(name, typeof(Image), typeof(Selectable), type);
+            GameObject go = SceneKit.Prefab(name, typeof(Image), typeof(Selectable), type, typeof(SelectableCall));
             ((RectTransform)go.transform).sizeDelta = Vector2.one * 16;
+            // Gamepad focus shows the entry's info, as the pointer does.
+            SelectableCall focusCall = go.GetComponent<SelectableCall>();
+            SceneKit.Set(focusCall, "monoBehaviourInterface", go.GetComponent(type));
+            SceneKit.Set(focusCall, "manualEnterHandler", true);
+            SceneKit.Set(focusCall, "manualExitHandler", true);
             return go;
         }
 

@@ -311,4 +311,14 @@ public class GamepadTests : EngineTest
         Run("move down");
         Assert.Equal("AltarSkipButton", Focus());
     }
+
+    [Fact]
+    public void ACollectionEntryShowsItsInfoOnPadFocus()
+    {
+        Shell.Start(saveFolder);
+        Run("click CollectionButton", "wait 1", "gamepad");
+        SelectIfController.StaticSelect(Shell.Find("Apple").GetComponent<Selectable>());
+        Run("wait 2");
+        Assert.Contains("InfoName: Not found yet", Shell.Screen());
+    }
 }
