@@ -47,8 +47,12 @@ namespace Host
         public static GameObject Cell(int x, int y)
         {
             TableauUIManager tableau = Object.FindFirstObjectByType<TableauUIManager>();
-            Main main = Object.FindFirstObjectByType<Main>();
-            return tableau.casesList[y * main.GetDimensions().x + x].gameObject;
+            Vector2Int size = Object.FindFirstObjectByType<Main>().GetDimensions();
+            if (x < 0 || y < 0 || x >= size.x || y >= size.y)
+            {
+                throw new System.ArgumentException("no cell " + x + "," + y + " in the " + size.x + "x" + size.y + " grid");
+            }
+            return tableau.casesList[y * size.x + x].gameObject;
         }
     }
 }

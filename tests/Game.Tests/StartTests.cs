@@ -18,5 +18,7 @@ public class StartTests : EngineTest
         Assert.Contains("SizeText: 5x5", screen);
         Assert.Contains("col 4: ", screen);
         Assert.Matches(@"\n\.\.\.\.\.  [0-9 ]+\n", screen);
+        // An address outside the grid is refused, not wrapped onto the next row.
+        Assert.Throws<System.ArgumentException>(() => Shell.Find("cell:5,0"));
     }
 }
