@@ -117,13 +117,17 @@ namespace UnityEngine
             }
             foreach (MonoBehaviour b in Snapshot())
             {
-                RunCoroutines(b, false);
+                RunCoroutines(b);
             }
             PrimeTween.TweenRunner.Update(Time.deltaTime, Time.unscaledDeltaTime);
             RunMessage("LateUpdate");
-            foreach (MonoBehaviour b in Snapshot())
+            // A coroutine that starts waiting for the frame's end during this pass resumes at the next one.
+            foreach (Coroutine c in Snapshot().SelectMany(b => b.coroutines.Where(c => c.waitEndOfFrame)).ToList())
             {
-                RunCoroutines(b, true);
+                if (c.waitEndOfFrame && !c.stopped && !c.owner.isDestroyed)
+                {
+                    Advance(c);
+                }
             }
             ProcessDestroys();
         }
@@ -488,11 +492,11 @@ namespace UnityEngine
             }
         }
 
-        private static void RunCoroutines(MonoBehaviour b, bool endOfFrame)
+        private static void RunCoroutines(MonoBehaviour b)
         {
             foreach (Coroutine c in b.coroutines.ToArray())
             {
-                if (c.stopped || c.finished || b.isDestroyed || c.waitEndOfFrame != endOfFrame)
+                if (c.stopped || c.finished || b.isDestroyed || c.waitEndOfFrame)
                 {
                     continue;
                 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Host;
 using TMPro;
 using UnityEngine;
@@ -265,12 +264,13 @@ public class GamepadTests : EngineTest
         Assert.Equal("Button_3_3", Focus());
     }
 
-    /// <summary>A node of the seed-1 map picked as its button does (the places lie rows of puzzles away), the slide waited out.</summary>
+    /// <summary>A node of the seed-1 map (the places lie rows of puzzles away) made reachable and picked with the pad, the slide waited out.</summary>
     private void OpenPlace(string node)
     {
-        MapNodeButton button = Object.FindObjectsByType<MapNodeButton>(FindObjectsSortMode.None).First(b => b.name == node);
-        Find<NodeMap>().SelectNode((MapNode)SceneKit.Get(button, "mapNode"));
-        Run("wait 1.5");
+        Button button = Shell.Find(node).GetComponent<Button>();
+        button.interactable = true;
+        SelectIfController.StaticSelect(button);
+        Run("action Submit", "wait 1.5");
     }
 
     [Fact]
@@ -281,6 +281,8 @@ public class GamepadTests : EngineTest
         OpenPlace("Shop_0_4");
         Transform shop = Find<SceneTransition>().shopRoot;
         Assert.Equal(shop, EventSystem.current.currentSelectedGameObject.transform.root);
+        // The focused item, set up before its focus arrives, shows its info.
+        Assert.Contains("nameText: " + Focus(), Shell.Screen());
         Run("move down", "action Submit", "wait 1.5");
         OpenPlace("Workshop_2_7");
         Assert.Equal("Merchant Bag", Focus());
