@@ -95,6 +95,12 @@ namespace Host
             Redirect(root.gameObject, to);
         }
 
+        /// <summary>The gamepad edges of a place's entry: Skip below it, the inventory cases on its right.</summary>
+        private static void PlaceEdges(Selectable entry, Selectable skip)
+        {
+            entry.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = skip, selectOnRight = InventoryCases() };
+        }
+
         /// <summary>A slot holding one item: the shared inventory case, not fillable by hand unless said.</summary>
         private static InventoryCase Case(string name, Transform parent, bool manualFill, bool forAltar = false)
         {
@@ -243,7 +249,7 @@ namespace Host
             SceneKit.Set(campfire, "inventoryCase", campfireCase);
             SceneKit.Set(campfire, "caseSelectable", campfireCase.GetComponent<Selectable>());
             Button skip = SkipButton("CampfireSkipButton", root).GetComponent<Button>();
-            campfireCase.GetComponent<Selectable>().navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = skip, selectOnRight = InventoryCases() };
+            PlaceEdges(campfireCase.GetComponent<Selectable>(), skip);
             SceneKit.Set(campfire, "skipButton", skip);
             SceneKit.Set(campfire, "skipButtonSelectable", skip);
             SceneKit.Set(campfire, "redirectNavigation", Redirect(SceneKit.Obj("CampfireNavigation", root, typeof(Selectable)), skip));
@@ -281,7 +287,7 @@ namespace Host
             SceneKit.Set(shop, "itemCanvas", SceneKit.Obj("Items", root).transform);
             // The stands' outer edges: Skip below, the inventory on the right.
             SelectableDock standsDock = Dock("StandsDock", root);
-            standsDock.GetComponent<Selectable>().navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = skip.GetComponent<Button>(), selectOnRight = InventoryCases() };
+            PlaceEdges(standsDock.GetComponent<Selectable>(), skip.GetComponent<Button>());
             SceneKit.Set(shop, "selectableDock", standsDock);
             ScreenRedirect(root, standsDock.GetComponent<Selectable>());
         }
@@ -321,8 +327,7 @@ namespace Host
             SceneKit.Set(slot, "spawnPos", SceneKit.Obj("SpawnPos", slot.transform).transform);
             SceneKit.Set(slot, "artifactCanvas", SceneKit.Obj("Artifacts", slot.transform).transform);
             SelectableDock dock = Dock("ArtifactDock", slot.transform);
-            // The artifact's outer edges, as the stands': Skip below, the inventory on the right.
-            dock.GetComponent<Selectable>().navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = skip.GetComponent<Button>(), selectOnRight = InventoryCases() };
+            PlaceEdges(dock.GetComponent<Selectable>(), skip.GetComponent<Button>());
             SceneKit.Set(slot, "caseSelectableDock", dock);
             SceneKit.Set(slot, "caseSelectable", dock.GetComponent<Selectable>());
             SceneKit.Set(slot, "priceText", SceneKit.Text("ArtifactPrice", slot.transform));
@@ -369,9 +374,9 @@ namespace Host
             skip.GetComponent<Button>().onClick.AddPersistentListener(altar, "SetItemInCase");
             SceneKit.Set(altar, "skipWindowButton", skip);
             SceneKit.Set(altar, "skipButtonSelectable", skip.GetComponent<Selectable>());
-            // Down leads to Skip (to the sacrifice while an item lies on the altar: SetAutelNavigation), right to the inventory.
+            // Down leads to Skip until an item lies on the altar (then to the sacrifice: SetAutelNavigation).
             Selectable autel = altar.GetComponent<Selectable>();
-            autel.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = skip.GetComponent<Button>(), selectOnRight = InventoryCases() };
+            PlaceEdges(autel, skip.GetComponent<Button>());
             SceneKit.Set(altar, "autelSelectable", autel);
             SceneKit.Set(altar, "autelSelectableDock", altar.GetComponent<SelectableDock>());
             ScreenRedirect(root, autel);

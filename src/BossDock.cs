@@ -260,7 +260,6 @@ public class BossDock : MonoBehaviour
         // HP is rebuilt here, after the boss is chosen, so the per-boss multiplier applies to the
         // right node.
         bossHP = new Vector2Int(GetNewBossMaxHP(), GetNewBossMaxHP());
-        hitTiles.Clear();
         // Bastion's shield drops once this count reaches 2, so it must start at 0 for every
         // encounter.
         puzzleDefeatedCount = 0;

@@ -122,9 +122,9 @@ namespace UnityEngine
             PrimeTween.TweenRunner.Update(Time.deltaTime, Time.unscaledDeltaTime);
             RunMessage("LateUpdate");
             // A coroutine that starts waiting for the frame's end during this pass resumes at the next one.
-            foreach (Coroutine c in Snapshot().SelectMany(b => b.coroutines.Where(c => c.waitEndOfFrame)).ToList())
+            foreach (Coroutine c in Snapshot().SelectMany(b => b.coroutines.Where(waiting => waiting.waitEndOfFrame)).ToList())
             {
-                if (c.waitEndOfFrame && !c.stopped && !c.owner.isDestroyed)
+                if (!c.stopped && !c.owner.isDestroyed)
                 {
                     Advance(c);
                 }

@@ -241,9 +241,11 @@ public class BossFloorTests : EngineTest
     {
         // Past the 225 tiles of the pool, each new grid is made of tiles that earlier grids used.
         Fight("Dragon", 5);
-        for (int used = 0; used < 225; Solve())
+        int used = 0;
+        while (used < 225)
         {
             used += Find<Main>().GetDimensions().x * Find<Main>().GetDimensions().y;
+            Solve();
         }
         Assert.Equal(Find<Main>().GetDimensions().y, Find<TableauUIManager>().transform.childCount);
         int hp = BossHP();
