@@ -88,17 +88,27 @@ namespace Host
         /// (left of the inventory, below the artifact row), passes on to the given selectable. Refocus
         /// does not land on the screen's root, which lies at the view's corner.
         /// </summary>
-        private static void ScreenRedirect(Transform root, Selectable to)
+        private static RedirectNavigation ScreenRedirect(Transform root, Selectable to)
         {
             SceneKit.Add<Selectable>(root.gameObject);
             SceneKit.Add<NotAutoFocusSelectable>(root.gameObject);
-            Redirect(root.gameObject, to);
+            return Redirect(root.gameObject, to);
         }
 
-        /// <summary>The gamepad edges of a place's entry: Skip below it, the inventory cases on its right.</summary>
+        /// <summary>The gamepad edges of a place's entry: Skip below it, the inventory cases on its right; up from Skip leads back to it.</summary>
         private static void PlaceEdges(Selectable entry, Selectable skip)
         {
             entry.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = skip, selectOnRight = InventoryCases() };
+            SkipEdges(skip, entry);
+        }
+
+        /// <summary>
+        /// Up from a place's Skip leads to what stands above it, right to the inventory cases; its other
+        /// moves stay on it, so none lands on a screen out of view (they lie below this one).
+        /// </summary>
+        private static void SkipEdges(Selectable skip, Selectable up)
+        {
+            skip.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = up, selectOnRight = InventoryCases() };
         }
 
         /// <summary>A slot holding one item: the shared inventory case, not fillable by hand unless said.</summary>
@@ -203,6 +213,7 @@ namespace Host
                     selectOnDown = skip,
                 };
             }
+            SkipEdges(skip, rewardCases[1].GetComponent<Selectable>());
             SceneKit.Set(rewards, "itemRoulette", wheel);
         }
 
@@ -252,7 +263,9 @@ namespace Host
             PlaceEdges(campfireCase.GetComponent<Selectable>(), skip);
             SceneKit.Set(campfire, "skipButton", skip);
             SceneKit.Set(campfire, "skipButtonSelectable", skip);
-            SceneKit.Set(campfire, "redirectNavigation", Redirect(SceneKit.Obj("CampfireNavigation", root, typeof(Selectable)), skip));
+            // The campfire points its redirect, the screen's, at the case or Skip; up from Skip below full HP leads to the artifact row.
+            SceneKit.Set(campfire, "redirectNavigation", ScreenRedirect(root, skip));
+            SceneKit.Set(campfire, "artifactDockSelectable", ((SelectableDock)SceneKit.Get(Object.FindFirstObjectByType<ArtifactManager>(), "selectableDock")).GetComponent<Selectable>());
             SceneKit.Set(campfire, "possibleHPMaxItemSO", new[] { "GoldPouch", "SandVial", "Hourglass", "Magnet" }.Select(Item).ToArray());
         }
 
@@ -266,15 +279,22 @@ namespace Host
             Transform root = transition.shopRoot;
             ShopManager shop = SceneKit.Obj<ShopManager>("Shop", root);
             SkipWindowButton skip = SkipButton("ShopSkipButton", root);
-            ItemShop(shop, root, skip, "Shop");
+            Selectable stands = ItemShop(shop, root, skip, "Shop");
             ArtifactShop slot = SceneKit.Obj<ArtifactShop>("ArtifactShop", root);
             Place(slot.gameObject, 0, -1.5f);
-            ArtifactSlot(slot, skip);
+            Selectable artifact = ArtifactSlot(slot, skip);
+            // Top to bottom: the stands, the artifact for sale, Skip.
+            Navigation standsEdges = stands.navigation;
+            standsEdges.selectOnDown = artifact;
+            stands.navigation = standsEdges;
+            Navigation artifactEdges = artifact.navigation;
+            artifactEdges.selectOnUp = stands;
+            artifact.navigation = artifactEdges;
             SceneKit.Set(shop, "artifactShops", new[] { slot });
         }
 
-        /// <summary>The item stands of a shop, side by side, with the canvas their items sit on.</summary>
-        private static void ItemShop(SpecificItemShop shop, Transform root, SkipWindowButton skip, string standType)
+        /// <summary>The item stands of a shop, side by side, with the canvas their items sit on; returns their dock's Selectable.</summary>
+        private static Selectable ItemShop(SpecificItemShop shop, Transform root, SkipWindowButton skip, string standType)
         {
             SceneKit.Set(shop, "itemStandPrefab", StandPrefab(standType));
             SceneKit.Set(shop, "skipButton", skip.GetComponent<Button>());
@@ -290,6 +310,7 @@ namespace Host
             PlaceEdges(standsDock.GetComponent<Selectable>(), skip.GetComponent<Button>());
             SceneKit.Set(shop, "selectableDock", standsDock);
             ScreenRedirect(root, standsDock.GetComponent<Selectable>());
+            return standsDock.GetComponent<Selectable>();
         }
 
         /// <summary>A stand: the item's name and price over the case its item sits in.</summary>

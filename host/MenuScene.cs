@@ -45,13 +45,18 @@ namespace Host
             Transform settings = BuildSettings(transition, home);
             Transform classSelect = BuildClassSelect(transition, home, artifactPrefab, itemPrefab);
             Transform collection = BuildCollection(transition, home, artifactPrefab, itemPrefab);
-            // The home buttons stand in a column (screen pixels), so gamepad moves go from one to the next.
-            At(NavigateButton("PlayButton", home, transition, home, classSelect, false), 960, 400);
-            At(NavigateButton("SettingsButton", home, transition, home, settings, false), 960, 300);
+            // The home buttons stand in a column (screen pixels), the link below them; gamepad moves go
+            // from one to the next and no further, to no other screen.
+            Button playButton = At(NavigateButton("PlayButton", home, transition, home, classSelect, false), 960, 400);
+            Button settingsButton = At(NavigateButton("SettingsButton", home, transition, home, settings, false), 960, 300);
             Button collectionButton = At(NavigateButton("CollectionButton", home, transition, home, collection, false), 960, 200);
             GameObject collectionNew = SceneKit.Text("CollectionNewText", collectionButton.transform, "New").gameObject;
             SceneKit.Set(collection.GetComponentInChildren<CollectionSelector>(), "collectionButtonNewText", collectionNew);
             Button linkButton = At(SceneKit.Button("LinkButton", home), 1820, 60);
+            playButton.navigation = Edges(null, settingsButton);
+            settingsButton.navigation = Edges(playButton, collectionButton);
+            collectionButton.navigation = Edges(settingsButton, linkButton);
+            linkButton.navigation = Edges(collectionButton, null);
             URL_Button link = SceneKit.Add<URL_Button>(linkButton.gameObject);
             SceneKit.Set(link, "webURL", "https://example.com/nonogram-roguelike");
             linkButton.onClick.AddPersistentListener(link, "OpenURL");
@@ -89,6 +94,12 @@ namespace Host
                     i++;
                 }
             }
+        }
+
+        /// <summary>Explicit gamepad edges: a side left null keeps the focus where it is.</summary>
+        private static Navigation Edges(Selectable up, Selectable down, Selectable left = null, Selectable right = null)
+        {
+            return new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = up, selectOnDown = down, selectOnLeft = left, selectOnRight = right };
         }
 
         private static T At<T>(T component, float x, float y) where T : Component
@@ -286,9 +297,11 @@ namespace Host
             SceneKit.Set(selector, "lockedColor", Color.grey);
             // Artifacts, items, places, bosses: AutoWire names the entries categoryIDArray_0..3.
             SceneKit.Set(selector, "categoryIDArray", new LocalizedString[4]);
-            // The category nodes are spawned between the two arrows.
-            SceneKit.Set(selector, "leftButton", SceneKit.Button("PreviousCategoryButton", selector.transform, selector, "GoLeft").gameObject);
-            SceneKit.Set(selector, "rightButton", SceneKit.Button("NextCategoryButton", selector.transform, selector, "GoRight").gameObject);
+            // The category nodes are spawned between the two arrows, which stand above the grid.
+            Button previousCategory = At(SceneKit.Button("PreviousCategoryButton", selector.transform, selector, "GoLeft"), 860, 620);
+            Button nextCategory = At(SceneKit.Button("NextCategoryButton", selector.transform, selector, "GoRight"), 1060, 620);
+            SceneKit.Set(selector, "leftButton", previousCategory.gameObject);
+            SceneKit.Set(selector, "rightButton", nextCategory.gameObject);
             SceneKit.Set(selector, "categoryText", SceneKit.Text("CategoryText", screen));
             SceneKit.Set(selector, "foundCountText", SceneKit.Text("FoundCount", screen));
 
@@ -299,8 +312,21 @@ namespace Host
             SceneKit.Set(selector, "gridContainerMaskRectTransform", mask.transform);
             // The cells are spawned at the origin: the grid's layout places them in it.
             SceneKit.Set(selector, "gridContainerRectTransform", SceneKit.Obj("Grid", mask.transform, typeof(PagedGrid)).transform);
-            SceneKit.Set(selector, "gridLeftButton", SceneKit.Button("PreviousPageButton", screen, selector, "GridGoLeft").gameObject);
-            SceneKit.Set(selector, "gridRightButton", SceneKit.Button("NextPageButton", screen, selector, "GridGoRight").gameObject);
+            // The page buttons stand on either side of the grid.
+            Button previousPage = At(SceneKit.Button("PreviousPageButton", screen, selector, "GridGoLeft"), 860, 540);
+            Button nextPage = At(SceneKit.Button("NextPageButton", screen, selector, "GridGoRight"), 1060, 540);
+            SceneKit.Set(selector, "gridLeftButton", previousPage.gameObject);
+            SceneKit.Set(selector, "gridRightButton", nextPage.gameObject);
+
+            // The grid's outer edges (the dock links each page's to its own): the page buttons left and
+            // right, the category arrows above, Back below; each leads back into the grid.
+            Selectable grid = mask.GetComponent<Selectable>();
+            grid.navigation = Edges(nextCategory, back, previousPage, nextPage);
+            previousPage.navigation = Edges(previousCategory, back, null, grid);
+            nextPage.navigation = Edges(nextCategory, back, grid, null);
+            previousCategory.navigation = Edges(null, grid, null, nextCategory);
+            nextCategory.navigation = Edges(null, grid, previousCategory, null);
+            back.navigation = Edges(grid, null);
             return screen;
         }
     }

@@ -28,7 +28,8 @@ namespace Host
                         break;
                     }
                 }
-                catch (ArgumentException e)
+                // A mistyped name, address or number is refused; the next command runs.
+                catch (Exception e) when (e is ArgumentException || e is FormatException || e is OverflowException)
                 {
                     Console.WriteLine(e.Message);
                 }

@@ -177,6 +177,10 @@ namespace Host
             if (name.StartsWith("cell:"))
             {
                 string[] xy = name.Substring(5).Split(',');
+                if (xy.Length != 2)
+                {
+                    throw new ArgumentException("a cell is named cell:x,y");
+                }
                 return GridView.Cell(int.Parse(xy[0]), int.Parse(xy[1]));
             }
             int index = 0;

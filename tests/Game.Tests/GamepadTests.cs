@@ -283,7 +283,12 @@ public class GamepadTests : EngineTest
         Assert.Equal(shop, EventSystem.current.currentSelectedGameObject.transform.root);
         // The focused item, set up before its focus arrives, shows its info.
         Assert.Contains("nameText: " + Focus(), Shell.Screen());
-        Run("move down", "action Submit", "wait 1.5");
+        // Down through the artifact for sale to Skip, whose other moves stay on it (the rewards screen lies below).
+        Run("move down", "frames 2");
+        Assert.NotNull(EventSystem.current.currentSelectedGameObject.GetComponent<Artifact>());
+        Run("move down", "move down", "move left");
+        Assert.Equal("ShopSkipButton", Focus());
+        Run("action Submit", "wait 1.5");
         OpenPlace("Workshop_2_7");
         Assert.Equal("Merchant Bag", Focus());
         Run("move right");
@@ -315,12 +320,61 @@ public class GamepadTests : EngineTest
     }
 
     [Fact]
-    public void ACollectionEntryShowsItsInfoOnPadFocus()
+    public void TheCampfireSkipLeadsUpToTheArtifactRowBelowFullHPAndTheInventoryBackToTheCaseAtFullHP()
+    {
+        StartMainScene();
+        foreach (string node in new[] { "Altar_2_2", "Shop_0_4" })
+        {
+            ((MapNode)SceneKit.Get(Shell.Find(node).GetComponent<MapNodeButton>(), "mapNode")).mapNodeSO = Resources.Load<MapNodeSO>("MapNodeSO/Place/Campfire");
+        }
+        Find<HPDock>().SetHP(30, true);
+        Run("gamepad", "wait 5");
+        OpenPlace("Altar_2_2");
+        Assert.Equal("CampfireSkipButton", Focus());
+        Run("move up", "frames 2");
+        Assert.Equal("Shield", Focus());
+        Run("move down", "frames 2");
+        Assert.Equal("CampfireSkipButton", Focus());
+        Run("action Submit", "wait 1.5");
+
+        Find<HPDock>().SetHP(50, true);
+        OpenPlace("Shop_0_4");
+        string offered = Focus();
+        Assert.Equal(offered, Shell.Find("CampfireCase").GetComponent<InventoryCase>().GetInventoryItem().name);
+        Run("move right", "move left", "frames 2");
+        Assert.Equal(offered, Focus());
+    }
+
+    [Fact]
+    public void TheHomeButtonsAndTheCollectionsPagesCategoriesAndBackAreReachedWithThePad()
     {
         Shell.Start(saveFolder);
-        Run("click CollectionButton", "wait 1", "gamepad");
-        SelectIfController.StaticSelect(Shell.Find("Apple").GetComponent<Selectable>());
-        Run("wait 2");
+        Run("gamepad", "wait 7", "move down", "move down");
+        Assert.Equal("LinkButton", Focus());
+        Run("move up", "action Submit", "wait 5");
+        // Entering, the focus comes to Back, near the corner; above it the grid, whose entries show their info.
+        Assert.Equal("CollectionBackButton", Focus());
+        Run("move up", "wait 2");
+        Assert.Equal("Apple", Focus());
         Assert.Contains("InfoName: Not found yet", Shell.Screen());
+
+        // Right past the first row's end, the next page; back into the grid on that page.
+        CollectionSelector selector = Find<CollectionSelector>();
+        Run("move right", "move right", "move right", "move right", "move right", "move right");
+        Assert.Equal("NextPageButton", Focus());
+        Run("action Submit", "wait 1.5", "move left", "frames 2");
+        Assert.Equal(1, (int)SceneKit.Get(selector, "pageIndex"));
+        Assert.Same(((Selectable[])SceneKit.Get(selector, "selectableInGrid"))[23].gameObject, EventSystem.current.currentSelectedGameObject);
+
+        // Up to the category arrows: the items.
+        Run("move up", "action Submit", "wait 1", "move down", "frames 2");
+        Assert.Equal("Items", Shell.Find("CategoryText").GetComponent<TextMeshProUGUI>().text);
+        Assert.Same(((Selectable[])SceneKit.Get(selector, "selectableInGrid"))[0].gameObject, EventSystem.current.currentSelectedGameObject);
+
+        // Down to Back, home, where up from the top button stays on it.
+        Run("move down", "move down", "move down", "move left");
+        Assert.Equal("CollectionBackButton", Focus());
+        Run("action Submit", "wait 5", "move up", "move up", "move up");
+        Assert.Equal("PlayButton", Focus());
     }
 }

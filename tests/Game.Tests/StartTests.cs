@@ -21,4 +21,19 @@ public class StartTests : EngineTest
         // An address outside the grid is refused, not wrapped onto the next row.
         Assert.Throws<System.ArgumentException>(() => Shell.Find("cell:5,0"));
     }
+
+    [Fact]
+    public void AMistypedAddressOrNumberIsRefusedWithAMessageAndTheNextCommandRuns()
+    {
+        StringWriter output = new StringWriter();
+        TextWriter standardOutput = System.Console.Out;
+        System.Console.SetIn(new StringReader("click cell:a,0\nclick cell:3\nwait x\nshow\nquit\n"));
+        System.Console.SetOut(output);
+        Assert.Equal(0, Program.Main(new string[0]));
+        System.Console.SetOut(standardOutput);
+        string text = output.ToString();
+        Assert.Contains("'a'", text);
+        Assert.Contains("a cell is named cell:x,y\n", text);
+        Assert.True(text.LastIndexOf("VersionText: ") > text.IndexOf("'x'"));
+    }
 }
