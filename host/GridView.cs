@@ -47,7 +47,8 @@ namespace Host
         public static GameObject Cell(int x, int y)
         {
             TableauUIManager tableau = Object.FindFirstObjectByType<TableauUIManager>();
-            Vector2Int size = Object.FindFirstObjectByType<Main>().GetDimensions();
+            Main main = Object.FindFirstObjectByType<Main>();
+            Vector2Int size = main == null ? Vector2Int.zero : main.GetDimensions();
             if (x < 0 || y < 0 || x >= size.x || y >= size.y)
             {
                 throw new System.ArgumentException("no cell " + x + "," + y + " in the " + size.x + "x" + size.y + " grid");

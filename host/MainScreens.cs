@@ -411,7 +411,8 @@ namespace Host
             SceneKit.Set(floor, "endlessPartTransform", endless.transform);
             Button continueButton = LabelledButton("ContinueButton", endless.transform, "Continue", floor, "ContinueButton");
             SceneKit.Set(floor, "continueButton", continueButton);
-            SceneKit.Set(floor, "redirectNavigation", Redirect(SceneKit.Obj("FloorIncreaseNavigation", root, typeof(Selectable)), continueButton));
+            // The screen's redirect: FloorIncrease points it at Continue once the floors to beat are beaten.
+            SceneKit.Set(floor, "redirectNavigation", ScreenRedirect(root, null));
             At(LabelledButton("QuitButton", endless.transform, "Quit", floor, "QuitButton").gameObject, 0, -1);
         }
 

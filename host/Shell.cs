@@ -283,8 +283,7 @@ namespace Host
 
         public static void PressAction(string actionName)
         {
-            PlayerInput playerInput = UnityEngine.Object.FindFirstObjectByType<PlayerInput>();
-            InputAction action = playerInput.actions[actionName];
+            InputAction action = Action(actionName);
             action.Press();
             Engine.Step();
             action.Release();
@@ -294,7 +293,7 @@ namespace Host
         /// <summary>Holds an action down across the next commands (a gamepad drag: hold Submit, move), or lets it go.</summary>
         public static void HoldAction(string actionName, bool hold)
         {
-            InputAction action = UnityEngine.Object.FindFirstObjectByType<PlayerInput>().actions[actionName];
+            InputAction action = Action(actionName);
             if (hold)
             {
                 action.Press();
@@ -304,6 +303,19 @@ namespace Host
                 action.Release();
             }
             Engine.Step();
+        }
+
+        /// <summary>The player's input action of that name; a name the actions asset lacks is refused.</summary>
+        private static InputAction Action(string actionName)
+        {
+            try
+            {
+                return UnityEngine.Object.FindFirstObjectByType<PlayerInput>().actions[actionName];
+            }
+            catch (KeyNotFoundException)
+            {
+                throw new ArgumentException("no action named " + (actionName ?? "(none)") + "; the actions are named in src/Resources/InputActions.json (Submit, Cancel, X, Y, Start...)");
+            }
         }
 
         public static void SwitchScheme(string scheme)

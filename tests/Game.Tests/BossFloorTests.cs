@@ -510,6 +510,12 @@ public class BossFloorTests : EngineTest
         Assert.Contains("You reached the end of floor 1.", screen);
         Assert.Contains("The flame goes on.", screen);
         Assert.Contains("timeMultiplicatorText: x1.10", screen);
+        // Down from the artifact row stays on the screen (Continue is hidden); Submit there does not advance twice.
+        Run("gamepad");
+        SelectIfController.StaticSelect(Find<ArtifactManager>().GetArtifactObtainedList()[0].GetComponent<UnityEngine.UI.Selectable>());
+        Run("move down");
+        Assert.True(UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.transform.IsChildOf(Find<SceneTransition>().floorIncreaseRoot));
+        Run("action Submit");
 
         Run("wait 5");
         Assert.True(OnScreen(Find<SceneTransition>().nodeMapRoot));
@@ -546,7 +552,12 @@ public class BossFloorTests : EngineTest
 
         Run("wait 6");
         Assert.True(OnScreen(Find<SceneTransition>().floorIncreaseRoot));
-        Run("click ContinueButton", "wait 2");
+        // Down from the artifact row leads to Continue.
+        Run("gamepad");
+        SelectIfController.StaticSelect(Find<ArtifactManager>().GetArtifactObtainedList()[0].GetComponent<UnityEngine.UI.Selectable>());
+        Run("move down");
+        Assert.Equal("ContinueButton", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name);
+        Run("action Submit", "wait 2");
         Assert.True(OnScreen(Find<SceneTransition>().nodeMapRoot));
         Assert.Contains("floorText: Floor 4/3", Shell.Screen());
     }
