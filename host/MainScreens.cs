@@ -413,7 +413,12 @@ namespace Host
             SceneKit.Set(floor, "continueButton", continueButton);
             // The screen's redirect: FloorIncrease points it at Continue once the floors to beat are beaten.
             SceneKit.Set(floor, "redirectNavigation", ScreenRedirect(root, null));
-            At(LabelledButton("QuitButton", endless.transform, "Quit", floor, "QuitButton").gameObject, 0, -1);
+            Button quitButton = LabelledButton("QuitButton", endless.transform, "Quit", floor, "QuitButton");
+            At(quitButton.gameObject, 0, -1);
+            // Continue leads up to the artifact row and down to Quit, Quit back up: no move leaves the screen.
+            Selectable artifactRow = ((SelectableDock)SceneKit.Get(Object.FindFirstObjectByType<ArtifactManager>(), "selectableDock")).GetComponent<Selectable>();
+            continueButton.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = artifactRow, selectOnDown = quitButton };
+            quitButton.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = continueButton };
         }
 
         private static void BuildDefeat()

@@ -552,12 +552,14 @@ public class BossFloorTests : EngineTest
 
         Run("wait 6");
         Assert.True(OnScreen(Find<SceneTransition>().floorIncreaseRoot));
-        // Down from the artifact row leads to Continue.
+        // Down from the artifact row leads to Continue, then to Quit, and no further.
         Run("gamepad");
         SelectIfController.StaticSelect(Find<ArtifactManager>().GetArtifactObtainedList()[0].GetComponent<UnityEngine.UI.Selectable>());
         Run("move down");
         Assert.Equal("ContinueButton", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name);
-        Run("action Submit", "wait 2");
+        Run("move down", "move down");
+        Assert.Equal("QuitButton", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name);
+        Run("move up", "action Submit", "wait 2");
         Assert.True(OnScreen(Find<SceneTransition>().nodeMapRoot));
         Assert.Contains("floorText: Floor 4/3", Shell.Screen());
     }
