@@ -95,6 +95,12 @@ namespace Host
             return Redirect(root.gameObject, to);
         }
 
+        /// <summary>The Selectable of the artifact row at the top of the screen (ArtifactManager's dock).</summary>
+        private static Selectable ArtifactRow()
+        {
+            return ((SelectableDock)SceneKit.Get(Object.FindFirstObjectByType<ArtifactManager>(), "selectableDock")).GetComponent<Selectable>();
+        }
+
         /// <summary>The gamepad edges of a place's entry: Skip below it, the inventory cases on its right; up from Skip leads back to it.</summary>
         private static void PlaceEdges(Selectable entry, Selectable skip)
         {
@@ -265,7 +271,7 @@ namespace Host
             SceneKit.Set(campfire, "skipButtonSelectable", skip);
             // The campfire points its redirect, the screen's, at the case or Skip; up from Skip below full HP leads to the artifact row.
             SceneKit.Set(campfire, "redirectNavigation", ScreenRedirect(root, skip));
-            SceneKit.Set(campfire, "artifactDockSelectable", ((SelectableDock)SceneKit.Get(Object.FindFirstObjectByType<ArtifactManager>(), "selectableDock")).GetComponent<Selectable>());
+            SceneKit.Set(campfire, "artifactDockSelectable", ArtifactRow());
             SceneKit.Set(campfire, "possibleHPMaxItemSO", new[] { "GoldPouch", "SandVial", "Hourglass", "Magnet" }.Select(Item).ToArray());
         }
 
@@ -416,8 +422,7 @@ namespace Host
             Button quitButton = LabelledButton("QuitButton", endless.transform, "Quit", floor, "QuitButton");
             At(quitButton.gameObject, 0, -1);
             // Continue leads up to the artifact row and down to Quit, Quit back up: no move leaves the screen.
-            Selectable artifactRow = ((SelectableDock)SceneKit.Get(Object.FindFirstObjectByType<ArtifactManager>(), "selectableDock")).GetComponent<Selectable>();
-            continueButton.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = artifactRow, selectOnDown = quitButton };
+            continueButton.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = ArtifactRow(), selectOnDown = quitButton };
             quitButton.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = continueButton };
         }
 

@@ -498,6 +498,15 @@ public class BossFloorTests : EngineTest
         TakeRewards();
     }
 
+    /// <summary>The pad on, the focus on the artifact row's first artifact, one move down: the object focused then.</summary>
+    private GameObject PadDownFromTheArtifactRow()
+    {
+        Run("gamepad");
+        SelectIfController.StaticSelect(Find<ArtifactManager>().GetArtifactObtainedList()[0].GetComponent<UnityEngine.UI.Selectable>());
+        Run("move down");
+        return UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+    }
+
     [Fact]
     public void AfterTheBossTheNextFloorsMapComesWithItsTimeMultiplierAdded()
     {
@@ -511,10 +520,7 @@ public class BossFloorTests : EngineTest
         Assert.Contains("The flame goes on.", screen);
         Assert.Contains("timeMultiplicatorText: x1.10", screen);
         // Down from the artifact row stays on the screen (Continue is hidden); Submit there does not advance twice.
-        Run("gamepad");
-        SelectIfController.StaticSelect(Find<ArtifactManager>().GetArtifactObtainedList()[0].GetComponent<UnityEngine.UI.Selectable>());
-        Run("move down");
-        Assert.True(UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.transform.IsChildOf(Find<SceneTransition>().floorIncreaseRoot));
+        Assert.True(PadDownFromTheArtifactRow().transform.IsChildOf(Find<SceneTransition>().floorIncreaseRoot));
         Run("action Submit");
 
         Run("wait 5");
@@ -553,10 +559,7 @@ public class BossFloorTests : EngineTest
         Run("wait 6");
         Assert.True(OnScreen(Find<SceneTransition>().floorIncreaseRoot));
         // Down from the artifact row leads to Continue, then to Quit, and no further.
-        Run("gamepad");
-        SelectIfController.StaticSelect(Find<ArtifactManager>().GetArtifactObtainedList()[0].GetComponent<UnityEngine.UI.Selectable>());
-        Run("move down");
-        Assert.Equal("ContinueButton", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name);
+        Assert.Equal("ContinueButton", PadDownFromTheArtifactRow().name);
         Run("move down", "move down");
         Assert.Equal("QuitButton", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name);
         Run("move up", "action Submit", "wait 2");
