@@ -418,7 +418,10 @@ namespace Host
             Button continueButton = LabelledButton("ContinueButton", endless.transform, "Continue", floor, "ContinueButton");
             SceneKit.Set(floor, "continueButton", continueButton);
             // The screen's redirect: FloorIncrease points it at Continue once the floors to beat are beaten.
-            SceneKit.Set(floor, "redirectNavigation", ScreenRedirect(root, null));
+            // Until then the focus rests on the root, which leads up to the artifact row and right to the inventory.
+            RedirectNavigation redirect = ScreenRedirect(root, null);
+            SceneKit.Set(floor, "redirectNavigation", redirect);
+            redirect.GetComponent<Selectable>().navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = ArtifactRow(), selectOnRight = InventoryCases() };
             Button quitButton = LabelledButton("QuitButton", endless.transform, "Quit", floor, "QuitButton");
             At(quitButton.gameObject, 0, -1);
             // Continue leads up to the artifact row and down to Quit, Quit back up: no move leaves the screen.

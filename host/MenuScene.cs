@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -96,6 +97,33 @@ namespace Host
             }
         }
 
+        /// <summary>
+        /// The ClassLevel ring's dock: each level reward spawned on the ring joins it, in level order, so
+        /// gamepad moves go from one reward to the next and leave the ring by the dock's edges.
+        /// </summary>
+        private class RingDock : MonoBehaviour
+        {
+            private List<Selectable> rewards = new List<Selectable>();
+
+            // The rewards are spawned again for each class shown: the dock then gathers the new ones.
+            private void LateUpdate()
+            {
+                List<Selectable> shown = new List<Selectable>(GetComponentsInChildren<Selectable>());
+                shown.Remove(GetComponent<Selectable>());
+                if (shown.SequenceEqual(rewards))
+                {
+                    return;
+                }
+                rewards = shown;
+                SelectableDock dock = GetComponent<SelectableDock>();
+                dock.ResetSelectable();
+                foreach (Selectable reward in rewards)
+                {
+                    dock.AddSelectable(reward);
+                }
+            }
+        }
+
         /// <summary>Explicit gamepad edges: a side left null keeps the focus where it is.</summary>
         private static Navigation Edges(Selectable up, Selectable down, Selectable left = null, Selectable right = null)
         {
@@ -127,22 +155,29 @@ namespace Host
         private static Transform BuildSettings(SceneTransition transition, Transform home)
         {
             Transform settings = ScreenRoot("Settings");
-            NavigateButton("SettingsBackButton", settings, transition, settings, home, true);
+            // The controls stand in a column, Back at the corner below it (where the refocus lands); gamepad
+            // moves go from one to the next and no further, to no other screen. Left and right step a slider.
+            Button back = NavigateButton("SettingsBackButton", settings, transition, settings, home, true);
 
             AudioSettingsManager audio = SceneKit.Obj<AudioSettingsManager>("AudioSettings", settings);
             SceneKit.Set(audio, "sfxMasterMixer", new AudioMixer { name = "SFXMaster" });
             SceneKit.Set(audio, "musicMasterMixer", new AudioMixer { name = "MusicMaster" });
-            SceneKit.Set(audio, "sfxVolumeSlider", VolumeSlider("SfxSlider", audio, "SetSFXAudioVolume"));
+            Slider sfx = At(VolumeSlider("SfxSlider", audio, "SetSFXAudioVolume"), 960, 800);
+            SceneKit.Set(audio, "sfxVolumeSlider", sfx);
             SceneKit.Set(audio, "sfxVolumeText", SceneKit.Text("SfxVolumeText", audio.transform));
-            SceneKit.Set(audio, "musicVolumeSlider", VolumeSlider("MusicSlider", audio, "SetMusicAudioVolume"));
+            Slider music = At(VolumeSlider("MusicSlider", audio, "SetMusicAudioVolume"), 960, 700);
+            SceneKit.Set(audio, "musicVolumeSlider", music);
             SceneKit.Set(audio, "musicVolumeText", SceneKit.Text("MusicVolumeText", audio.transform));
-            SceneKit.Set(audio, "continousToggle", Toggle("LowHPSoundToggle", audio.transform, audio, "SetLowHPSoundContinuous"));
+            Toggle lowHP = At(Toggle("LowHPSoundToggle", audio.transform, audio, "SetLowHPSoundContinuous"), 960, 600);
+            SceneKit.Set(audio, "continousToggle", lowHP);
 
-            TMP_Dropdown resolution = Dropdown("ResolutionDropdown", settings, "ResolutionLabel");
+            // An open list shows its options below the dropdown.
+            TMP_Dropdown resolution = At(Dropdown("ResolutionDropdown", settings, "ResolutionLabel"), 960, 500);
             ResolutionDropdown resolutionDropdown = SceneKit.Add<ResolutionDropdown>(resolution.gameObject);
             resolution.onValueChanged.AddPersistentListener(resolutionDropdown, "ChangeResolution", false);
             SceneKit.Set(resolutionDropdown, "resolutionList", new List<Vector2Int> { new Vector2Int(1280, 720), new Vector2Int(1600, 900), new Vector2Int(1920, 1080), new Vector2Int(2560, 1440) });
-            SceneKit.Set(resolutionDropdown, "fullscreenToggle", Toggle("FullscreenToggle", settings, resolutionDropdown, "ChangeFullscreen"));
+            Toggle fullscreen = At(Toggle("FullscreenToggle", settings, resolutionDropdown, "ChangeFullscreen"), 960, 400);
+            SceneKit.Set(resolutionDropdown, "fullscreenToggle", fullscreen);
             GameObject blackScreen = SceneKit.Obj("BlackScreen", settings, typeof(Image));
             blackScreen.SetActive(false);
             SceneKit.Set(resolutionDropdown, "blackScreen", blackScreen);
@@ -150,25 +185,41 @@ namespace Host
             confirm.gameObject.SetActive(false);
             SceneKit.Set(resolutionDropdown, "confirmTransform", confirm);
             SceneKit.Set(resolutionDropdown, "confirmText", SceneKit.Text("ConfirmText", confirm));
-            Button confirmButton = SceneKit.Button("ConfirmResolutionButton", confirm);
+            Button confirmButton = At(SceneKit.Button("ConfirmResolutionButton", confirm), 860, 540);
             confirmButton.onClick.AddPersistentListener(resolutionDropdown, "ConfirmResolution", true);
-            SceneKit.Button("RevertResolutionButton", confirm).onClick.AddPersistentListener(resolutionDropdown, "ConfirmResolution", false);
+            Button revertButton = At(SceneKit.Button("RevertResolutionButton", confirm), 1060, 540);
+            revertButton.onClick.AddPersistentListener(resolutionDropdown, "ConfirmResolution", false);
             SceneKit.Set(resolutionDropdown, "confirmSelectable", confirmButton);
             SceneKit.Set(resolution.GetComponent<GamepadDropdownFix>(), "autoSelectableAfterToggle", confirmButton);
+            // The confirmation covers the screen: its two buttons lead only to each other.
+            confirmButton.navigation = Edges(null, null, null, revertButton);
+            revertButton.navigation = Edges(null, null, confirmButton);
 
-            TMP_Dropdown language = Dropdown("LanguageDropdown", settings, "LanguageLabel");
+            TMP_Dropdown language = At(Dropdown("LanguageDropdown", settings, "LanguageLabel"), 960, 300);
             LocaleDropdown localeDropdown = SceneKit.Add<LocaleDropdown>(language.gameObject);
             SceneKit.Set(localeDropdown, "dropdown", language);
             language.onValueChanged.AddPersistentListener(localeDropdown, "SelectLanguage");
             SceneKit.Set(language.GetComponent<GamepadDropdownFix>(), "autoSelectableAfterToggle", language);
 
             ResetSave resetSave = SceneKit.Obj<ResetSave>("ResetSave", settings);
-            SceneKit.Set(resetSave, "resetToggle", Toggle("ResetSaveToggle", resetSave.transform, resetSave, "ResetToggle"));
+            Toggle reset = At(Toggle("ResetSaveToggle", resetSave.transform, resetSave, "ResetToggle"), 960, 200);
+            SceneKit.Set(resetSave, "resetToggle", reset);
             Transform resetConfirm = SceneKit.Obj("ResetConfirm", resetSave.transform).transform;
             resetConfirm.gameObject.SetActive(false);
-            SceneKit.Button("ConfirmResetButton", resetConfirm, resetSave, "ResetSaveButton");
+            // The confirm button shows right of the toggle.
+            Button confirmReset = At(SceneKit.Button("ConfirmResetButton", resetConfirm, resetSave, "ResetSaveButton"), 1160, 200);
             SceneKit.Set(resetSave, "confirmTransform", resetConfirm);
             SceneKit.Set(resetSave, "menuRoot", home);
+
+            sfx.navigation = Edges(null, music);
+            music.navigation = Edges(sfx, lowHP);
+            lowHP.navigation = Edges(music, resolution);
+            resolution.navigation = Edges(lowHP, fullscreen);
+            fullscreen.navigation = Edges(resolution, language);
+            language.navigation = Edges(fullscreen, reset);
+            reset.navigation = Edges(language, back, null, confirmReset);
+            confirmReset.navigation = Edges(language, back, reset);
+            back.navigation = Edges(reset, null);
             return settings;
         }
 
@@ -220,8 +271,10 @@ namespace Host
             SceneKit.Set(selector, "easyDifficultyColor", Color.green);
             SceneKit.Set(selector, "hardDifficultyColor", Color.red);
             // The class nodes are spawned between the two arrows.
-            SceneKit.Set(selector, "leftButton", At(SceneKit.Button("PreviousClassButton", selector.transform, selector, "GoLeft"), 660, 800).gameObject);
-            SceneKit.Set(selector, "rightButton", At(SceneKit.Button("NextClassButton", selector.transform, selector, "GoRight"), 1260, 800).gameObject);
+            Button previousClass = At(SceneKit.Button("PreviousClassButton", selector.transform, selector, "GoLeft"), 660, 800);
+            Button nextClass = At(SceneKit.Button("NextClassButton", selector.transform, selector, "GoRight"), 1260, 800);
+            SceneKit.Set(selector, "leftButton", previousClass.gameObject);
+            SceneKit.Set(selector, "rightButton", nextClass.gameObject);
             SceneKit.Set(selector, "nameText", SceneKit.Text("ClassName", screen));
             SceneKit.Set(selector, "newClass", SceneKit.Text("NewClassText", screen, "New").gameObject);
 
@@ -234,15 +287,19 @@ namespace Host
             SceneKit.Set(selector, "unlockedParent", unlocked.gameObject);
             SceneKit.Set(selector, "baseHPText", SceneKit.Text("BaseHPText", unlocked));
             SceneKit.Set(selector, "baseTimeText", SceneKit.Text("BaseTimeText", unlocked));
-            SceneKit.Set(selector, "artifactContainer", At(Dock("StartingArtifacts", unlocked, selector, "artifactSelectableDock"), 1600, 600));
+            Transform artifacts = At(Dock("StartingArtifacts", unlocked, selector, "artifactSelectableDock"), 1600, 600);
+            SceneKit.Set(selector, "artifactContainer", artifacts);
             SceneKit.Set(selector, "noArtifactText", SceneKit.Text("NoArtifactText", unlocked, "-").gameObject);
-            SceneKit.Set(selector, "itemContainer", At(Dock("StartingItems", unlocked, selector, "itemSelectableDock"), 1600, 450));
+            Transform items = At(Dock("StartingItems", unlocked, selector, "itemSelectableDock"), 1600, 450);
+            SceneKit.Set(selector, "itemContainer", items);
             SceneKit.Set(selector, "noItemText", SceneKit.Text("NoItemText", unlocked, "-").gameObject);
 
             Transform difficulty = SceneKit.Obj("Difficulty", unlocked).transform;
-            SceneKit.Set(selector, "difficultyLeftButton", At(SceneKit.Button("PreviousDifficultyButton", difficulty, selector, "DifficultyGoLeft"), 880, 450).gameObject);
+            Button previousDifficulty = At(SceneKit.Button("PreviousDifficultyButton", difficulty, selector, "DifficultyGoLeft"), 880, 450);
+            SceneKit.Set(selector, "difficultyLeftButton", previousDifficulty.gameObject);
             SceneKit.Set(selector, "difficultyNumberText", SceneKit.Text("DifficultyNumber", difficulty));
-            SceneKit.Set(selector, "difficultyRightButton", At(SceneKit.Button("NextDifficultyButton", difficulty, selector, "DifficultyGoRight"), 1040, 450).gameObject);
+            Button nextDifficulty = At(SceneKit.Button("NextDifficultyButton", difficulty, selector, "DifficultyGoRight"), 1040, 450);
+            SceneKit.Set(selector, "difficultyRightButton", nextDifficulty.gameObject);
             SceneKit.Set(selector, "difficultyDescription", SceneKit.Text("DifficultyDescription", difficulty));
             SceneKit.Set(selector, "newDifficulty", SceneKit.Text("NewDifficultyText", difficulty, "New").gameObject);
 
@@ -252,13 +309,33 @@ namespace Host
             SceneKit.Set(classLevel, "subLevelText", SceneKit.Text("SubLevelText", classLevel.transform));
             SceneKit.Set(classLevel, "fillEase", PrimeTween.Ease.InOutCubic);
             SceneKit.Set(classLevel, "radius", 40f);
-            SceneKit.Set(classLevel, "rewardPointsTransform", SceneKit.Obj("RewardPoints", classLevel.transform).transform);
+            // The level rewards spawned on the ring are gathered into a dock, as the starting artifacts and items are.
+            GameObject ring = SceneKit.Obj("RewardPoints", classLevel.transform, typeof(Selectable), typeof(SelectableDock), typeof(RingDock));
+            SceneKit.Set(classLevel, "rewardPointsTransform", ring.transform);
             SceneKit.Set(classLevel, "textRewardPrefab", MenuPrefabs.TextReward());
             SceneKit.Set(classLevel, "artifactPrefab", artifactPrefab);
             SceneKit.Set(classLevel, "itemPrefab", itemPrefab);
 
-            SceneKit.Set(selector, "tutorialToggle", At(Toggle("TutorialToggle", unlocked, selector, "SetTutorialToggle"), 960, 200));
-            SceneKit.Set(selector, "startButton", At(SceneKit.Button("StartButton", unlocked, selector, "StartGame"), 960, 100));
+            Toggle tutorial = At(Toggle("TutorialToggle", unlocked, selector, "SetTutorialToggle"), 960, 200);
+            SceneKit.Set(selector, "tutorialToggle", tutorial);
+            Button start = At(SceneKit.Button("StartButton", unlocked, selector, "StartGame"), 960, 100);
+            SceneKit.Set(selector, "startButton", start);
+
+            // Gamepad moves follow the layout and stay on the screen; a move to a part hidden with a
+            // locked class keeps the focus where it is.
+            Selectable rewards = ring.GetComponent<Selectable>();
+            Selectable artifactDock = artifacts.GetComponent<Selectable>();
+            Selectable itemDock = items.GetComponent<Selectable>();
+            back.navigation = Edges(null, previousClass, null, previousClass);
+            previousClass.navigation = Edges(back, previousDifficulty, back, nextClass);
+            nextClass.navigation = Edges(back, nextDifficulty, previousClass, rewards);
+            rewards.navigation = Edges(back, artifactDock, nextClass);
+            artifactDock.navigation = Edges(rewards, itemDock, nextClass);
+            itemDock.navigation = Edges(artifactDock, tutorial, nextDifficulty);
+            previousDifficulty.navigation = Edges(previousClass, tutorial, null, nextDifficulty);
+            nextDifficulty.navigation = Edges(nextClass, tutorial, previousDifficulty, itemDock);
+            tutorial.navigation = Edges(previousDifficulty, start);
+            start.navigation = Edges(tutorial, null);
             return screen;
         }
 

@@ -154,6 +154,7 @@ namespace TMPro
             template.SetActive(false);
             template.transform.SetParent(dropdownList.transform, false);
             Toggle current = null;
+            Toggle previous = null;
             for (int i = 0; i < optionsValue.Count; i++)
             {
                 GameObject item = new GameObject("Item " + i + ": " + optionsValue[i].text);
@@ -163,6 +164,15 @@ namespace TMPro
                 toggle.SetIsOnWithoutNotify(i == valueField);
                 int index = i;
                 toggle.onValueChanged.AddListener(on => OnSelectItem(index));
+                // Up and down go from option to option; no move leaves the open list.
+                toggle.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = previous };
+                if (previous != null)
+                {
+                    Navigation previousNavigation = previous.navigation;
+                    previousNavigation.selectOnDown = toggle;
+                    previous.navigation = previousNavigation;
+                }
+                previous = toggle;
                 GameObject label = new GameObject("Item Label");
                 label.transform.SetParent(item.transform, false);
                 label.AddComponent<TextMeshProUGUI>().text = optionsValue[i].text;

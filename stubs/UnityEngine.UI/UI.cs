@@ -189,13 +189,14 @@ namespace UnityEngine.UI
             }
         }
 
-        // A navigation move: to the selectable found on the move's main axis.
+        // A navigation move: to the selectable found on the move's main axis; one that is switched
+        // off keeps the focus where it is.
         public virtual void Move(Vector2 move)
         {
             Selectable next = Mathf.Abs(move.x) > Mathf.Abs(move.y)
                 ? (move.x > 0f ? FindSelectableOnRight() : FindSelectableOnLeft())
                 : (move.y > 0f ? FindSelectableOnUp() : FindSelectableOnDown());
-            if (next != null)
+            if (next != null && next.IsActive())
             {
                 next.Select();
             }

@@ -521,6 +521,7 @@ public class BossFloorTests : EngineTest
         Assert.Contains("timeMultiplicatorText: x1.10", screen);
         // Down from the artifact row stays on the screen (Continue is hidden); Submit there does not advance twice.
         Assert.True(PadDownFromTheArtifactRow().transform.IsChildOf(Find<SceneTransition>().floorIncreaseRoot));
+        AssertNoPadMoveLeavesTheScreen();
         Run("action Submit");
 
         Run("wait 5");

@@ -6,6 +6,7 @@ using Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 /// <summary>Each test starts on a fresh engine with its own empty save folder.</summary>
 public abstract class EngineTest : IDisposable
@@ -56,6 +57,24 @@ public abstract class EngineTest : IDisposable
     protected static bool AnimatorFlag(Animator animator, string name)
     {
         return ((Dictionary<string, bool>)SceneKit.Get(animator, "bools")).GetValueOrDefault(name);
+    }
+
+    /// <summary>Every gamepad move from an active control on screen keeps the focus where it is or leads to a control on screen.</summary>
+    protected static void AssertNoPadMoveLeavesTheScreen()
+    {
+        foreach (Selectable from in UnityEngine.Object.FindObjectsByType<Selectable>(FindObjectsSortMode.None))
+        {
+            // A redirect with a target hands the focus on at once: no move starts from it.
+            if (!from.IsActive() || !StaticUIMethods.IsOnScreen(from.gameObject)
+                || (from.TryGetComponent(out RedirectNavigation redirect) && (Selectable)SceneKit.Get(redirect, "redirectSelectable") != null))
+            {
+                continue;
+            }
+            foreach (Selectable to in new[] { from.FindSelectableOnUp(), from.FindSelectableOnDown(), from.FindSelectableOnLeft(), from.FindSelectableOnRight() })
+            {
+                Assert.True(to == null || !to.IsActive() || StaticUIMethods.IsOnScreen(to.gameObject), from.name + " leads off screen to " + (to == null ? "" : to.name));
+            }
+        }
     }
 
     public void Dispose()

@@ -130,24 +130,68 @@ public class GamepadTests : EngineTest
     }
 
     [Fact]
-    public void DropdownOpensAndPicksWithSubmit()
+    public void EverySettingIsChangedWithThePadAloneAndNoMoveLeavesTheScreen()
     {
         Shell.Start(saveFolder);
-        Run("click SettingsButton", "wait 1", "gamepad");
-        TMP_Dropdown language = Shell.Find("LanguageDropdown").GetComponent<TMP_Dropdown>();
-        SelectIfController.StaticSelect(language);
-        Run("action Submit", "wait 1");
-        Assert.StartsWith("Item 0", Focus());
-        // Cancel closes the list and leaves the choice as it was.
-        Run("move down", "action Cancel", "frames 1");
-        Assert.Null(language.transform.Find("Dropdown List"));
+        Run("gamepad", "wait 7", "move up", "action Submit", "wait 3");
+        // Entering, the focus comes to Back, at the corner below the column of controls.
+        Assert.Equal("SettingsBackButton", Focus());
+        AssertNoPadMoveLeavesTheScreen();
+        // Left and right step a slider; Submit flips a toggle.
+        Run("move up", "move up", "move up", "move up", "move up", "move up", "move up", "move left", "move left", "move down", "move right", "move down", "action Submit");
+        string screen = Shell.Screen();
+        Assert.Contains("SfxSlider: 70", screen);
+        Assert.Contains("MusicSlider: 115", screen);
+        Assert.Contains("LowHPSoundToggle: on", screen);
+
+        // A resolution picked in the open list asks for confirmation: Revert, then picked again and confirmed.
+        Run("move down", "action Submit", "wait 1");
+        Assert.Equal("Item 2: 1920x1080", Focus());
+        AssertNoPadMoveLeavesTheScreen();
+        Run("move up", "action Submit", "wait 1");
+        Assert.Equal("ConfirmResolutionButton", Focus());
+        AssertNoPadMoveLeavesTheScreen();
+        Run("move right", "action Submit", "wait 1");
+        Assert.Contains("ResolutionLabel: 1920x1080", Shell.Screen());
+        Run("action Submit", "wait 1", "move up", "action Submit", "wait 1", "action Submit", "wait 1", "move down", "action Submit");
+        Assert.Contains("\"resolution\":{\"x\":1600,\"y\":900},\"fullscreen\":false", File.ReadAllText(Path.Combine(saveFolder, "Settings_Local.json")));
+
+        // Cancel closes the language list as it was; Français picked, the language is saved.
+        Run("move down", "action Submit", "wait 1", "move down", "action Cancel", "frames 1");
         Assert.Equal("LanguageDropdown", Focus());
         Assert.Equal("en", UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocale.Identifier.Code);
-
         Run("action Submit", "wait 1", "move down", "action Submit", "wait 1");
-        Assert.Equal("fr", UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocale.Identifier.Code);
-        Assert.Null(language.transform.Find("Dropdown List"));
-        Assert.Equal("LanguageDropdown", Focus());
+        Assert.Contains("\"localeCode\":\"fr\"", File.ReadAllText(Path.Combine(saveFolder, "Settings_Cloud.json")));
+
+        // The reset's confirm button shows right of its toggle; Back returns home.
+        Run("move down", "action Submit", "move right");
+        Assert.Equal("ConfirmResetButton", Focus());
+        AssertNoPadMoveLeavesTheScreen();
+        Run("move down", "action Submit", "wait 1");
+        Assert.True(StaticUIMethods.IsOnScreen(Shell.Find("PlayButton")));
+        Assert.False(StaticUIMethods.IsOnScreen(Shell.Find("SettingsBackButton")));
+        AssertNoPadMoveLeavesTheScreen();
+    }
+
+    [Fact]
+    public void TheClassSelectsControlsAndLevelRewardsAreReachedWithThePadAndNoMoveLeavesTheScreen()
+    {
+        File.WriteAllText(Path.Combine(saveFolder, "Soldier.json"), "{\"xpAmount\":0,\"level\":20,\"gamePlayedCount\":1,\"maxDifficultyUnlocked\":2,\"isLastDifficultyNew\":false,\"difficultyCompletedList\":[]}");
+        Shell.Start(saveFolder);
+        Run("gamepad", "wait 7", "move up", "move up", "action Submit", "wait 4");
+        Assert.Equal("StartButton", Focus());
+        AssertNoPadMoveLeavesTheScreen();
+        // Up the column to the class arrows, right onto the level rewards' ring, along it, and down to the starting artifacts.
+        Run("move up", "move up", "move up", "move right", "move right");
+        Assert.Equal("Shield", Focus());
+        Run("move right", "move left", "move down", "frames 2");
+        Assert.Same(Shell.Find("StartingArtifacts").transform, EventSystem.current.currentSelectedGameObject.transform.parent);
+
+        // A locked class hides the class's parts: moves toward them keep the focus.
+        Run("move up", "move left", "action Submit", "wait 1", "move down", "move right");
+        Assert.Contains("ClassName: Archer", Shell.Screen());
+        Assert.Equal("NextClassButton", Focus());
+        AssertNoPadMoveLeavesTheScreen();
     }
 
     [Fact]
@@ -354,6 +398,7 @@ public class GamepadTests : EngineTest
         Run("move up", "action Submit", "wait 5");
         // Entering, the focus comes to Back, near the corner; above it the grid, whose entries show their info.
         Assert.Equal("CollectionBackButton", Focus());
+        AssertNoPadMoveLeavesTheScreen();
         Run("move up", "wait 2");
         Assert.Equal("Apple", Focus());
         Assert.Contains("InfoName: Not found yet", Shell.Screen());
