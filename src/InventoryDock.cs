@@ -237,7 +237,7 @@ public class InventoryDock : MonoBehaviour
             }
         }
 
-        caseAmount = newCaseAmount;
+        caseAmount = Mathf.Min(newCaseAmount, casesList.Count);
         SteamStatsManager.Instance.SetStat("BEST_CASES_COUNT", newCaseAmount, true);
     }
 
@@ -415,8 +415,9 @@ public class InventoryDock : MonoBehaviour
 
     private void FormatMoneyText()
     {
-        // Parses the displayed text. It expects the plain integer the tween writes.
-        int moneyInt = int.Parse(moneyText.text);
+        // Parses the displayed text: the plain integer the tween writes, or the spaced minus an
+        // earlier call already wrote.
+        int moneyInt = int.Parse(moneyText.text.Replace(" ", ""));
         if (moneyInt < 0)
         {
             moneyInt = Mathf.Abs(moneyInt);

@@ -96,7 +96,7 @@ public class ItemTrash : MonoBehaviour
         }
 
         // The bonuses only apply when the item was actually destroyed.
-        if (item.DestroyItem())
+        if (item != null && item.DestroyItem())
         {
             globalStats.stats.thrownInTrashItemCount++;
             globalStats.CheckAllUnlockConditions(true);

@@ -146,6 +146,18 @@ public class ArtifactsInventoryTests : EngineTest
     }
 
     [Fact]
+    public void AMerchantBagWorthMoreCasesThanTheDockHoldsOpensThemAllAndItemsStillGoIn()
+    {
+        // A bag worth 8 more cases than the base 2, one past the dock's nine.
+        SceneKit.Set(Resources.Load<ArtifactSO>("ArtifactSO/Finished/MerchantBag"), "optionalBaseExtraMaxValue", new Vector3(8, 1, 7));
+        GiveArtifact("MerchantBag");
+        Run("wait 1.5");
+        Assert.Equal(9, Find<InventoryDock>().GetCaseAmount());
+        GiveItem("HealthPotion");
+        Assert.Equal("Health Potion", ItemIn(0));
+    }
+
+    [Fact]
     public void MistakeAndGoldCountersFireMainsActionAtTheirThreshold()
     {
         GiveArtifact("HuGauntlet");
@@ -265,5 +277,11 @@ public class ArtifactsInventoryTests : EngineTest
         Assert.Null(ItemIn(0));
         Assert.Equal(thrown + 1, Find<Main>().globalStatsSO.stats.thrownInTrashItemCount);
         Assert.Equal("", Shell.List("Health Potion"));
+
+        // Called with no item, the dock still hides.
+        ItemTrash trash = Find<ItemTrash>();
+        trash.MoveDock(true);
+        trash.DestroyItem(null);
+        Assert.False(trash.IsActive());
     }
 }
