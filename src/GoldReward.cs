@@ -83,11 +83,11 @@ public class GoldReward : MonoBehaviour
 
     private Coin GetCoinInPool()
     {
-        SoundManager.Instance.PlaySound2D("Rewards_GoldGain");
-
         // Oldest pooled coin is taken first; an empty pool grows by one coin and retries.
         if (coinList.Count > 0)
         {
+            SoundManager.Instance.PlaySound2D("Rewards_GoldGain");
+
             Coin coin = coinList[0];
             RectTransform coinRect = coin.GetRectTransform();
 

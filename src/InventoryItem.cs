@@ -612,7 +612,6 @@ public class InventoryItem : MonoBehaviour, IPointerExitHandler, IPointerEnterHa
                             if (!itemShop.CanBuyInShop(this))
                             {
                                 validatePlace = false;
-                                CannotBuyShake();
                             }
                             else
                             {

@@ -66,7 +66,7 @@ public class ItemRoulette : MonoBehaviour
         int index = UnityEngine.Random.Range(0, textArray.Length);
 
         // On the tutorial's first floor, at map row 1, the result is forced to a slice with at
-        // least one item.
+        // least one item, when the wheel holds any.
         if (main.GetTutorialBool() && floorDock.GetFloor() == 0 && nodeMap.GetLastSelectedNode().mapPos.y == 1)
         {
             index = GetIndexWithMinimumReward(1);
@@ -194,7 +194,9 @@ public class ItemRoulette : MonoBehaviour
         {
             return next;
         }
-        return -1;
+        // No slice holds that many (for a minimum of 1, every slice is empty): the first one is
+        // taken.
+        return 0;
     }
 
     private void SetWheelBlend(bool active, float delay = 0f)

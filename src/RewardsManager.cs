@@ -416,6 +416,7 @@ public class RewardsManager : MonoBehaviour
             // capped redraws run out.
             if ( main.GetTutorialBool() && floorDock.GetFloor() == 0 && nodeMap.GetLastSelectedNode().mapPos.y == 0) // first floor and tuto on
             {
+                if ( newArtifact != null ) Destroy( newArtifact );
                 newArtifact = GetNewRandomArtifact(false);
             }
 

@@ -141,6 +141,8 @@ public class RouletteLoot : MonoBehaviour
         {
             if (item != emptyVerticalCell)
             {
+                // An icon's own material copy goes with it; an artifact keeps its own.
+                if (item.GetComponent<Artifact>() == null) Destroy(item.GetComponent<Image>().material);
                 Destroy(item.gameObject);
             }
         }
@@ -459,6 +461,8 @@ public class RouletteLoot : MonoBehaviour
                     || Mathf.Abs(item.GetSiblingIndex() - lootVerticalLine.transform.childCount) > 3
                 )
                 {
+                    // An icon's own material copy goes with it; an artifact keeps its own.
+                    if (item.GetComponent<Artifact>() == null) Destroy(item.GetComponent<Image>().material);
                     Destroy(item.gameObject);
                 }
             }
