@@ -174,7 +174,7 @@ public class ItemRoulette : MonoBehaviour
 
     /// <summary>
     /// Returns the first slice holding exactly count items; if none, the last slice holding more;
-    /// -1 if neither exists.
+    /// the first slice if neither exists.
     /// </summary>
     private int GetIndexWithMinimumReward(int count)
     {
