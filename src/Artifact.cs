@@ -55,14 +55,28 @@ public class Artifact : MonoBehaviour, IPointerExitHandler, IPointerEnterHandler
     [SerializeField] private GlobalStatsSO globalStats;
 
 
+    private Material materialInstance;
+
     /// <summary>
     /// Gives this Image its own material copy, so the rarity colour and _BlendStep changes affect
-    /// only this relic and not every relic sharing the asset.
+    /// only this relic and not every relic sharing the asset. A copy made by an earlier call is
+    /// destroyed, and OnDestroy destroys the last one.
     /// </summary>
     private void CreateMaterialInstance()
     {
         Image img = GetComponent<Image>();
+        Material previousInstance = materialInstance;
         img.material = new Material(img.material);
+        materialInstance = img.material;
+        if (previousInstance != null)
+        {
+            Destroy(previousInstance);
+        }
+    }
+
+    private void OnDestroy()
+    {
+        Destroy(materialInstance);
     }
 
     public void SetShop(ArtifactShop artifactShop)
@@ -569,7 +583,7 @@ public class Artifact : MonoBehaviour, IPointerExitHandler, IPointerEnterHandler
 
         // Only relics under the same root as the rewards screen report back to it. Shop and other
         // relics skip this step.
-        if (transform.root == rewardsManager.transform.root)
+        if (rewardsManager != null && transform.root == rewardsManager.transform.root)
         {
             rewardsManager.UseArtifactVerification(this);
         }

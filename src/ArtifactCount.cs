@@ -145,6 +145,19 @@ public class ArtifactCount : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
         backgroundImage.material.SetFloat("_BlendStep", 1f);
     }
 
+    /// <summary>
+    /// Destroys the two material copies that StartArtifactCount made; before it runs (artifactSO
+    /// unset) the images still hold the shared asset material, which stays.
+    /// </summary>
+    private void OnDestroy()
+    {
+        if (artifactSO != null)
+        {
+            Destroy(icon.material);
+            Destroy(backgroundImage.material);
+        }
+    }
+
     public void OnPointerEnter(PointerEventData eventData)
     {
         artifact.OnPointerEnter(eventData);

@@ -439,7 +439,7 @@ public class ArtifactManager : MonoBehaviour
     public void AddArtifact(Artifact artifact)
     {
         ArtifactSO artifactSO = artifact.GetArtifactSO();
-        // A duplicate merges into the owned copy: it flies over, the extra copy is added when it
+        // A duplicate merges into the owned copy: it flies over, its copies are added when it
         // arrives, and the duplicate is destroyed just after. At max the owned artifact only
         // shakes and the duplicate is kept.
         if (GetSpecificArtifactCount(artifact.GetArtifactSO()) > 0)
@@ -450,14 +450,17 @@ public class ArtifactManager : MonoBehaviour
                 {
                     if (!artifactObtained.IsMax())
                     {
-                        IncrementArtifactCE(artifactSO, 1);
+                        IncrementArtifactCE(artifactSO, 1 + artifact.GetExtraCopiesCount());
 
                         Vector2 posDeb = artifact.transform.position;
                         Vector2 posEnd = artifactObtained.transform.position;
                         Tween.Custom(posDeb, posEnd, 0.2f, onValueChange: newValue => artifact.transform.position = newValue, ease: Ease.InOutCubic);
                         // AddExtraCopy is called by name through Invoke, so renaming that method
-                        // breaks merging silently.
-                        artifactObtained.Invoke("AddExtraCopy", 0.2f);
+                        // breaks merging silently. The duplicate's own stacked copies come along.
+                        for (int i = 0; i <= artifact.GetExtraCopiesCount(); i++)
+                        {
+                            artifactObtained.Invoke("AddExtraCopy", 0.2f);
+                        }
                         Destroy(artifact.gameObject, 0.22f);
                     }
                     else
@@ -484,7 +487,10 @@ public class ArtifactManager : MonoBehaviour
         }
         
         UpdateModifyCountValue(artifact.GetArtifactSO());
-        rewardsManager.AddArtifactUpdate();
+        if (rewardsManager != null)
+        {
+            rewardsManager.AddArtifactUpdate();
+        }
     }
 
     /// <summary>
@@ -569,8 +575,8 @@ public class ArtifactManager : MonoBehaviour
     {
         yield return new WaitForSeconds(0.2f);
         // The placeholder is destroyed and recreated so it always stays the last child, after the
-        // newly parented artifact.
-        Destroy(invisiblePosGridLayout.gameObject);
+        // newly parented artifact. It goes at once, so the page count below does not include it.
+        DestroyImmediate(invisiblePosGridLayout.gameObject);
         artifact.transform.parent = gridLayout.transform;
         selectableDock.AddSelectable(artifact.GetComponent<Selectable>());
         artifact.GetArtifactSO().StartAction();
