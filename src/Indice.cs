@@ -24,12 +24,13 @@ public class Indice : MonoBehaviour
 
     /// <summary>
     /// When hiding is turned off, the overlay is deactivated after the shrink tween ends: one
-    /// second, or at once when instant.
+    /// second, or at once when instant. Turning it on again cancels that pending deactivation.
     /// </summary>
     public void HideIndice(bool active, bool instant = false)
     {
         if(active)
         {
+            CancelInvoke(nameof(DisableHide));
             hideGO.SetActive(true);
         }
         else

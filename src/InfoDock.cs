@@ -98,7 +98,8 @@ public class InfoDock : MonoBehaviour
     /// </summary>
     public void ChangeTexts(GameObject go, string name, string description, string countString = "", string rarityString = "", Color nameColor = default, Color rarityColor = default)
     {
-        if (go != currentShowGameObject)
+        // Compared by reference: a destroyed object equals null, which would skip the reset.
+        if (!ReferenceEquals(go, currentShowGameObject))
         {
             if (nameColor == default)
             {

@@ -429,7 +429,7 @@ public class Main : MonoBehaviour
         if (!isPausingDelay)
             return;
 
-        bool leftClickPress = Mouse.current.leftButton.isPressed || playerInput.actions["Submit"].IsPressed();
+        bool leftClickPress = (Mouse.current != null && Mouse.current.leftButton.isPressed) || playerInput.actions["Submit"].IsPressed();
 
         if (!leftClickPress)
         {
@@ -443,9 +443,9 @@ public class Main : MonoBehaviour
         if (canInteractWithPuzzle || !isInPuzzle)
             return;
 
-        bool leftClickPress = Mouse.current.leftButton.isPressed || playerInput.actions["Submit"].IsPressed();
-        bool rightClickPress = Mouse.current.rightButton.isPressed || playerInput.actions["X"].IsPressed();
-        bool middleClickPress = Mouse.current.middleButton.isPressed || playerInput.actions["Y"].IsPressed();
+        bool leftClickPress = (Mouse.current != null && Mouse.current.leftButton.isPressed) || playerInput.actions["Submit"].IsPressed();
+        bool rightClickPress = (Mouse.current != null && Mouse.current.rightButton.isPressed) || playerInput.actions["X"].IsPressed();
+        bool middleClickPress = (Mouse.current != null && Mouse.current.middleButton.isPressed) || playerInput.actions["Y"].IsPressed();
 
         if (!leftClickPress && !rightClickPress && !middleClickPress)
         {
@@ -621,9 +621,9 @@ public class Main : MonoBehaviour
     {
         if (firstSelected != null)
         {
-            bool leftClick = Mouse.current.leftButton.isPressed || playerInput.actions["Submit"].IsPressed();
-            bool rightClick = Mouse.current.rightButton.isPressed || playerInput.actions["X"].IsPressed();
-            bool middleClick = Mouse.current.middleButton.isPressed || playerInput.actions["Y"].IsPressed();
+            bool leftClick = (Mouse.current != null && Mouse.current.leftButton.isPressed) || playerInput.actions["Submit"].IsPressed();
+            bool rightClick = (Mouse.current != null && Mouse.current.rightButton.isPressed) || playerInput.actions["X"].IsPressed();
+            bool middleClick = (Mouse.current != null && Mouse.current.middleButton.isPressed) || playerInput.actions["Y"].IsPressed();
             
             //Left_Add, Right_Add, Left_Remove, Right_Remove, Mark_Add, Mark_Remove, Null };
             bool cancelBool = false;
@@ -659,9 +659,9 @@ public class Main : MonoBehaviour
 
         if (cancelClicked)
         {
-            bool leftClick = Mouse.current.leftButton.isPressed || playerInput.actions["Submit"].IsPressed();
-            bool rightClick = Mouse.current.rightButton.isPressed || playerInput.actions["X"].IsPressed();
-            bool middleClick = Mouse.current.middleButton.isPressed || playerInput.actions["Y"].IsPressed();
+            bool leftClick = (Mouse.current != null && Mouse.current.leftButton.isPressed) || playerInput.actions["Submit"].IsPressed();
+            bool rightClick = (Mouse.current != null && Mouse.current.rightButton.isPressed) || playerInput.actions["X"].IsPressed();
+            bool middleClick = (Mouse.current != null && Mouse.current.middleButton.isPressed) || playerInput.actions["Y"].IsPressed();
 
             if (!middleClick && !rightClick && !leftClick)
                 cancelClicked = false;

@@ -100,9 +100,11 @@ public class PuzzleFileManager : MonoBehaviour
             if (difficulty >= 0)
             {
                 // The path is folder plus texture name, so it assumes texture names are unique
-                // within the folder.
+                // within the folder and its subfolders. A texture from a subfolder cannot be loaded
+                // by that path, so the loaded texture is cached under it.
                 string resourcePath = path + "/" + tex.name; // chemin complet pour Resources.Load
                 puzzlesByDifficulty[difficulty].entries.Add(new PuzzleEntry(resourcePath));
+                textureCache[resourcePath] = tex;
             }
         }
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using PrimeTween;
 
@@ -16,7 +17,8 @@ public class SelectedSlotVerticalLine : MonoBehaviour
     RectTransform rectTransform;
 
     int currentIndex;
-    Tween moveTween;
+    // The step tweens of the moves since the last reset, so a reset can stop them.
+    List<Tween> moveTweens = new List<Tween>();
 
     void Awake()
     {
@@ -25,7 +27,11 @@ public class SelectedSlotVerticalLine : MonoBehaviour
 
     public void ResetIndex()
     {
-        moveTween.Stop();
+        foreach (Tween moveTween in moveTweens)
+        {
+            moveTween.Stop();
+        }
+        moveTweens.Clear();
         currentIndex = 0;
         rectTransform.anchoredPosition = Vector2.zero;
     }
@@ -54,10 +60,10 @@ public class SelectedSlotVerticalLine : MonoBehaviour
             // Each step waits for the earlier ones, so steps play one after another.
             float localDelay = (float)i * durationByIndex;
 
-            Tween.Custom(from, to, durationByIndex, (newVal) =>
+            moveTweens.Add(Tween.Custom(from, to, durationByIndex, (newVal) =>
             {
                 rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, newVal);
-            },cycles: 1, ease: Ease.OutBack, startDelay: localDelay);
+            },cycles: 1, ease: Ease.OutBack, startDelay: localDelay));
 
             // Reads currentIndex before it is updated below; the target must lie inside
             // allIndexRectTransform.

@@ -319,9 +319,9 @@ public class TilePicross : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
 
     void Update()
     {
-        bool isMouseLeftDown = Mouse.current.leftButton.isPressed || playerInput.actions["Submit"].IsPressed();
-        bool isMouseRightDown = Mouse.current.rightButton.isPressed || playerInput.actions["X"].IsPressed();
-        bool isMouseMiddleDown = Mouse.current.middleButton.isPressed || playerInput.actions["Y"].IsPressed();
+        bool isMouseLeftDown = (Mouse.current != null && Mouse.current.leftButton.isPressed) || playerInput.actions["Submit"].IsPressed();
+        bool isMouseRightDown = (Mouse.current != null && Mouse.current.rightButton.isPressed) || playerInput.actions["X"].IsPressed();
+        bool isMouseMiddleDown = (Mouse.current != null && Mouse.current.middleButton.isPressed) || playerInput.actions["Y"].IsPressed();
         
         // Button states are read first, but nothing changes while the puzzle is locked.
         if(!main.GetCanInteractWithPuzzle()) 

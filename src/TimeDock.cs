@@ -106,7 +106,8 @@ public class TimeDock : MonoBehaviour
         {
             // Seconds are counted in scaled game time: at multiplier 2 a tick comes every 0.5 s,
             // at 0.5 every 2 s. At multiplier 0 the division gives infinity, so no tick fires and
-            // the dock stays paused.
+            // the dock stays paused; the last second is held at the current time meanwhile, so the
+            // paused span is not caught up once the multiplier is positive again.
             float nextSecond = lastSecondTime + 1.0f / timeMultiplicator;
 
             if (Time.time >= nextSecond)
@@ -145,6 +146,10 @@ public class TimeDock : MonoBehaviour
 
                 // Update the last recorded time
                 lastSecondTime = nextSecond;
+            }
+            else if (timeMultiplicator <= 0f)
+            {
+                lastSecondTime = Time.time;
             }
 
         }

@@ -95,7 +95,7 @@ public class TimeReward : MonoBehaviour
         yield return new WaitForSeconds(delay);
 
         Color color = Color.wheat;
-        if(index < timeCircles.Length)
+        if(index >= 0 && index < timeCircles.Length)
         {
             color = timeCircleColors[index];
         }

@@ -335,7 +335,7 @@ public class TutorialManager : MonoBehaviour
     **/
     private void Update() {
         //Stop the prevention input
-        if(clickPressed == true && Mouse.current.leftButton.isPressed == false && !playerInput.actions["TutorialSubmit"].IsPressed()) {
+        if(clickPressed == true && (Mouse.current == null || Mouse.current.leftButton.isPressed == false) && !playerInput.actions["TutorialSubmit"].IsPressed()) {
             // Input is released only once both mouse and TutorialSubmit are up, so one held press
             // cannot skip several lines.
             clickPressed = false;
@@ -363,7 +363,7 @@ public class TutorialManager : MonoBehaviour
                 //Set the dialogue text
                 dialogueText.text = targetDialogueText;
                 //Check if the click is pressed and launch the next dialogue if it is
-                if((Mouse.current.leftButton.isPressed || playerInput.actions["TutorialSubmit"].IsPressed()) && clickPressed == false) {
+                if(((Mouse.current != null && Mouse.current.leftButton.isPressed) || playerInput.actions["TutorialSubmit"].IsPressed()) && clickPressed == false) {
                     // Marks the press as used before advancing so the same held click is ignored
                     // by the next line.
                     clickPressed = true;

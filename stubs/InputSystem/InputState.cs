@@ -1,5 +1,6 @@
 // Stand-in for the Input System's per-frame update (Input System package): the host's frame step calls InputState.NextFrame() at the start of each frame.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.InputSystem
 {
@@ -7,7 +8,8 @@ namespace UnityEngine.InputSystem
     {
         internal static readonly List<InputAction> enabledActions = new List<InputAction>();
 
-        internal static InputDevice[] devices => new InputDevice[] { Mouse.current, Keyboard.current, Gamepad.current };
+        // A device set to null (none connected) is left out.
+        internal static InputDevice[] devices => new InputDevice[] { Mouse.current, Keyboard.current, Gamepad.current }.Where(d => d != null).ToArray();
 
         // Latches what the host set since the last frame (wasPressedThisFrame holds for this frame
         // only), switches the control scheme to the device used, then updates the enabled actions.

@@ -348,6 +348,11 @@ public class BossFloorTests : EngineTest
         Run("wait 6");
         Assert.Equal(0, HiddenClues("indiceRowList"));
         Assert.Equal(Clues("indiceColList"), HiddenClues("indiceColList"));
+        // Clues shown and hidden again within the second of their shrink stay hidden.
+        Find<TableauUIManager>().UnhideAllIndices(false, true);
+        Find<TableauUIManager>().HideAllIndices(false, true);
+        Run("wait 1.5");
+        Assert.Equal(Clues("indiceColList"), HiddenClues("indiceColList"));
     }
 
     [Fact]
@@ -585,6 +590,15 @@ public class BossFloorTests : EngineTest
     {
         Assert.Contains("DialogueText: " + text, Shell.Screen());
         Run("action TutorialSubmit", "wait 1.5");
+    }
+
+    [Fact]
+    public void WithNoMouseConnectedTheTutorialGoesOnWithItsSubmitAction()
+    {
+        ToMap(true);
+        typeof(UnityEngine.InputSystem.Mouse).GetProperty("current").SetValue(null, null);
+        TutorialLine("Welcome, traveller!");
+        Assert.DoesNotContain("Welcome, traveller!", Shell.Screen());
     }
 
     [Fact]

@@ -54,4 +54,27 @@ public class ModelTests : EngineTest
         }
         Assert.Equal(expected.OrderBy(e => e.Key), drawn.OrderBy(e => e.Key));
     }
+
+    [Fact]
+    public void APuzzleInASubfolderIsDrawnToo()
+    {
+        string folder = Path.Combine(System.AppContext.BaseDirectory, "Resources", "PicrossPNG", "Nested");
+        Directory.CreateDirectory(folder);
+        File.Copy(Path.Combine(folder, "..", "Heart_20x20.png"), Path.Combine(folder, "NestedHeart_20x20.png"), true);
+        try
+        {
+            GameObject go = SceneKit.Obj("PuzzleFileManager", null);
+            go.SetActive(false);
+            PuzzleFileManager manager = SceneKit.Add<PuzzleFileManager>(go);
+            SceneKit.Set(manager, "difficultyClampArray", new[] { Sizes((20, 20)) });
+            go.SetActive(true);
+
+            Random.InitState(3);
+            Assert.Contains("NestedHeart_20x20", Enumerable.Range(0, 50).Select(_ => manager.GetRandomPuzzle(0)?.name));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
 }

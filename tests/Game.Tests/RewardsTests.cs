@@ -65,6 +65,30 @@ public class RewardsTests : EngineTest
     }
 
     [Fact]
+    public void AResetSlotLineStopsItsMoveAtTheFirstSlot()
+    {
+        StartMainScene();
+        SelectedSlotVerticalLine line = (SelectedSlotVerticalLine)SceneKit.Get(Find<RewardsManager>(), "maxSelectedSlotVerticalLine");
+        line.MoveToIndex(3);
+        Run("wait 0.5");
+        line.ResetIndex();
+        Run("wait 4");
+        Assert.Equal(0f, ((RectTransform)line.transform).anchoredPosition.y);
+    }
+
+    [Fact]
+    public void AnInvertedTimeFillPastItsCirclesPlaysTheLastCircleInTheDefaultColour()
+    {
+        StartMainScene();
+        TimeReward reward = Find<TimeReward>();
+        SceneKit.Set(reward, "invertOrder", true);
+        // 150 s fill five circles of 30 s, one more than the four circles.
+        reward.FillIn(150);
+        Run("wait 3.5");
+        Assert.Equal(Color.wheat, ((ParticleSystem)SceneKit.Get(reward, "circleParticleSystem")).startColor);
+    }
+
+    [Fact]
     public void SkipIsRefusedUntilTheLeverIsPulledThenLeavesTheRewardsBehind()
     {
         SolveFirstPuzzle();

@@ -100,6 +100,10 @@ public class RunTests : EngineTest
         Assert.Contains("nameText: Tiny Puzzle", screen);
         Assert.Contains("Size: 5x5 | Gold: 25", screen);
         Assert.Contains("Time: 0'30\" | Artifacts: 0-1 | Item luck: 2X", screen);
+        // The panel clears once the shown node is gone.
+        Object.Destroy(Shell.Find("Puzzle0_0_0"));
+        Run("wait 1.5");
+        Assert.DoesNotContain("Tiny Puzzle", Shell.Screen());
     }
 
     [Fact]
@@ -255,6 +259,10 @@ public class RunTests : EngineTest
         Assert.Contains("timeMultiplicatorText: x1.10", screen);
         Assert.Contains("Minutes: 3\n", screen);
         Assert.Contains("Seconds: 47\n", screen);
+        // A slowdown to zero pauses the clock, and the paused span is not caught up after it.
+        Find<TimeDock>().AddTimeMultiplicatorModif(-2f, 5f);
+        Run("wait 5.2");
+        Assert.Contains("Seconds: 47\n", Shell.Screen());
     }
 
     [Fact]
