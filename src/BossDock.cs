@@ -773,6 +773,7 @@ public class BossDock : MonoBehaviour
         {
             StopCoroutine(sunCoroutine);
         }
+        sunIcon.gameObject.SetActive(false);
         // The material is a shared asset, so it is reset here even when no coroutine ran.
         // Otherwise the blend could remain active on the next load.
         M_BlendFullscreen.SetInt("_IsActive", 0);

@@ -11,12 +11,12 @@ public class Coin : MonoBehaviour
     [SerializeField] private RectTransform rectTransform;
 
     /// <summary>
-    /// Calling this again adds another Invoke without cancelling the first; the earliest one to
-    /// fire puts the coin to sleep.
+    /// Calling this again cancels the pending sleep and starts the full countdown anew.
     /// </summary>
     public void StartSleepCountdown()
     {
         rb.WakeUp();
+        CancelInvoke(nameof(Sleep));
         Invoke(nameof(Sleep), timeBeforeSleep);
     }
 

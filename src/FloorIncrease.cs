@@ -231,13 +231,13 @@ public class FloorIncrease : MonoBehaviour
     }
 
     /// <summary>
-    /// Quitting counts the current floor as passed before ending the run, which is the opposite
-    /// order from MoveOut.
+    /// Quitting records the floor just finished, then counts it as passed before ending the run,
+    /// in the same order as MoveOut.
     /// </summary>
     public void QuitButton()
     {
-        floorDock.ChangeFloor();
         defeatStats.SetCompletedFloor(floorDock.GetFloor());
+        floorDock.ChangeFloor();
         hpDock.Defeat();
     }
 }

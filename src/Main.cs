@@ -994,6 +994,7 @@ public class Main : MonoBehaviour
             {
                 int randomHuntTileIndex = Random.Range(0, TilesToPretarget.Count);
                 TilesToPretarget[randomHuntTileIndex].SetHuntTile(true);
+                TilesToPretarget.RemoveAt(randomHuntTileIndex);
             }
         }
     }

@@ -283,7 +283,6 @@ public class TilePicross : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
         
         globalStats.stats.collectedGoldCellCount++;
         main.IncrementFillGoldCellArtifactCount(1, this);
-        SoundManager.Instance.PlaySound2D("Tile_Hunt_Disable");
     }
     
     void CollectHuntTile()
@@ -292,6 +291,7 @@ public class TilePicross : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
         
         globalStats.stats.disabledHuntCellCount++;
         SetHuntTile(false);
+        SoundManager.Instance.PlaySound2D("Tile_Hunt_Disable");
     }
     
     void ExplodeHuntTile()

@@ -581,7 +581,7 @@ public class BossFloorTests : EngineTest
         Assert.True(Find<Main>().IsGameEnd());
         string screen = Shell.Screen();
         Assert.Contains("Success", screen);
-        Assert.Contains("Completed floors : <color=#c68c76>4</color>/3", screen);
+        Assert.Contains("Completed floors : <color=#c68c76>3</color>/3", screen);
     }
 
     // Tutorial
