@@ -283,7 +283,6 @@ public class TilePicross : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
         
         globalStats.stats.collectedGoldCellCount++;
         main.IncrementFillGoldCellArtifactCount(1, this);
-        SoundManager.Instance.PlaySound2D("Tile_Hunt_Disable");
     }
     
     void CollectHuntTile()
@@ -292,6 +291,7 @@ public class TilePicross : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
         
         globalStats.stats.disabledHuntCellCount++;
         SetHuntTile(false);
+        SoundManager.Instance.PlaySound2D("Tile_Hunt_Disable");
     }
     
     void ExplodeHuntTile()
@@ -319,9 +319,9 @@ public class TilePicross : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
 
     void Update()
     {
-        bool isMouseLeftDown = Mouse.current.leftButton.isPressed || playerInput.actions["Submit"].IsPressed();
-        bool isMouseRightDown = Mouse.current.rightButton.isPressed || playerInput.actions["X"].IsPressed();
-        bool isMouseMiddleDown = Mouse.current.middleButton.isPressed || playerInput.actions["Y"].IsPressed();
+        bool isMouseLeftDown = (Mouse.current != null && Mouse.current.leftButton.isPressed) || playerInput.actions["Submit"].IsPressed();
+        bool isMouseRightDown = (Mouse.current != null && Mouse.current.rightButton.isPressed) || playerInput.actions["X"].IsPressed();
+        bool isMouseMiddleDown = (Mouse.current != null && Mouse.current.middleButton.isPressed) || playerInput.actions["Y"].IsPressed();
         
         // Button states are read first, but nothing changes while the puzzle is locked.
         if(!main.GetCanInteractWithPuzzle()) 
