@@ -75,10 +75,11 @@ public class ResolutionDropdown : MonoBehaviour
     {
         Vector2Int localResolution = settingsSO.localSettingsData.resolution;
 
-        // Adds a label only; resolutionList is left unchanged, so IndexOf below returns -1 for
-        // this resolution.
+        // Adds a saved resolution missing from the list (one saved on another monitor) with its
+        // label, so IndexOf below finds it.
         if (!resolutionList.Contains(localResolution))
         {
+            resolutionList.Add(localResolution);
             dropdown.options.Add(new TMP_Dropdown.OptionData($"{localResolution.x}x{localResolution.y}"));
         }
 
@@ -106,15 +107,15 @@ public class ResolutionDropdown : MonoBehaviour
 
     public void ChangeResolution(bool back = false)
     {
-        // Nothing happens when the chosen entry matches the last confirmed one.
-        if(new Vector2Int(resolutionList[lastResolutionIndex].x, resolutionList[lastResolutionIndex].y) != resolutionList[dropdown.value])
+        // Nothing happens when the chosen entry matches the last confirmed one, unless reverting.
+        if(back || new Vector2Int(resolutionList[lastResolutionIndex].x, resolutionList[lastResolutionIndex].y) != resolutionList[dropdown.value])
         {
             if (!back)
             {
                 // A pending change needs confirming only when the root is at the origin.
                 if ((Vector2)transform.root.position == Vector2.zero)
                 {
-                    lastResolutionIndex = resolutionList.IndexOf(new Vector2Int(Screen.currentResolution.width, Screen.currentResolution.height));
+                    lastResolutionIndex = resolutionList.IndexOf(settingsSO.localSettingsData.resolution);
 
                     changeMade = true;
                     blackScreen.SetActive(true);

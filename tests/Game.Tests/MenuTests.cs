@@ -123,12 +123,25 @@ public class MenuTests : EngineTest
         Run("wait 6");
         Assert.Equal(1920, UnityEngine.Screen.width);
         Assert.Contains("ResolutionLabel: 1920x1080", Shell.Screen());
+        // A second pick while one waits: Revert goes back to the confirmed size, and picking that size again still times out.
+        Run("click ResolutionDropdown", "click \"Item 1: 1600x900\"", "click ResolutionDropdown", "click \"Item 0: 1280x720\"", "click RevertResolutionButton");
+        Assert.Equal(1920, UnityEngine.Screen.width);
+        Run("click ResolutionDropdown", "click \"Item 1: 1600x900\"", "click ResolutionDropdown", "click \"Item 2: 1920x1080\"", "wait 6");
+        Assert.Equal("", Shell.List("ConfirmResolutionButton"));
+        Assert.Equal(1920, UnityEngine.Screen.width);
 
         Run("click ResolutionDropdown", "click \"Item 1: 1600x900\"", "click ConfirmResolutionButton", "wait 6");
         Assert.Equal(1600, UnityEngine.Screen.width);
         Shell.Start(saveFolder);
         Run("click SettingsButton", "wait 1");
         Assert.Contains("ResolutionLabel: 1600x900", Shell.Screen());
+
+        // A size saved on another monitor, missing from the list, comes back too.
+        File.WriteAllText(Path.Combine(saveFolder, "Settings_Local.json"), "{\"resolution\":{\"x\":1366,\"y\":768},\"fullscreen\":true}");
+        Shell.Start(saveFolder);
+        Run("click SettingsButton", "wait 1");
+        Assert.Equal(1366, UnityEngine.Screen.width);
+        Assert.Contains("ResolutionLabel: 1366x768", Shell.Screen());
     }
 
     [Fact]
