@@ -73,9 +73,10 @@ public class PauseManager : MonoBehaviour
 
         if (pause)
         {
-            // The previous selection is stored only with a controller; it is restored on unpause.
+            // The previous selection is stored only with a controller (none when nothing is
+            // selected); it is restored on unpause.
             if(ManageOnlyController.IsControllerActive())
-                selectableBeforePause = EventSystem.current.currentSelectedGameObject.GetComponent<Selectable>();
+                selectableBeforePause = EventSystem.current.currentSelectedGameObject != null ? EventSystem.current.currentSelectedGameObject.GetComponent<Selectable>() : null;
 
             selectIfController.Select(playSelectable);
 
@@ -85,7 +86,7 @@ public class PauseManager : MonoBehaviour
         {
             // main is set in Start, which itself unpauses instantly with no selection to restore.
             main.SetPausingDelay();
-            if(!instant)
+            if(!instant && selectableBeforePause != null)
                 selectIfController.Select(selectableBeforePause);
         }
     }

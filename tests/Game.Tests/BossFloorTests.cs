@@ -726,6 +726,10 @@ public class BossFloorTests : EngineTest
         Run("action Start");
         Assert.Equal(0f, Time.timeScale);
         Assert.DoesNotContain("HomeValidationButton", Shell.List("Pause"));
+
+        // Back to the pad after the mouse cleared the selection: the pause still puts the focus on Resume.
+        Run("action Start", "wait 1.5", "gamepad", "mouse", "gamepad", "action Start");
+        Assert.Equal(Find<PauseManager>().transform.Find("PauseDock/ResumeButton").gameObject, UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
     }
 
     [Fact]
