@@ -24,6 +24,10 @@ public class UnlockPopup : MonoBehaviour
 
     bool isShowing;
 
+    Tween fillTween;
+
+    Material iconMaterialCopy;
+
     void Awake()
     {
         rectTransform = GetComponent<RectTransform>();
@@ -48,9 +52,15 @@ public class UnlockPopup : MonoBehaviour
 
     public void StartAutoClose()
     {
+        // A popup already showing keeps its running timer.
+        if (isShowing)
+        {
+            return;
+        }
+
         isShowing = true;
 
-        Tween.Custom(0, 1, autoCloseDelay, (newVal) => autoCloseFill.fillAmount = newVal, Ease.Linear);
+        fillTween = Tween.Custom(0, 1, autoCloseDelay, (newVal) => autoCloseFill.fillAmount = newVal, Ease.Linear);
 
         // Matches the fill tween, so the popup closes as the bar fills.
         Invoke(nameof(ClosePopup), autoCloseDelay);
@@ -62,6 +72,11 @@ public class UnlockPopup : MonoBehaviour
         if (isShowing)
         {
             isShowing = false;
+            // Closing drops the pending auto-close calls and fill, so they cannot reach this
+            // popup once it is reused.
+            CancelInvoke(nameof(StartAutoClose));
+            CancelInvoke(nameof(ClosePopup));
+            fillTween.Stop();
 
             unlockPopupManager.ClosePopup(this);
         }
@@ -92,8 +107,14 @@ public class UnlockPopup : MonoBehaviour
             _ => 0,
         };
 
-        // Copy so the tint changes only this icon, not a material other images share.
-        iconImage.material = new Material(iconImage.material);
+        // Copy so the tint changes only this icon, not a material other images share; the copy
+        // made for the previous content is destroyed.
+        Material previousCopy = iconMaterialCopy;
+        iconImage.material = iconMaterialCopy = new Material(iconImage.material);
+        if (previousCopy != null)
+        {
+            Destroy(previousCopy);
+        }
         iconImage.material.SetColor("_NewColor", rarityColor[colorIndex]);
     }
 }

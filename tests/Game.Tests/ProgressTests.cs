@@ -277,6 +277,28 @@ public class ProgressTests : EngineTest
         Assert.Equal(14f, PopupX("Unlocked : Mystery Box"));
     }
 
+    [Fact]
+    public void APopupClosedByHandAndReusedDoesNotKeepItsOldTimer()
+    {
+        StartMain();
+        UnlockPopupManager popups = Find<UnlockPopupManager>();
+        popups.CreatePopup(null, "First", "");
+        UnlockPopup first = UnityEngine.Object.FindObjectsByType<UnlockPopup>(FindObjectsSortMode.None).Single(p => p.GetComponentInChildren<TMP_Text>().text == "First");
+        while (!(bool)SceneKit.Get(first, "isShowing"))
+        {
+            Engine.Advance(0.1f);
+        }
+        Engine.Advance(0.5f);
+        first.ClosePopup();
+        Engine.Advance(0.6f);
+        while (((TMP_Text)SceneKit.Get(first, "titleText")).text == "First")
+        {
+            popups.CreatePopup(null, "Again", "");
+        }
+        Engine.Step();
+        Assert.Equal(0f, ((UnityEngine.UI.Image)SceneKit.Get(first, "autoCloseFill")).fillAmount);
+    }
+
     private static float PopupX(string title)
     {
         UnlockPopup popup = UnityEngine.Object.FindObjectsByType<UnlockPopup>(FindObjectsSortMode.None).Single(p => p.GetComponentInChildren<TMP_Text>().text == title);
