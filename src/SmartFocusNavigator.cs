@@ -96,6 +96,8 @@ public class SmartFocusNavigator : MonoBehaviour
     public void Unregister(FocusableUIElement e)
     {
         elements.Remove(e);
+        // A focused element that leaves drops the focus, so submit and the highlight skip it.
+        if (current == e) current = null;
     }
 
     private void TryMoveFocus(Vector2 direction)
