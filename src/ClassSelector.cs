@@ -340,7 +340,7 @@ public class ClassSelector : MonoBehaviour
 
         currentIndex = index;
 
-        Tween.Custom(1f, 2.5f, 0.5f, newVal => selectorNodes[currentIndex].GetComponent<RectTransform>().localScale = Vector3.one * newVal, Ease.InOutCubic);
+        Tween.Custom(1f, 2.5f, 0.5f, newVal => selectorNodes[index].GetComponent<RectTransform>().localScale = Vector3.one * newVal, Ease.InOutCubic);
 
         ClassSO currentClass = classesList[currentIndex];
         nameText.text = currentClass.GetName();

@@ -561,11 +561,11 @@ public class CollectionSelector : MonoBehaviour
 				Ease.InOutCubic);
 		}
 		currentIndex = index;
-		// The lambdas read currentIndex when the tween runs, so a quick second switch can redirect
-		// an earlier grow tween.
+		// The grow tween keeps to the node it was started for, so a quick second switch does not
+		// redirect it.
 		Tween.Custom(new Vector2(2f, 2f),
 		new Vector2(5f, 5f),
-			0.5f, newVal => selectorNodes[currentIndex].
+			0.5f, newVal => selectorNodes[index].
 			GetComponent<RectTransform>().sizeDelta = newVal,
 			Ease.InOutCubic);
 		string id = categoryIDArray[currentIndex].GetLocalizedString();
@@ -574,6 +574,12 @@ public class CollectionSelector : MonoBehaviour
 		// counts them.
 		foreach (Transform child in gridContainerRectTransform)
 		{
+			// Item, place and boss cells take their own material copy (AddItem, AddPlace, AddBoss),
+			// destroyed with them.
+			if (child.GetComponent<InventoryItem>() != null || child.GetComponent<MapNodeCollection>() != null)
+			{
+				Destroy(child.GetComponent<Image>().material);
+			}
 			Destroy(child.gameObject);
 		}
 		selectableDock.ResetSelectable();
