@@ -508,7 +508,7 @@ public class Artifact : MonoBehaviour, IPointerExitHandler, IPointerEnterHandler
         {
             if (!inventoryDock.IsHoldingAnyItem())
             {
-                if ((Mouse.current.leftButton.isPressed || playerInput.actions["Submit"].IsPressed()) && !inDock)
+                if (((Mouse.current != null && Mouse.current.leftButton.isPressed) || playerInput.actions["Submit"].IsPressed()) && !inDock)
                 {
                     AddArtifactToDock();
                 }

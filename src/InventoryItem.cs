@@ -117,7 +117,7 @@ public class InventoryItem : MonoBehaviour, IPointerExitHandler, IPointerEnterHa
             // The drag continues while either the left mouse button or the Submit action is held,
             // so mouse and controller can both carry the item.
             bool testInput = false;
-            if (Mouse.current.leftButton.isPressed)
+            if (Mouse.current != null && Mouse.current.leftButton.isPressed)
             {
                 testInput = true;
             }
@@ -502,7 +502,7 @@ public class InventoryItem : MonoBehaviour, IPointerExitHandler, IPointerEnterHa
             if (isHover || isHold)
             {
                 bool testInput = false;
-                if(Mouse.current.rightButton.isPressed)
+                if(Mouse.current != null && Mouse.current.rightButton.isPressed)
                 {
                     testInput = true;
                 }
@@ -528,7 +528,7 @@ public class InventoryItem : MonoBehaviour, IPointerExitHandler, IPointerEnterHa
                     if (Vector2.Distance(GetComponent<RectTransform>().position, basePos) < 0.1f)
                     {
                         bool testInput = false;
-                        if (Mouse.current.leftButton.isPressed)
+                        if (Mouse.current != null && Mouse.current.leftButton.isPressed)
                         {
                             testInput = true;
                         }
@@ -750,7 +750,7 @@ public class InventoryItem : MonoBehaviour, IPointerExitHandler, IPointerEnterHa
     public void OnPointerExit(PointerEventData eventData)
     {
         bool testInput = false;
-        if (Mouse.current.leftButton.isPressed)
+        if (Mouse.current != null && Mouse.current.leftButton.isPressed)
         {
             testInput = true;
         }

@@ -247,6 +247,8 @@ public class GamepadTests : EngineTest
     public void RewardsFocusTheLeverThenTheRoulettesLootAndPassOnToSkip()
     {
         GamepadToSolvedPuzzle();
+        // A pad player may have no mouse connected.
+        typeof(UnityEngine.InputSystem.Mouse).GetProperty("current").SetValue(null, null);
         // The screen's redirect hands focus to the lever.
         Run("wait 4");
         Assert.Equal("Lever", Focus());
@@ -273,6 +275,8 @@ public class GamepadTests : EngineTest
     public void HeldWithSubmitARewardItemFollowsTheMovesIntoTheInventoryAndThenTheTrash()
     {
         Main main = GamepadToSolvedPuzzle();
+        // A pad player may have no mouse connected.
+        typeof(UnityEngine.InputSystem.Mouse).GetProperty("current").SetValue(null, null);
         Run("wait 4", "action Submit", "wait 5", "move right");
         Assert.Equal("Gold Pouch", Focus());
 
