@@ -165,7 +165,7 @@ namespace Host
             // A page of the dock is one line of ArtifactManager's maxArtifactByLine (18) artifacts.
             // Down from the row leads to the shared redirect, which leads to the screen in view.
             SelectableDock artifactDock = SceneKit.Obj("ArtifactDock", artifacts.transform, typeof(Selectable), typeof(SelectableDock)).GetComponent<SelectableDock>();
-            artifactDock.GetComponent<Selectable>().navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = redirect };
+            artifactDock.GetComponent<Selectable>().navigation = SceneKit.Edges(null, redirect);
             SceneKit.Set(artifactDock, "gridSize", new Vector2Int(18, 1));
             SceneKit.Set(artifacts, "selectableDock", artifactDock);
 
@@ -212,7 +212,7 @@ namespace Host
             SceneKit.Set(tableau, "sizeText", At("SizeText", picross, 8f, 7.2f, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
             // The grid's dock: focus given to it passes to a cell, and past the grid's right edge lies the inventory.
             Selectable tableauDock = SceneKit.Obj("TableauDock", picross, typeof(Selectable), typeof(SelectableDock)).GetComponent<Selectable>();
-            tableauDock.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnRight = MainScreens.InventoryCases() };
+            tableauDock.navigation = SceneKit.Edges(null, null, null, MainScreens.InventoryCases());
             SceneKit.Set(tableau, "selectableDock", tableauDock.GetComponent<SelectableDock>());
             // The puzzle coming in (SceneTransition.MoveIn) hands the focus to the grid, as does the map's
             // redirect (left of the inventory) while the puzzle is up.
@@ -264,9 +264,9 @@ namespace Host
             // Resume over Home, the confirmation beside Home; gamepad moves stay within the dock.
             resume.transform.localPosition = new Vector2(0f, 0.5f);
             home.transform.localPosition = new Vector2(0f, -0.5f);
-            resume.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = home };
-            home.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = resume, selectOnRight = validate };
-            validate.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = home };
+            resume.navigation = SceneKit.Edges(null, home);
+            home.navigation = SceneKit.Edges(resume, null, null, validate);
+            validate.navigation = SceneKit.Edges(null, null, home);
         }
 
         /// <summary>
@@ -280,10 +280,10 @@ namespace Host
             SwitchExplicitNavigation casesSwitch = Object.FindFirstObjectByType<SwitchExplicitNavigation>();
             Selectable cases = (Selectable)SceneKit.Get(casesSwitch, "selectable");
             Selectable trash = Object.FindFirstObjectByType<ItemTrash>().GetComponent<Selectable>();
-            trash.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = cases };
+            trash.navigation = SceneKit.Edges(null, cases);
             trash.GetComponent<RedirectNavigation>().SetRedirectSelectable(cases);
-            Navigation toMap = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = mapRedirect, selectOnUp = trash };
-            Navigation toRewards = new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = lever, selectOnUp = trash };
+            Navigation toMap = SceneKit.Edges(trash, null, mapRedirect);
+            Navigation toRewards = SceneKit.Edges(trash, null, lever);
             SceneKit.Set(casesSwitch, "navigationArray", new[] { toMap, toRewards });
             cases.navigation = toMap;
         }

@@ -104,7 +104,7 @@ namespace Host
         /// <summary>The gamepad edges of a place's entry: Skip below it, the inventory cases on its right; up from Skip leads back to it.</summary>
         private static void PlaceEdges(Selectable entry, Selectable skip)
         {
-            entry.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = skip, selectOnRight = InventoryCases() };
+            entry.navigation = SceneKit.Edges(null, skip, null, InventoryCases());
             SkipEdges(skip, entry);
         }
 
@@ -114,7 +114,7 @@ namespace Host
         /// </summary>
         private static void SkipEdges(Selectable skip, Selectable up)
         {
-            skip.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = up, selectOnRight = InventoryCases() };
+            skip.navigation = SceneKit.Edges(up, null, null, InventoryCases());
         }
 
         /// <summary>A slot holding one item: the shared inventory case, not fillable by hand unless said.</summary>
@@ -167,7 +167,7 @@ namespace Host
             SelectableDock roulettes = Dock("Roulettes", root);
             Place(roulettes.gameObject, 0, 1);
             // From the row of roulettes, down leads to Skip and right to the lever.
-            roulettes.GetComponent<Selectable>().navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = skip, selectOnRight = lever };
+            roulettes.GetComponent<Selectable>().navigation = SceneKit.Edges(null, skip, null, lever);
             SceneKit.Set(rewards, "artifactSelectableDock", roulettes);
             SceneKit.Set(rewards, "rouletteLootArray", Enumerable.Range(0, 8).Select(i => Roulette(i, roulettes.transform)).ToArray());
             Transform marks = Place(SceneKit.Obj("SlotMarks", root), -4.5f, 0).transform;
@@ -210,14 +210,9 @@ namespace Host
             // wheel to the inventory, the roulettes above, Skip below.
             for (int i = 0; i < 3; i++)
             {
-                rewardCases[i].GetComponent<Selectable>().navigation = new Navigation
-                {
-                    mode = Navigation.Mode.Explicit,
-                    selectOnLeft = i > 0 ? rewardCases[i - 1].GetComponent<Selectable>() : wheel.transform.Find("WheelDock").GetComponent<Selectable>(),
-                    selectOnRight = i < 2 ? rewardCases[i + 1].GetComponent<Selectable>() : InventoryCases(),
-                    selectOnUp = roulettes.GetComponent<Selectable>(),
-                    selectOnDown = skip,
-                };
+                rewardCases[i].GetComponent<Selectable>().navigation = SceneKit.Edges(roulettes.GetComponent<Selectable>(), skip,
+                    i > 0 ? rewardCases[i - 1].GetComponent<Selectable>() : wheel.transform.Find("WheelDock").GetComponent<Selectable>(),
+                    i < 2 ? rewardCases[i + 1].GetComponent<Selectable>() : InventoryCases());
             }
             SkipEdges(skip, rewardCases[1].GetComponent<Selectable>());
             SceneKit.Set(rewards, "itemRoulette", wheel);
@@ -421,12 +416,12 @@ namespace Host
             // Until then the focus rests on the root, which leads up to the artifact row and right to the inventory.
             RedirectNavigation redirect = ScreenRedirect(root, null);
             SceneKit.Set(floor, "redirectNavigation", redirect);
-            redirect.GetComponent<Selectable>().navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = ArtifactRow(), selectOnRight = InventoryCases() };
+            redirect.GetComponent<Selectable>().navigation = SceneKit.Edges(ArtifactRow(), null, null, InventoryCases());
             Button quitButton = LabelledButton("QuitButton", endless.transform, "Quit", floor, "QuitButton");
             At(quitButton.gameObject, 0, -1);
             // Continue leads up to the artifact row and down to Quit, Quit back up: no move leaves the screen.
-            continueButton.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = ArtifactRow(), selectOnDown = quitButton };
-            quitButton.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = continueButton };
+            continueButton.navigation = SceneKit.Edges(ArtifactRow(), quitButton);
+            quitButton.navigation = SceneKit.Edges(continueButton, null);
         }
 
         private static void BuildDefeat()

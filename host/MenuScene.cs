@@ -54,10 +54,10 @@ namespace Host
             GameObject collectionNew = SceneKit.Text("CollectionNewText", collectionButton.transform, "New").gameObject;
             SceneKit.Set(collection.GetComponentInChildren<CollectionSelector>(), "collectionButtonNewText", collectionNew);
             Button linkButton = At(SceneKit.Button("LinkButton", home), 1820, 60);
-            playButton.navigation = Edges(null, settingsButton);
-            settingsButton.navigation = Edges(playButton, collectionButton);
-            collectionButton.navigation = Edges(settingsButton, linkButton);
-            linkButton.navigation = Edges(collectionButton, null);
+            playButton.navigation = SceneKit.Edges(null, settingsButton);
+            settingsButton.navigation = SceneKit.Edges(playButton, collectionButton);
+            collectionButton.navigation = SceneKit.Edges(settingsButton, linkButton);
+            linkButton.navigation = SceneKit.Edges(collectionButton, null);
             URL_Button link = SceneKit.Add<URL_Button>(linkButton.gameObject);
             SceneKit.Set(link, "webURL", "https://example.com/nonogram-roguelike");
             linkButton.onClick.AddPersistentListener(link, "OpenURL");
@@ -124,12 +124,6 @@ namespace Host
             }
         }
 
-        /// <summary>Explicit gamepad edges: a side left null keeps the focus where it is.</summary>
-        private static Navigation Edges(Selectable up, Selectable down, Selectable left = null, Selectable right = null)
-        {
-            return new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = up, selectOnDown = down, selectOnLeft = left, selectOnRight = right };
-        }
-
         private static T At<T>(T component, float x, float y) where T : Component
         {
             component.transform.localPosition = new Vector2(x, y);
@@ -192,8 +186,8 @@ namespace Host
             SceneKit.Set(resolutionDropdown, "confirmSelectable", confirmButton);
             SceneKit.Set(resolution.GetComponent<GamepadDropdownFix>(), "autoSelectableAfterToggle", confirmButton);
             // The confirmation covers the screen: its two buttons lead only to each other.
-            confirmButton.navigation = Edges(null, null, null, revertButton);
-            revertButton.navigation = Edges(null, null, confirmButton);
+            confirmButton.navigation = SceneKit.Edges(null, null, null, revertButton);
+            revertButton.navigation = SceneKit.Edges(null, null, confirmButton);
 
             TMP_Dropdown language = At(Dropdown("LanguageDropdown", settings, "LanguageLabel"), 960, 300);
             LocaleDropdown localeDropdown = SceneKit.Add<LocaleDropdown>(language.gameObject);
@@ -211,15 +205,15 @@ namespace Host
             SceneKit.Set(resetSave, "confirmTransform", resetConfirm);
             SceneKit.Set(resetSave, "menuRoot", home);
 
-            sfx.navigation = Edges(null, music);
-            music.navigation = Edges(sfx, lowHP);
-            lowHP.navigation = Edges(music, resolution);
-            resolution.navigation = Edges(lowHP, fullscreen);
-            fullscreen.navigation = Edges(resolution, language);
-            language.navigation = Edges(fullscreen, reset);
-            reset.navigation = Edges(language, back, null, confirmReset);
-            confirmReset.navigation = Edges(language, back, reset);
-            back.navigation = Edges(reset, null);
+            sfx.navigation = SceneKit.Edges(null, music);
+            music.navigation = SceneKit.Edges(sfx, lowHP);
+            lowHP.navigation = SceneKit.Edges(music, resolution);
+            resolution.navigation = SceneKit.Edges(lowHP, fullscreen);
+            fullscreen.navigation = SceneKit.Edges(resolution, language);
+            language.navigation = SceneKit.Edges(fullscreen, reset);
+            reset.navigation = SceneKit.Edges(language, back, null, confirmReset);
+            confirmReset.navigation = SceneKit.Edges(language, back, reset);
+            back.navigation = SceneKit.Edges(reset, null);
             return settings;
         }
 
@@ -326,16 +320,16 @@ namespace Host
             Selectable rewards = ring.GetComponent<Selectable>();
             Selectable artifactDock = artifacts.GetComponent<Selectable>();
             Selectable itemDock = items.GetComponent<Selectable>();
-            back.navigation = Edges(null, previousClass, null, previousClass);
-            previousClass.navigation = Edges(back, previousDifficulty, back, nextClass);
-            nextClass.navigation = Edges(back, nextDifficulty, previousClass, rewards);
-            rewards.navigation = Edges(back, artifactDock, nextClass);
-            artifactDock.navigation = Edges(rewards, itemDock, nextClass);
-            itemDock.navigation = Edges(artifactDock, tutorial, nextDifficulty);
-            previousDifficulty.navigation = Edges(previousClass, tutorial, null, nextDifficulty);
-            nextDifficulty.navigation = Edges(nextClass, tutorial, previousDifficulty, itemDock);
-            tutorial.navigation = Edges(previousDifficulty, start);
-            start.navigation = Edges(tutorial, null);
+            back.navigation = SceneKit.Edges(null, previousClass, null, previousClass);
+            previousClass.navigation = SceneKit.Edges(back, previousDifficulty, back, nextClass);
+            nextClass.navigation = SceneKit.Edges(back, nextDifficulty, previousClass, rewards);
+            rewards.navigation = SceneKit.Edges(back, artifactDock, nextClass);
+            artifactDock.navigation = SceneKit.Edges(rewards, itemDock, nextClass);
+            itemDock.navigation = SceneKit.Edges(artifactDock, tutorial, nextDifficulty);
+            previousDifficulty.navigation = SceneKit.Edges(previousClass, tutorial, null, nextDifficulty);
+            nextDifficulty.navigation = SceneKit.Edges(nextClass, tutorial, previousDifficulty, itemDock);
+            tutorial.navigation = SceneKit.Edges(previousDifficulty, start);
+            start.navigation = SceneKit.Edges(tutorial, null);
             return screen;
         }
 
@@ -398,12 +392,12 @@ namespace Host
             // The grid's outer edges (the dock links each page's to its own): the page buttons left and
             // right, the category arrows above, Back below; each leads back into the grid.
             Selectable grid = mask.GetComponent<Selectable>();
-            grid.navigation = Edges(nextCategory, back, previousPage, nextPage);
-            previousPage.navigation = Edges(previousCategory, back, null, grid);
-            nextPage.navigation = Edges(nextCategory, back, grid, null);
-            previousCategory.navigation = Edges(null, grid, null, nextCategory);
-            nextCategory.navigation = Edges(null, grid, previousCategory, null);
-            back.navigation = Edges(grid, null);
+            grid.navigation = SceneKit.Edges(nextCategory, back, previousPage, nextPage);
+            previousPage.navigation = SceneKit.Edges(previousCategory, back, null, grid);
+            nextPage.navigation = SceneKit.Edges(nextCategory, back, grid, null);
+            previousCategory.navigation = SceneKit.Edges(null, grid, null, nextCategory);
+            nextCategory.navigation = SceneKit.Edges(null, grid, previousCategory, null);
+            back.navigation = SceneKit.Edges(grid, null);
             return screen;
         }
     }
