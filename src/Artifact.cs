@@ -327,7 +327,7 @@ public class Artifact : MonoBehaviour, IPointerExitHandler, IPointerEnterHandler
     /// </summary>
     public float GetFloatValue(bool withModifyArtifactSO = false)
     {
-        Vector3 Dff = artifactSO.GetOptionalBaseExtraMaxValue();
+        Vector3 baseExtraMax = artifactSO.GetOptionalBaseExtraMaxValue();
 
         float ModifyValue = 0;
         if (withModifyArtifactSO)
@@ -349,7 +349,7 @@ public class Artifact : MonoBehaviour, IPointerExitHandler, IPointerEnterHandler
 
 
         // A z of 0 makes the Min negative and lowers the value below the base.
-        return Dff.x + ((Dff.z==-1)? extraCopiesCount:Mathf.Min(Dff.z - 1f, extraCopiesCount)) * Dff.y+ ModifyValue;
+        return baseExtraMax.x + ((baseExtraMax.z==-1)? extraCopiesCount:Mathf.Min(baseExtraMax.z - 1f, extraCopiesCount)) * baseExtraMax.y+ ModifyValue;
     }
 
     private Color GetRarityColor()
@@ -546,8 +546,8 @@ public class Artifact : MonoBehaviour, IPointerExitHandler, IPointerEnterHandler
         }
 
         //check if max copies
-        Artifact See = artifactManager.GetArtifactWithSO(artifactSO);
-        if (See != null && See.IsMax())
+        Artifact ownedArtifact = artifactManager.GetArtifactWithSO(artifactSO);
+        if (ownedArtifact != null && ownedArtifact.IsMax())
         {
             return;
         }
