@@ -239,21 +239,21 @@ public class DefeatStats : MonoBehaviour
 
             // Maps run time onto the fill animation so each node pops in just as the fill reaches
             // it. Example: 0.25 with fillDuration 2 gives a 0.5 s delay.
-            float gameDuration = Mathf.Lerp(0f, fillDuration, percentTime);
+            float nodeDelay = Mathf.Lerp(0f, fillDuration, percentTime);
 
-            Tween.Scale(rt, Vector2.one, 1f, Ease.OutElastic, startDelay: gameDuration);
+            Tween.Scale(rt, Vector2.one, 1f, Ease.OutElastic, startDelay: nodeDelay);
 
             Tween.PunchScale(
                 target: progressFillRT,                
                 strength: Vector3.up * 0.5f,     
                 duration: 1f,
-                startDelay: gameDuration);
+                startDelay: nodeDelay);
 
-            Tween.ShakeCamera(Camera.main, 0.3f, duration: 1f, startDelay: gameDuration);
+            Tween.ShakeCamera(Camera.main, 0.3f, duration: 1f, startDelay: nodeDelay);
 
             // The sound name is built from the puzzle difficulty, so each difficulty needs a
             // matching "DefeatStats_Puzzle{n}" clip.
-            StartCoroutine(SoundManager.Instance.PlaySound2DWithDelayCoroutine($"DefeatStats_Puzzle{nodeMap.GetMNSOPuzzleDifficulty(puzzleDefeatList[i].mnso)}", gameDuration));
+            StartCoroutine(SoundManager.Instance.PlaySound2DWithDelayCoroutine($"DefeatStats_Puzzle{nodeMap.GetMNSOPuzzleDifficulty(puzzleDefeatList[i].mnso)}", nodeDelay));
         }
 
         // Bosses get a larger node, a stronger punch and shake, and an extra trait marker on a
@@ -279,20 +279,20 @@ public class DefeatStats : MonoBehaviour
             traitRT.parent = traitParent;
             traitRT.anchoredPosition = new Vector2(Mathf.Lerp(fillRect.x, fillRect.y, percentTime), traitY);
 
-            float gameDuration = Mathf.Lerp(0f, fillDuration, percentTime);
+            float nodeDelay = Mathf.Lerp(0f, fillDuration, percentTime);
 
-            Tween.Scale(rt, Vector2.one, 1f, Ease.OutElastic, startDelay: gameDuration);
-            Tween.Scale(traitRT, Vector2.one, 1f, Ease.OutElastic, startDelay: gameDuration);
+            Tween.Scale(rt, Vector2.one, 1f, Ease.OutElastic, startDelay: nodeDelay);
+            Tween.Scale(traitRT, Vector2.one, 1f, Ease.OutElastic, startDelay: nodeDelay);
 
             Tween.PunchScale(
                 target: progressFillRT,
                 strength: Vector3.up * 1f,
                 duration: 1.2f,
-                startDelay: gameDuration);
+                startDelay: nodeDelay);
 
-            Tween.ShakeCamera(Camera.main, 0.7f, duration: 1.2f, startDelay: gameDuration);
+            Tween.ShakeCamera(Camera.main, 0.7f, duration: 1.2f, startDelay: nodeDelay);
 
-            StartCoroutine(SoundManager.Instance.PlaySound2DWithDelayCoroutine("DefeatStats_Boss", gameDuration));
+            StartCoroutine(SoundManager.Instance.PlaySound2DWithDelayCoroutine("DefeatStats_Boss", nodeDelay));
 
         }
     }
@@ -317,24 +317,24 @@ public class DefeatStats : MonoBehaviour
     /// </summary>
     public void AddDefeatPuzzleWithTime(MapNodeSO mnso)
     {
-        DefeatPuzzleWithTime previewPuzzle = new DefeatPuzzleWithTime
+        DefeatPuzzleWithTime defeatPuzzle = new DefeatPuzzleWithTime
         {
             mnso = mnso,
             time = Time.time
         };
 
-        puzzleDefeatList.Add(previewPuzzle);
+        puzzleDefeatList.Add(defeatPuzzle);
     }
 
     public void AddDefeatBossWithTime(MapNodeSO mnso)
     {
-        DefeatPuzzleWithTime previewPuzzle = new DefeatPuzzleWithTime
+        DefeatPuzzleWithTime defeatPuzzle = new DefeatPuzzleWithTime
         {
             mnso = mnso,
             time = Time.time
         };
 
-        bossDefeatList.Add(previewPuzzle);
+        bossDefeatList.Add(defeatPuzzle);
     }
 
 
