@@ -198,7 +198,7 @@ public class GlobalStatsSO : ScriptableObject
         {
             // Popup title is the localized unlock prefix followed by the asset name, e.g.
             // "<prefix> : <name>".
-            string name = ID_Unlocked.GetLocalizedString() + " : ";
+            string title = ID_Unlocked.GetLocalizedString() + " : ";
             Sprite icon = null;
             // Only artifacts carry a rarity; items and places show with Common.
             ArtifactRarity rarity = ArtifactRarity.Common;
@@ -206,7 +206,7 @@ public class GlobalStatsSO : ScriptableObject
             switch (so)
             {
                 case ArtifactSO artifactSO:
-                    name += artifactSO.GetName();
+                    title += artifactSO.GetName();
                     icon = artifactSO.GetIcon();
                     rarity = artifactSO.GetArtifactRarity();
                     // The unlocked-artifact count is pushed to Steam only when a popup is shown
@@ -219,16 +219,16 @@ public class GlobalStatsSO : ScriptableObject
                     }
                     break;
                 case ItemSO itemSO:
-                    name += itemSO.GetName();
+                    title += itemSO.GetName();
                     icon = itemSO.GetIcon();
                     break;
                 case MapNodeSO mapNodeSO:
-                    name += mapNodeSO.nodeName.GetLocalizedString();
+                    title += mapNodeSO.nodeName.GetLocalizedString();
                     icon = mapNodeSO.icon;
                     break;
             }
 
-            unlockPopupManager.CreatePopup(icon, name, desctiption, rarity);
+            unlockPopupManager.CreatePopup(icon, title, desctiption, rarity);
         }
     }
 
