@@ -55,8 +55,7 @@ public class ClassSO : ScriptableObject, IHasUnlockConditions
         if (File.Exists(Application.persistentDataPath + "/" + name + ".json"))
         {
             string jsonData = File.ReadAllText(Application.persistentDataPath + "/" + name + ".json");
-            ClassData newClassData = JsonUtility.FromJson<ClassData>(jsonData);
-            classData = newClassData;
+            classData = JsonUtility.FromJson<ClassData>(jsonData);
         }
         else
         {
@@ -116,7 +115,7 @@ public class ClassSO : ScriptableObject, IHasUnlockConditions
     /// </summary>
     public void AddXP(int xp)
     {
-        classData.level = Mathf.Min(20, classData.level + Mathf.FloorToInt((float)((classData.xpAmount + xp) / 1000)));
+        classData.level = Mathf.Min(20, classData.level + Mathf.FloorToInt((classData.xpAmount + xp) / 1000));
         classData.xpAmount = (classData.xpAmount + xp) % 1000;
     }
 
