@@ -30,6 +30,6 @@ public class CollectXGoldCellsCondition : UnlockCondition
     public override float GetFillAmount()
     {
         // Not clamped, so surplus progress gives a value above 1.
-        return (float)globalStats.stats.collectedGoldCellCount / (float)requiredGoldCells;
+        return (float)globalStats.stats.collectedGoldCellCount / requiredGoldCells;
     }
 }

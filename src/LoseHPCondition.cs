@@ -27,6 +27,6 @@ public class LoseHPCondition : UnlockCondition
     public override float GetFillAmount()
     {
         // Not clamped, so the fill can pass 1.
-        return (float)globalStats.stats.loseHPCount / (float)requiredLoseHP;
+        return (float)globalStats.stats.loseHPCount / requiredLoseHP;
     }
 }

@@ -58,7 +58,7 @@ public class SelectedSlotVerticalLine : MonoBehaviour
             float from = cellYSize * Mathf.Lerp(currentIndex, index, (float)i / length);
             float to = cellYSize * Mathf.Lerp(currentIndex, index, (float)(i + 1) / length);
             // Each step waits for the earlier ones, so steps play one after another.
-            float localDelay = (float)i * durationByIndex;
+            float localDelay = i * durationByIndex;
 
             moveTweens.Add(Tween.Custom(from, to, durationByIndex, (newVal) =>
             {
