@@ -20,7 +20,7 @@ public class ArrowWiggle : MonoBehaviour
         // Direction is negated on each call, so the arrow swings between basePos+moveVector and
         // basePos-moveVector. For example, base (0,0) with moveVector (5,0) goes to x=5, then to
         // x=-5.
-        var tween = Tween.Custom(rectTransform.anchoredPosition, basePos+direction, 0.5f, newVal =>
+        Tween.Custom(rectTransform.anchoredPosition, basePos+direction, 0.5f, newVal =>
         {
             rectTransform.anchoredPosition = newVal;
         }, Ease.InOutQuad);
