@@ -929,7 +929,7 @@ public class RewardsManager : MonoBehaviour
     public void DebugPrintTimeReward()
     {
         string debug = "";
-        Vector2Int[] temp = new Vector2Int[] {
+        Vector2Int[] puzzleSizes = new Vector2Int[] {
             Vector2Int.one * 5,
             new Vector2Int(5,10),
             Vector2Int.one * 10,
@@ -941,10 +941,10 @@ public class RewardsManager : MonoBehaviour
         for ( int i = 0; i < 6; i++ )
         {
             float extraValue = 1f;
-            Vector2Int size = temp[i];
+            Vector2Int size = puzzleSizes[i];
             // This mirrors TimeBaseRewardWithSize, pairing the i-th size with the i-th difficulty
             // factor.
-            int time = Mathf.FloorToInt(temp[i].x * temp[i].y / (extraValue * timeRewardDifficultyFactor[i]) );
+            int time = Mathf.FloorToInt(puzzleSizes[i].x * puzzleSizes[i].y / (extraValue * timeRewardDifficultyFactor[i]) );
 
             debug += string.Format("Puzzle {0} : {1} minutes {2} seconds\n", i, time / 60, time % 60);
         }
