@@ -211,11 +211,9 @@ public class NodeMap : MonoBehaviour
     {
         if (selectedNodes.Count > 0)
         {
-            {
-                // The redirect goes to the first next node of the last pick. A node with no next
-                // nodes would make this index fail.
-                redirectNavigation.SetRedirectSelectable(selectedNodes[selectedNodes.Count - 1].nextNodes[0].physicNode.GetComponent<Selectable>());
-            }
+            // The redirect goes to the first next node of the last pick. A node with no next
+            // nodes would make this index fail.
+            redirectNavigation.SetRedirectSelectable(selectedNodes[selectedNodes.Count - 1].nextNodes[0].physicNode.GetComponent<Selectable>());
         }
     }
 
@@ -944,12 +942,12 @@ public class NodeMap : MonoBehaviour
         }
 
         // determine la difficulte en fonction du floor
-        float floor = difficultyFloor0 + (floorDock.GetFloor() - 1) * difficultyPerFloor;
+        float targetDifficulty = difficultyFloor0 + (floorDock.GetFloor() - 1) * difficultyPerFloor;
 
-        int minDifficulty = 70;
+        int peakWeight = 70;
         // This value is only used below as the smallest weight any index can get, so no difficulty
         // is ever fully excluded. It grows from 1 to 3 as the target goes from 0 to 4.
-        int maxDifficulty = Mathf.RoundToInt(Mathf.Lerp(1, 3, Mathf.Clamp01(floor / 4f))); // evolue de 1 à 3 de 0 à 4
+        int minWeight = Mathf.RoundToInt(Mathf.Lerp(1, 3, Mathf.Clamp01(targetDifficulty / 4f))); // evolue de 1 à 3 de 0 à 4
 
 
         List<int> percentageList = new();
@@ -960,11 +958,11 @@ public class NodeMap : MonoBehaviour
         {
             // Each weight decays exponentially with the distance to the target. With a target of 0
             // and loseExponDifficulty = 1.2, index 0 gets 70 and index 1 gets 70*e^-1.2 ≈ 21.
-            float distToFloor = Mathf.Abs(i - floor);
-            float percentage = minDifficulty * Mathf.Exp(-loseExponDifficulty * distToFloor);
+            float distToTarget = Mathf.Abs(i - targetDifficulty);
+            float percentage = peakWeight * Mathf.Exp(-loseExponDifficulty * distToTarget);
             // Indices more than 1.25 away are cut to a quarter on top of the decay. For index 2 at
             // target 0 that is 70*e^-2.4*0.25 ≈ 1.6, which floors to 1.
-            if (distToFloor > 1.25f)
+            if (distToTarget > 1.25f)
             {
                 // si la difficulte est 1 en déça de la vrai difficulte
                 // la chance de faire ca baisse considerablement
@@ -973,9 +971,9 @@ public class NodeMap : MonoBehaviour
                 // si la different est plus grande. On peu pas aller trop loin en dessous de la difficlt normal
             }
 
-            // The result is clamped up to maxDifficulty. At target 0 the weights become 70, 21, 1,
+            // The result is clamped up to minWeight. At target 0 the weights become 70, 21, 1,
             // 1, 1, 1.
-            int validPercent = Mathf.RoundToInt(Mathf.Max(maxDifficulty, Mathf.FloorToInt(percentage)));
+            int validPercent = Mathf.RoundToInt(Mathf.Max(minWeight, Mathf.FloorToInt(percentage)));
 
             percentageList.Add(validPercent);
         }
@@ -988,9 +986,7 @@ public class NodeMap : MonoBehaviour
         difficultIndex.Add(4);
         difficultIndex.Add(5);
 
-        int difficultyIndex = RandomPicker(difficultIndex, percentageList);
-
-        return difficultyIndex;
+        return RandomPicker(difficultIndex, percentageList);
     }
 
     public int GetMNSOPuzzleDifficulty(MapNodeSO mapNodeSO)
@@ -1012,7 +1008,7 @@ public class NodeMap : MonoBehaviour
     private void SetMapNodeMNSO(MapNode mn)
     {
         // met un % de chance que ce soit un picross SI il ne se trouve pas dans le rang du mileu ou boss SI c'est dans le premier
-        if ((UnityEngine.Random.Range(0f, 1f) <= puzzleProbability && mn.mapPos.y != (map.Count / 2) || mn.mapPos.y == 0))
+        if (UnityEngine.Random.Range(0f, 1f) <= puzzleProbability && mn.mapPos.y != (map.Count / 2) || mn.mapPos.y == 0)
         {
             // la premiere fois. Toujours prendre le numero 0. C'est le tuto
             if (main.GetTutorialBool() && floorDock.GetFloor() == 0)
