@@ -137,13 +137,13 @@ public class RouletteLoot : MonoBehaviour
 
         // emptyVerticalCell is kept as a permanent child; everything else in the line is
         // destroyed.
-        foreach (Transform item in lootVerticalLine.transform)
+        foreach (Transform child in lootVerticalLine.transform)
         {
-            if (item != emptyVerticalCell)
+            if (child != emptyVerticalCell)
             {
                 // An icon's own material copy goes with it; an artifact keeps its own.
-                if (item.GetComponent<Artifact>() == null) Destroy(item.GetComponent<Image>().material);
-                Destroy(item.gameObject);
+                if (child.GetComponent<Artifact>() == null) Destroy(child.GetComponent<Image>().material);
+                Destroy(child.gameObject);
             }
         }
     }
@@ -450,20 +450,20 @@ public class RouletteLoot : MonoBehaviour
     public void GenerateVerticalLine(List<ArtifactSO> allPossibleArtifactSO, bool forReroll)
     {
         lootImageList.Clear();
-        foreach (Transform item in lootVerticalLine.transform)
+        foreach (Transform child in lootVerticalLine.transform)
         {
-            if (item != emptyVerticalCell)
+            if (child != emptyVerticalCell)
             {
                 // On a reroll, children within 3 of the child count stay, keeping the bottom cells
                 // that were showing.
                 if (
                     !forReroll
-                    || Mathf.Abs(item.GetSiblingIndex() - lootVerticalLine.transform.childCount) > 3
+                    || Mathf.Abs(child.GetSiblingIndex() - lootVerticalLine.transform.childCount) > 3
                 )
                 {
                     // An icon's own material copy goes with it; an artifact keeps its own.
-                    if (item.GetComponent<Artifact>() == null) Destroy(item.GetComponent<Image>().material);
-                    Destroy(item.gameObject);
+                    if (child.GetComponent<Artifact>() == null) Destroy(child.GetComponent<Image>().material);
+                    Destroy(child.gameObject);
                 }
             }
         }
