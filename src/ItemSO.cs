@@ -371,9 +371,9 @@ public class ItemSO : ScriptableObjectWithId, IHasUnlockConditions
             if (artifacts.Count > 0)
             {
                 List<Artifact> toInstantiate = new();
-                for (int i2 = 0; i2 < artifacts.Count; i2++)
-                    if (!artifacts[i2].IsMax())
-                        toInstantiate.Add(artifacts[i2]);
+                for (int j = 0; j < artifacts.Count; j++)
+                    if (!artifacts[j].IsMax())
+                        toInstantiate.Add(artifacts[j]);
                 if (toInstantiate.Count > 0)
                 {
                     var newArtifactObj = artifactManager.InstantiateArtifact(toInstantiate[Random.Range(0, toInstantiate.Count)].GetArtifactSO(), null);
