@@ -108,22 +108,20 @@ public class ClassLevel : MonoBehaviour
 
             if (classSO.GetLevel() < 20)
             {
-                // Copies the field before the lambda captures it, so later changes to this.lastXP
-                // do not affect the running counter.
-                int lastXP = this.lastXP;
+                // Copies the field before the lambda captures it, so later changes to lastXP do not
+                // affect the running counter.
+                int startXP = lastXP;
                 Tween.Custom(0, xpToGive, 1.5f, (newVal) =>
                 {
                     // Counts upward from the old XP and wraps at 1000 to mirror level-ups, e.g.
                     // 900 + 250 reads 150.
-                    subLevelText.text = string.Format("{0}/1000", Mathf.FloorToInt((lastXP + newVal) % 1000));
+                    subLevelText.text = string.Format("{0}/1000", Mathf.FloorToInt((startXP + newVal) % 1000));
                 }, fillEase);
-                this.lastXP = classSO.GetXP();
+                lastXP = classSO.GetXP();
             }
             else
             {
                 subLevelText.text = "Max";
-                // This assigns the field, because the local lastXP only exists inside the other
-                // branch.
                 lastXP = 0;
             }
 
@@ -156,9 +154,9 @@ public class ClassLevel : MonoBehaviour
     [ContextMenu("Create Radial Points")]
     private void CreateRadialPoint()
     {
-        foreach (Transform renderingPoints in rewardsPointList)
+        foreach (Transform rewardPoint in rewardsPointList)
         {
-            Destroy(renderingPoints.gameObject);
+            Destroy(rewardPoint.gameObject);
         }
         rewardsPointList.Clear();
 
