@@ -61,11 +61,11 @@ public class AutelManager : MonoBehaviour
 
         // The necklace lowers the roll by its float value as a percentage: with a value of 20 a
         // roll of 0.65 becomes 0.45, which passes a godMercyPercent of 0.5.
-        var spawnReward = artifactManager.GetArtifactWithSO(ASO_AncientNecklace);
-        if (spawnReward != null)
+        var necklace = artifactManager.GetArtifactWithSO(ASO_AncientNecklace);
+        if (necklace != null)
         {
-            spawnReward.UseVFXEffect();
-            var chancePercentModifier = spawnReward.GetFloatValue() / 100;
+            necklace.UseVFXEffect();
+            var chancePercentModifier = necklace.GetFloatValue() / 100;
             randomValue -= chancePercentModifier;
         }
 
