@@ -43,24 +43,24 @@ public class SelectableCall : MonoBehaviour, ISelectHandler, IDeselectHandler
 
         // A manual flag applies only with monoBehaviourInterface set; the cast throws if that
         // component lacks the interface. Otherwise the handler comes from this GameObject.
-        bool userInterface = monoBehaviourInterface != null;
+        bool useInterface = monoBehaviourInterface != null;
         pointerEnterHandler = (
-            userInterface && manualEnterHandler
+            useInterface && manualEnterHandler
                 ? (IPointerEnterHandler)monoBehaviourInterface
                 : this.GetComponent<IPointerEnterHandler>()
         );
         pointerExitHandler = (
-            userInterface && manualExitHandler
+            useInterface && manualExitHandler
                 ? (IPointerExitHandler)monoBehaviourInterface
                 : this.GetComponent<IPointerExitHandler>()
         );
         pointerDownHandler = (
-            userInterface && manualDownHandler
+            useInterface && manualDownHandler
                 ? (IPointerDownHandler)monoBehaviourInterface
                 : this.GetComponent<IPointerDownHandler>()
         );
         pointerUpHandler = (
-            userInterface && manualUpHandler
+            useInterface && manualUpHandler
                 ? (IPointerUpHandler)monoBehaviourInterface
                 : this.GetComponent<IPointerUpHandler>()
         );
