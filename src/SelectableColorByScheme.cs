@@ -69,9 +69,9 @@ public class SelectableColorByScheme : MonoBehaviour
         }
         else
         {
-            ColorBlock spriteState = selectable.colors;
-            spriteState.selectedColor = (isController) ? controllerSelectColor : baseSelectColor;
-            selectable.colors = spriteState;
+            ColorBlock colorBlock = selectable.colors;
+            colorBlock.selectedColor = (isController) ? controllerSelectColor : baseSelectColor;
+            selectable.colors = colorBlock;
         }
     }
 }
