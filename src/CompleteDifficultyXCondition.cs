@@ -23,12 +23,12 @@ public class CompleteDifficultyXCondition : UnlockCondition
         int difficulty = Mathf.Max(0, globalStats.stats.maxDifficultyCompleted);
         LocalizedString desc = new LocalizedString(description.TableReference, description.TableEntryReference);
         // Difficulty 2 of 4 shows "2/4 (50%)".
-        int percentage = Mathf.RoundToInt((float)(difficulty) / requiredDifficulty * 100f);
+        int percentage = Mathf.RoundToInt((float)difficulty / requiredDifficulty * 100f);
         desc.Add("arg1", new StringVariable() { Value = $"{difficulty}/{requiredDifficulty} ({percentage}%)" });
         return desc.GetLocalizedString();
     }
     public override float GetFillAmount()
     {
-        return (float)(globalStats.stats.maxDifficultyCompleted) / (float)requiredDifficulty;
+        return (float)globalStats.stats.maxDifficultyCompleted / requiredDifficulty;
     }
 }

@@ -27,6 +27,6 @@ public class CompleteFloorXCondition : UnlockCondition
     }
     public override float GetFillAmount()
     {
-        return (float)(globalStats.stats.maxFloorReach - 1) / (float)requiredFloor;
+        return (float)(globalStats.stats.maxFloorReach - 1) / requiredFloor;
     }
 }

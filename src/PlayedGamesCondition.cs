@@ -27,6 +27,6 @@ public class PlayedGamesCondition : UnlockCondition
     public override float GetFillAmount()
     {
         // Not clamped, so extra games give a value above 1.
-        return (float)globalStats.stats.gamePlayedCount / (float)requiredGames;
+        return (float)globalStats.stats.gamePlayedCount / requiredGames;
     }
 }
