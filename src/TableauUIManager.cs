@@ -120,7 +120,7 @@ public class TableauUIManager : MonoBehaviour
 	{
 		for (int i = 0; i < tilePool.Count; i++)
 		{
-			Object.Destroy(tilePool[i].gameObject, 0.2f);
+			Destroy(tilePool[i].gameObject, 0.2f);
 		}
 		tilePool.Clear();
 		for (int j = 0; j < startTileCountInPool; j++)
@@ -146,22 +146,20 @@ public class TableauUIManager : MonoBehaviour
 		}
 		ClearTableauUI();
 		selectableDock.SetGridSize(tableau.GetDimensions());
-		float y = GetComponent<RectTransform>().sizeDelta.y;
-		float y2 = tableau.GetDimensions().y;
-		float num = y / y2;
-		float x = GetComponent<RectTransform>().sizeDelta.x;
+		float panelHeight = GetComponent<RectTransform>().sizeDelta.y;
+		float heightFitSize = panelHeight / tableau.GetDimensions().y;
+		float panelWidth = GetComponent<RectTransform>().sizeDelta.x;
 		Vector2Int dimensions = tableau.GetDimensions();
 		// The tile side is the smaller of the height-fit and width-fit sizes so the grid fits both
 		// ways; a 600x400 panel with a 10x5 grid gives min(80, 60) = 60.
-		float num2 = Mathf.Min(num, x / (float)dimensions.x);
+		float tileSize = Mathf.Min(heightFitSize, panelWidth / dimensions.x);
 		for (int i = 0; i < tableau.GetDimensions().y; i++)
 		{
-			GameObject gameObject = Object.Instantiate(original: horizontalLayoutPrefab.gameObject, position: Vector2.zero, rotation: Quaternion.identity, parent: base.transform);
-			gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(num2 * (float)tableau.GetDimensions().x, num2);
+			GameObject row = Instantiate(horizontalLayoutPrefab, Vector2.zero, Quaternion.identity, transform);
+			row.GetComponent<RectTransform>().sizeDelta = new Vector2(tileSize * tableau.GetDimensions().x, tileSize);
 			for (int j = 0; j < tableau.GetDimensions().x; j++)
 			{
-				Vector2Int pos = new Vector2Int(j, i);
-				CreateTile(pos, gameObject.transform);
+				CreateTile(new Vector2Int(j, i), row.transform);
 			}
 		}
 		StartCoroutine(ResizeAllButtonChildImage());
@@ -170,20 +168,19 @@ public class TableauUIManager : MonoBehaviour
 
 	public TilePicross[] GetCornerTiles()
 	{
-		TilePicross[] array = new TilePicross[4];
+		TilePicross[] corners = new TilePicross[4];
 		Vector2Int dimensions = main.GetDimensions();
 		// casesList is filled row by row, so cell (x, y) sits at y*width+x. These entries are the
 		// first tile, the end of the first row, the start of the last row and the last tile.
-		array[0] = casesList[0];
-		array[1] = casesList[dimensions.x - 1];
-		array[2] = casesList[(dimensions.y - 1) * dimensions.x];
-		array[3] = casesList[dimensions.x * dimensions.y - 1];
-		return array;
+		corners[0] = casesList[0];
+		corners[1] = casesList[dimensions.x - 1];
+		corners[2] = casesList[(dimensions.y - 1) * dimensions.x];
+		corners[3] = casesList[dimensions.x * dimensions.y - 1];
+		return corners;
 	}
 
 	private TilePicross CreateTile(Vector2Int pos, Transform layout)
 	{
-		TilePicross tilePicross;
 		// With an empty pool one tile is made and the call retried; this ends because
 		// InstantiateTile always adds the new tile.
 		if (tilePool.Count <= 0)
@@ -191,34 +188,34 @@ public class TableauUIManager : MonoBehaviour
 			InstantiateTile();
 			return CreateTile(pos, layout);
 		}
-		tilePicross = tilePool[0];
-		tilePicross.SetUp(pos, layout);
-		float num = baseGoldTilePorcent;
-		Artifact artifactWithSO = artifactManager.GetArtifactWithSO(ASO_GoldenShovel);
-		if (artifactWithSO != null)
+		TilePicross tile = tilePool[0];
+		tile.SetUp(pos, layout);
+		float goldTilePorcent = baseGoldTilePorcent;
+		Artifact goldenShovel = artifactManager.GetArtifactWithSO(ASO_GoldenShovel);
+		if (goldenShovel != null)
 		{
-			artifactWithSO.UseVFXEffect();
-			num += artifactWithSO.GetFloatValue();
+			goldenShovel.UseVFXEffect();
+			goldTilePorcent += goldenShovel.GetFloatValue();
 		}
 		// The gold chance is in percent: the base of 1 gives about 1 in 100 tiles, and the
 		// artifact's value adds percentage points to it.
-		if (Random.Range(0f, 100f) <= num)
+		if (Random.Range(0f, 100f) <= goldTilePorcent)
 		{
-			tilePicross.SetGoldTile(active: true);
+			tile.SetGoldTile(true);
 		}
-		casesList.Add(tilePicross);
-		selectableDock.AddSelectable(tilePicross.GetSelectable());
+		casesList.Add(tile);
+		selectableDock.AddSelectable(tile.GetSelectable());
 		// Taking the tile out of the pool stops the next CreateTile from handing out the same
 		// object.
-		tilePool.Remove(tilePicross);
-		return tilePicross;
+		tilePool.Remove(tile);
+		return tile;
 	}
 
 	private void InstantiateTile()
 	{
-		TilePicross component = Object.Instantiate(casePrefab, Vector2.zero, Quaternion.identity, tilePoolParent).GetComponent<TilePicross>();
-		component.Initialise(main, playerInput, navigationCursor, bossDock, artifactManager, sceneTransition, tableauUi, inventoryDock, hpDock, tutorialManager, infoDock);
-		AddTileInPool(component);
+		TilePicross tile = Instantiate(casePrefab, Vector2.zero, Quaternion.identity, tilePoolParent).GetComponent<TilePicross>();
+		tile.Initialise(main, playerInput, navigationCursor, bossDock, artifactManager, sceneTransition, tableauUi, inventoryDock, hpDock, tutorialManager, infoDock);
+		AddTileInPool(tile);
 	}
 
 	/// <summary>
@@ -230,46 +227,44 @@ public class TableauUIManager : MonoBehaviour
 		if (!tilePool.Contains(tile))
 		{
 			tilePool.Add(tile);
-			tile.transform.SetParent(tilePoolParent, worldPositionStays: true);
-			tile.gameObject.SetActive(value: false);
+			tile.transform.SetParent(tilePoolParent, true);
+			tile.gameObject.SetActive(false);
 		}
 	}
 
 	public void AutoCrossColumn(int pos)
 	{
-		int num = 0;
-		int num2 = 0;
-		TilePicross tilePicross;
-		while (num2 < main.GetDimensions().y)
+		int crossCount = 0;
+		int row = 0;
+		while (row < main.GetDimensions().y)
 		{
-			tilePicross = casesList[num2 * main.GetDimensions().x + pos].GetComponent<TilePicross>();
-			if (!main.GetCase(tilePicross.GetListPos().x, tilePicross.GetListPos().y) && !tilePicross.IsCrossed())
+			TilePicross tile = casesList[row * main.GetDimensions().x + pos].GetComponent<TilePicross>();
+			if (!main.GetCase(tile.GetListPos().x, tile.GetListPos().y) && !tile.IsCrossed())
 			{
 				// Only cells that are empty in the solution and not yet crossed get a cross. The
 				// second argument grows with each cross placed, scaled by the auto-cross length
 				// over the column height, so the crosses run in sequence down the column.
-				tilePicross.SetCross(active: true, num * main.GetAutoCrossLength() / main.GetDimensions().y);
-				num++;
+				tile.SetCross(true, crossCount * main.GetAutoCrossLength() / main.GetDimensions().y);
+				crossCount++;
 			}
-			num2++;
+			row++;
 		}
 	}
 
 	public void AutoCrossRow(int pos)
 	{
-		int num = 0;
-		int num2 = 0;
-		TilePicross tilePicross;
-		while (num2 < main.GetDimensions().x)
+		int crossCount = 0;
+		int column = 0;
+		while (column < main.GetDimensions().x)
 		{
-			tilePicross = casesList[pos * main.GetDimensions().x + num2].GetComponent<TilePicross>();
-			if (!main.GetCase(tilePicross.GetListPos().x, tilePicross.GetListPos().y) && !tilePicross.IsCrossed())
+			TilePicross tile = casesList[pos * main.GetDimensions().x + column].GetComponent<TilePicross>();
+			if (!main.GetCase(tile.GetListPos().x, tile.GetListPos().y) && !tile.IsCrossed())
 			{
 				// Same staggering as in AutoCrossColumn, scaled by the row width.
-				tilePicross.SetCross(active: true, num * main.GetAutoCrossLength() / main.GetDimensions().x);
-				num++;
+				tile.SetCross(true, crossCount * main.GetAutoCrossLength() / main.GetDimensions().x);
+				crossCount++;
 			}
-			num2++;
+			column++;
 		}
 	}
 
@@ -277,7 +272,7 @@ public class TableauUIManager : MonoBehaviour
 	{
 		for (int i = 0; i < casesList.Count; i++)
 		{
-			casesList[i].GetComponent<TilePicross>().SetItemSelectionAlert(active: false);
+			casesList[i].GetComponent<TilePicross>().SetItemSelectionAlert(false);
 		}
 	}
 
@@ -288,9 +283,9 @@ public class TableauUIManager : MonoBehaviour
 
 	public bool IsThereCrossPlaced()
 	{
-		foreach (TilePicross cases in casesList)
+		foreach (TilePicross tile in casesList)
 		{
-			if (cases.IsCrossed())
+			if (tile.IsCrossed())
 			{
 				return true;
 			}
@@ -300,9 +295,9 @@ public class TableauUIManager : MonoBehaviour
 
 	public bool IsThereBlockPlaced()
 	{
-		foreach (TilePicross cases in casesList)
+		foreach (TilePicross tile in casesList)
 		{
-			if (cases.IsBlocked())
+			if (tile.IsBlocked())
 			{
 				return true;
 			}
@@ -314,11 +309,11 @@ public class TableauUIManager : MonoBehaviour
 	{
 		foreach (IndicesContainer indiceRow in indiceRowList)
 		{
-			Object.Destroy(indiceRow.gameObject);
+			Destroy(indiceRow.gameObject);
 		}
 		foreach (IndicesContainer indiceCol in indiceColList)
 		{
-			Object.Destroy(indiceCol.gameObject);
+			Destroy(indiceCol.gameObject);
 		}
 		indiceRowList.Clear();
 		indiceColList.Clear();
@@ -331,8 +326,8 @@ public class TableauUIManager : MonoBehaviour
 			lastIndiceHovered = new Vector2Int(x, y);
 			// Clears the previous highlight before lighting the hovered column and row.
 			ResetHoverIndices();
-			indiceColList[x].HoverIndices(show: true);
-			indiceRowList[y].HoverIndices(show: true);
+			indiceColList[x].HoverIndices(true);
+			indiceRowList[y].HoverIndices(true);
 		}
 	}
 
@@ -340,11 +335,11 @@ public class TableauUIManager : MonoBehaviour
 	{
 		foreach (IndicesContainer indiceRow in indiceRowList)
 		{
-			indiceRow.HoverIndices(show: false);
+			indiceRow.HoverIndices(false);
 		}
 		foreach (IndicesContainer indiceCol in indiceColList)
 		{
-			indiceCol.HoverIndices(show: false);
+			indiceCol.HoverIndices(false);
 		}
 	}
 
@@ -358,19 +353,19 @@ public class TableauUIManager : MonoBehaviour
 		// Waits for layout to size the tiles, then makes each tile square from its height and
 		// gives its overlays that size; the target is twice as large.
 		yield return new WaitForEndOfFrame();
-		foreach (TilePicross cases in casesList)
+		foreach (TilePicross tile in casesList)
 		{
-			RectTransform component = cases.GetComponent<RectTransform>();
-			component.sizeDelta = new Vector2(component.sizeDelta.y, component.sizeDelta.y);
-			Vector2 sizeDelta = component.sizeDelta;
-			cases.block.GetComponent<RectTransform>().sizeDelta = sizeDelta;
-			cases.mark.GetComponent<RectTransform>().sizeDelta = sizeDelta;
-			cases.cross.GetComponent<RectTransform>().sizeDelta = sizeDelta;
-			cases.top5x5.GetComponent<RectTransform>().sizeDelta = sizeDelta;
-			cases.left5x5.GetComponent<RectTransform>().sizeDelta = sizeDelta;
-			cases.targetAnimator.GetComponent<RectTransform>().sizeDelta = sizeDelta * 2f;
-			cases.tileFireAnimator.GetComponent<RectTransform>().sizeDelta = sizeDelta;
-			cases.goldImage.GetComponent<RectTransform>().sizeDelta = sizeDelta;
+			RectTransform tileRect = tile.GetComponent<RectTransform>();
+			tileRect.sizeDelta = new Vector2(tileRect.sizeDelta.y, tileRect.sizeDelta.y);
+			Vector2 sizeDelta = tileRect.sizeDelta;
+			tile.block.GetComponent<RectTransform>().sizeDelta = sizeDelta;
+			tile.mark.GetComponent<RectTransform>().sizeDelta = sizeDelta;
+			tile.cross.GetComponent<RectTransform>().sizeDelta = sizeDelta;
+			tile.top5x5.GetComponent<RectTransform>().sizeDelta = sizeDelta;
+			tile.left5x5.GetComponent<RectTransform>().sizeDelta = sizeDelta;
+			tile.targetAnimator.GetComponent<RectTransform>().sizeDelta = sizeDelta * 2f;
+			tile.tileFireAnimator.GetComponent<RectTransform>().sizeDelta = sizeDelta;
+			tile.goldImage.GetComponent<RectTransform>().sizeDelta = sizeDelta;
 		}
 	}
 
@@ -383,9 +378,9 @@ public class TableauUIManager : MonoBehaviour
 		DeleteAllIndices();
 		// Clue containers are 25 wide or high when tiles are under 16 units across, and 32
 		// otherwise.
-		float num = ((!(casesList[0].GetComponent<RectTransform>().sizeDelta.x < 16f)) ? 32 : 25);
+		float clueThickness = casesList[0].GetComponent<RectTransform>().sizeDelta.x < 16f ? 25 : 32;
 		// Margins scale with tile size: a 50-wide tile and a 0.25 margin give an offset of 0.125.
-		float num2 = casesList[0].GetComponent<RectTransform>().sizeDelta.x / 100f;
+		float marginScale = casesList[0].GetComponent<RectTransform>().sizeDelta.x / 100f;
 		Vector2Int dimensions = tableau.GetDimensions();
 		bool areIndicesInverted = false;
 		bool jesterizeIndice = false;
@@ -410,35 +405,35 @@ public class TableauUIManager : MonoBehaviour
 		for (int i = 0; i < tableau.GetDimensions().x; i++)
 		{
 			// Column clues are placed above the first-row tiles, casesList[0..width-1].
-			GameObject gameObject = Object.Instantiate(original: indiceVPrefab, position: (Vector2)casesList[i].transform.position + Vector2.up * num2 * indiceVMargin, rotation: Quaternion.identity, parent: indiceVParent.transform);
-			gameObject.GetComponent<RectTransform>().sizeDelta = new Vector2(num, gameObject.GetComponent<RectTransform>().sizeDelta.y);
-			IndicesContainer component = gameObject.GetComponent<IndicesContainer>();
-			component.CreateIndicesWithString(tableau.GetIndices(hIndice: false, i, areIndicesInverted), i, dimensions, areIndicesInverted);
-			component.JesterizeIndices(jesterizeIndice);
+			GameObject columnClue = Instantiate(indiceVPrefab, (Vector2)casesList[i].transform.position + Vector2.up * marginScale * indiceVMargin, Quaternion.identity, indiceVParent.transform);
+			columnClue.GetComponent<RectTransform>().sizeDelta = new Vector2(clueThickness, columnClue.GetComponent<RectTransform>().sizeDelta.y);
+			IndicesContainer columnIndices = columnClue.GetComponent<IndicesContainer>();
+			columnIndices.CreateIndicesWithString(tableau.GetIndices(false, i, areIndicesInverted), i, dimensions, areIndicesInverted);
+			columnIndices.JesterizeIndices(jesterizeIndice);
 			if (shadowizeIndice)
 			{
-				component.ShadowizeIndices();
+				columnIndices.ShadowizeIndices();
 			}
-			indiceColList.Add(component);
+			indiceColList.Add(columnIndices);
 		}
 		for (int j = 0; j < tableau.GetDimensions().y; j++)
 		{
 			// Row clues are placed left of the first tile of each row.
-			GameObject gameObject2 = Object.Instantiate(original: indiceHPrefab, position: (Vector2)casesList[j * dimensions.x].transform.position + Vector2.left * num2 * indiceHMargin, rotation: Quaternion.identity, parent: indiceHParent.transform);
-			gameObject2.GetComponent<RectTransform>().sizeDelta = new Vector2(gameObject2.GetComponent<RectTransform>().sizeDelta.x, num);
-			IndicesContainer component2 = gameObject2.GetComponent<IndicesContainer>();
-			component2.CreateIndicesWithString(tableau.GetIndices(hIndice: true, j, areIndicesInverted), j, dimensions, areIndicesInverted);
-			component2.JesterizeIndices(jesterizeIndice);
+			GameObject rowClue = Instantiate(indiceHPrefab, (Vector2)casesList[j * dimensions.x].transform.position + Vector2.left * marginScale * indiceHMargin, Quaternion.identity, indiceHParent.transform);
+			rowClue.GetComponent<RectTransform>().sizeDelta = new Vector2(rowClue.GetComponent<RectTransform>().sizeDelta.x, clueThickness);
+			IndicesContainer rowIndices = rowClue.GetComponent<IndicesContainer>();
+			rowIndices.CreateIndicesWithString(tableau.GetIndices(true, j, areIndicesInverted), j, dimensions, areIndicesInverted);
+			rowIndices.JesterizeIndices(jesterizeIndice);
 			if (shadowizeIndice)
 			{
-				component2.ShadowizeIndices();
+				rowIndices.ShadowizeIndices();
 			}
-			indiceRowList.Add(component2);
+			indiceRowList.Add(rowIndices);
 		}
 		// During the Harpy fight row clues start hidden unless the game has ended.
 		if (bossDock.IsBossDockActive() && bossDock.GetCurrentBossNode() == MNSO_Harpy && !bossDock.IsDefeated() && !main.IsGameEnd())
 		{
-			HideAllIndices(row: true, col: false);
+			HideAllIndices(true, false);
 		}
 	}
 
@@ -448,14 +443,14 @@ public class TableauUIManager : MonoBehaviour
 		{
 			for (int i = 0; i < indiceRowList.Count; i++)
 			{
-				indiceRowList[i].HideAllIndices(state: true);
+				indiceRowList[i].HideAllIndices(true);
 			}
 		}
 		if (col)
 		{
 			for (int j = 0; j < indiceColList.Count; j++)
 			{
-				indiceColList[j].HideAllIndices(state: true);
+				indiceColList[j].HideAllIndices(true);
 			}
 		}
 	}
@@ -465,20 +460,20 @@ public class TableauUIManager : MonoBehaviour
 	/// </summary>
 	public List<TilePicross> GetHuntCasesList(bool isHunt)
 	{
-		List<TilePicross> list = new List<TilePicross>();
+		List<TilePicross> huntCases = new List<TilePicross>();
 		for (int i = 0; i < casesList.Count; i++)
 		{
-			TilePicross item = casesList[i];
+			TilePicross tile = casesList[i];
 			if (casesList[i].IsHunt())
 			{
-				list.Add(item);
+				huntCases.Add(tile);
 			}
 			else if (!casesList[i].IsFilled())
 			{
-				list.Add(item);
+				huntCases.Add(tile);
 			}
 		}
-		return list;
+		return huntCases;
 	}
 
 	public void UnhideAllIndices(bool row, bool col)
@@ -487,14 +482,14 @@ public class TableauUIManager : MonoBehaviour
 		{
 			for (int i = 0; i < indiceRowList.Count; i++)
 			{
-				indiceRowList[i].HideAllIndices(state: false);
+				indiceRowList[i].HideAllIndices(false);
 			}
 		}
 		if (col)
 		{
 			for (int j = 0; j < indiceColList.Count; j++)
 			{
-				indiceColList[j].HideAllIndices(state: false);
+				indiceColList[j].HideAllIndices(false);
 			}
 		}
 	}
@@ -505,47 +500,47 @@ public class TableauUIManager : MonoBehaviour
 	/// </summary>
 	public void CheckIndicesCorrect(TableauClass solutionTableau, Vector2Int pos)
 	{
-		string text = "";
-		string text2 = "";
+		string playerLine = "";
+		string solutionLine = "";
 		for (int i = 0; i < solutionTableau.GetDimensions().x; i++)
 		{
-			text2 += (solutionTableau.GetCase(i, pos.y) ? 1 : 0);
+			solutionLine += (solutionTableau.GetCase(i, pos.y) ? 1 : 0);
 			if (casesList[i + solutionTableau.GetDimensions().x * pos.y].GetComponent<TilePicross>().block.activeSelf)
 			{
-				text += "1";
+				playerLine += "1";
 			}
 			else if (casesList[i + solutionTableau.GetDimensions().x * pos.y].GetComponent<TilePicross>().cross.activeSelf)
 			{
-				text += "2";
+				playerLine += "2";
 			}
 			else
 			{
-				text += "0";
+				playerLine += "0";
 			}
 		}
 		// Row and column are checked only once row clues exist for this row.
 		if (indiceRowList.Count - 1 >= pos.y)
 		{
-			indiceRowList[pos.y].CheckIndiceToGrey(text, text2);
-			text = "";
-			text2 = "";
+			indiceRowList[pos.y].CheckIndiceToGrey(playerLine, solutionLine);
+			playerLine = "";
+			solutionLine = "";
 			for (int j = 0; j < solutionTableau.GetDimensions().y; j++)
 			{
-				text2 += (solutionTableau.GetCase(pos.x, j) ? 1 : 0);
+				solutionLine += (solutionTableau.GetCase(pos.x, j) ? 1 : 0);
 				if (casesList[pos.x + solutionTableau.GetDimensions().x * j].GetComponent<TilePicross>().block.activeSelf)
 				{
-					text += "1";
+					playerLine += "1";
 				}
 				else if (casesList[pos.x + solutionTableau.GetDimensions().x * j].GetComponent<TilePicross>().cross.activeSelf)
 				{
-					text += "2";
+					playerLine += "2";
 				}
 				else
 				{
-					text += "0";
+					playerLine += "0";
 				}
 			}
-			indiceColList[pos.x].CheckIndiceToGrey(text, text2);
+			indiceColList[pos.x].CheckIndiceToGrey(playerLine, solutionLine);
 		}
 	}
 
@@ -557,7 +552,7 @@ public class TableauUIManager : MonoBehaviour
 	{
 		for (int i = 0; i < casesList.Count; i++)
 		{
-			Object.Destroy(casesList[i].transform.parent.gameObject);
+			Destroy(casesList[i].transform.parent.gameObject);
 			casesList[i].ReleaseInPool();
 		}
 		casesList.Clear();
