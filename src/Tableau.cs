@@ -67,12 +67,12 @@ public class TableauClass
 		for (int i = 0; i < tableau.Count; i++)
 		{
 			text += "\n";
-			string text2 = "";
+			string line = "";
 			for (int j = 0; j < tableau[i].lineTab.Count; j++)
 			{
-				text2 = text2 + (tableau[i].lineTab[j] ? 1 : 0);
+				line = line + (tableau[i].lineTab[j] ? 1 : 0);
 			}
-			text += text2;
+			text += line;
 		}
 		Debug.Log(text);
 	}
@@ -82,12 +82,12 @@ public class TableauClass
 		string text = "";
 		for (int i = 0; i < tableau.Count; i++)
 		{
-			string text2 = "";
+			string line = "";
 			for (int j = 0; j < tableau[i].lineTab.Count; j++)
 			{
-				text2 = text2 + (tableau[i].lineTab[j] ? 1 : 0);
+				line = line + (tableau[i].lineTab[j] ? 1 : 0);
 			}
-			text += text2;
+			text += line;
 		}
 		return text;
 	}
@@ -124,39 +124,39 @@ public class TableauClass
 	/// </summary>
 	public string GetIndices(bool hIndice, int index, bool areIndicesInverted)
 	{
-		string text = "";
-		int num = 0;
-		int num2 = (hIndice ? GetDimensions().x : GetDimensions().y);
-		for (int i = 0; i < num2; i++)
+		string indices = "";
+		int runLength = 0;
+		int lineLength = hIndice ? GetDimensions().x : GetDimensions().y;
+		for (int i = 0; i < lineLength; i++)
 		{
-			bool flag = (hIndice ? tableau[index].lineTab[i] : tableau[i].lineTab[index]);
-			if (areIndicesInverted ? (!flag) : flag)
+			bool isFilled = hIndice ? tableau[index].lineTab[i] : tableau[i].lineTab[index];
+			if (areIndicesInverted ? !isFilled : isFilled)
 			{
-				num++;
+				runLength++;
 				continue;
 			}
-			if (num != 0)
+			if (runLength != 0)
 			{
-				if (text != "")
+				if (indices != "")
 				{
-					text += " ";
+					indices += " ";
 				}
-				text += num;
+				indices += runLength;
 			}
-			num = 0;
+			runLength = 0;
 		}
-		if (num != 0)
+		if (runLength != 0)
 		{
-			if (text != "")
+			if (indices != "")
 			{
-				text += " ";
+				indices += " ";
 			}
-			text += num;
+			indices += runLength;
 		}
-		if (text == "")
+		if (indices == "")
 		{
-			text = "0";
+			indices = "0";
 		}
-		return text;
+		return indices;
 	}
 }
