@@ -158,27 +158,27 @@ public class ArtifactSO : ScriptableObjectWithId, IHasUnlockConditions
         {
             return null;
         }
-        string XD = descriptionID.GetLocalizedString();
+        string descriptionText = descriptionID.GetLocalizedString();
 
         if(optionalBaseExtraMaxValue.z!=1)
         {
-            XD += "\n\n" + ID_ArtifactCalcul.GetLocalizedString();
+            descriptionText += "\n\n" + ID_ArtifactCalcul.GetLocalizedString();
         }
 
-        if (XD.Contains("{opV.x}"))
+        if (descriptionText.Contains("{opV.x}"))
         {
-            XD = XD.Replace("{opV.x}", optionalBaseExtraMaxValue.x.ToString());
+            descriptionText = descriptionText.Replace("{opV.x}", optionalBaseExtraMaxValue.x.ToString());
         }
-        if (XD.Contains("{opV.y}"))
+        if (descriptionText.Contains("{opV.y}"))
         {
-            XD = XD.Replace("{opV.y}", optionalBaseExtraMaxValue.y.ToString());
+            descriptionText = descriptionText.Replace("{opV.y}", optionalBaseExtraMaxValue.y.ToString());
         }
-        if (XD.Contains("{opV.z}"))
+        if (descriptionText.Contains("{opV.z}"))
         {
-            XD = XD.Replace("{opV.z}", optionalBaseExtraMaxValue.z.ToString());
+            descriptionText = descriptionText.Replace("{opV.z}", optionalBaseExtraMaxValue.z.ToString());
         }
 
-        return XD;
+        return descriptionText;
     }
 
 
@@ -233,8 +233,8 @@ public class ArtifactSO : ScriptableObjectWithId, IHasUnlockConditions
 
     private void TimeGain(int amount)
     {
-        TimeDock invdock = FindFirstObjectByType<TimeDock>();
-        invdock.AddTime(amount);
+        TimeDock timeDock = FindFirstObjectByType<TimeDock>();
+        timeDock.AddTime(amount);
     }
 
 
