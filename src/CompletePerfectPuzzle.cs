@@ -27,6 +27,6 @@ public class CompletePerfectPuzzle : UnlockCondition
     public override float GetFillAmount()
     {
         // Not clamped, so overshooting gives a value above 1.
-        return (float)globalStats.stats.perfectPuzzleCount / (float)requiredPerfectPuzzle;
+        return (float)globalStats.stats.perfectPuzzleCount / requiredPerfectPuzzle;
     }
 }

@@ -27,6 +27,6 @@ public class SpendGoldCondition : UnlockCondition
     public override float GetFillAmount()
     {
         // Not clamped, so overspending gives a value above 1.
-        return (float)globalStats.stats.loseGoldCount / (float)requiredGoldSpent;
+        return (float)globalStats.stats.loseGoldCount / requiredGoldSpent;
     }
 }

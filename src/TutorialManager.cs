@@ -350,7 +350,7 @@ public class TutorialManager : MonoBehaviour
                     SoundManager.Instance.PlaySoundLoop2D("TutorialCross_Speak");
                 }
                 //Make the text write character by character (Always refresh and trim the end of the text with the "..." due to the original word lenght)
-                dialogueText.text = Unity.VisualScripting.StringUtility.Truncate(targetDialogueTextWithoutTextMeshExtra, (int)((float)targetDialogueTextWithoutTextMeshExtra.Length / (textWritingDuration / (Time.time - startTime))), "...");
+                dialogueText.text = Unity.VisualScripting.StringUtility.Truncate(targetDialogueTextWithoutTextMeshExtra, (int)(targetDialogueTextWithoutTextMeshExtra.Length / (textWritingDuration / (Time.time - startTime))), "...");
                 //Desactivate the input hint
                 SetArrowActive(false);
             }
