@@ -154,16 +154,16 @@ public class InventoryItem : MonoBehaviour, IPointerExitHandler, IPointerEnterHa
 
             if (tilesList.Count > 0)
             {
-                TilePicross lastTile = GetHoverCenterTile();
+                TilePicross centerTile = GetHoverCenterTile();
 
                 // The centre tile is flagged first; the other tiles in the pattern then point at
                 // it as their reference tile.
-                lastTile.SetItemSelectionAlert(true, GetHoverCenterTile());
+                centerTile.SetItemSelectionAlert(true, GetHoverCenterTile());
                 for (int i = 0; i < tilesList.Count; i++)
                 {
-                    if (tilesList[i] != lastTile)
+                    if (tilesList[i] != centerTile)
                     {
-                        tilesList[i].SetItemSelectionAlert(true, lastTile);
+                        tilesList[i].SetItemSelectionAlert(true, centerTile);
                     }
                 }
             }
