@@ -281,7 +281,7 @@ public class BossDock : MonoBehaviour
         float beginning = goOut ? outInPosX.y : outInPosX.x;
         float end = goOut ? outInPosX.x : outInPosX.y;
 
-        Tween tween = Tween.Custom(beginning, end, length, newVal =>
+        Tween.Custom(beginning, end, length, newVal =>
         {
             rectTransform.anchoredPosition = new Vector2(newVal, rectTransform.anchoredPosition.y);
         });
@@ -346,7 +346,7 @@ public class BossDock : MonoBehaviour
 
         int newHP = Mathf.Clamp(bossHP.x + amount, 0, bossHP.y);
 
-        Tween tween = Tween.Custom(bossHP.x, newHP, duration, newVal =>
+        Tween.Custom(bossHP.x, newHP, duration, newVal =>
         {
             SetHP_UI(Mathf.FloorToInt(newVal));
         });
@@ -362,7 +362,7 @@ public class BossDock : MonoBehaviour
 
         // The bar fills from 0 to the current HP as the dock arrives. SetHP_UI checks bossHP.x and
         // not the tweened value, so this does not trigger a defeat.
-        Tween tween = Tween.Custom(0, bossHP.x, 1.5f, newVal =>
+        Tween.Custom(0, bossHP.x, 1.5f, newVal =>
         {
             SetHP_UI(Mathf.FloorToInt(newVal));
         });
@@ -492,8 +492,8 @@ public class BossDock : MonoBehaviour
         {
             // Blaze hunts 10% of the grid's cells, rounded. A 10x10 grid gives 10 and a 5x5 grid
             // gives round(2.5) = 2, because Unity rounds half to even.
-            int blaze = Mathf.RoundToInt(main.GetDimensions().x * main.GetDimensions().y * 0.10f);
-            main.HuntXRandomCell(blaze);
+            int cellsToHunt = Mathf.RoundToInt(main.GetDimensions().x * main.GetDimensions().y * 0.10f);
+            main.HuntXRandomCell(cellsToHunt);
         }
         else if (GetCurrentBossNode() == MNSO_Butterfly)
         {
@@ -522,7 +522,7 @@ public class BossDock : MonoBehaviour
     {
         int max = bossHP.y;
         // p is the percentage of HP shown, not the stored HP. bossHP.y of 0 would divide by zero.
-        float p = (float)current / (float)bossHP.y * 100f;
+        float p = (float)current / bossHP.y * 100f;
 
         // Defeat is triggered from the UI refresh. defeatedBool guards against running it again on
         // later tween frames.
@@ -579,8 +579,8 @@ public class BossDock : MonoBehaviour
 
         // XP is 50 + 40·sqrt(floor), rounded. Floor 1 gives 90, floor 4 gives 130, floor 0 gives
         // 50.
-        int expERoSol = Mathf.RoundToInt((50f + (Mathf.Sqrt(floorDock.GetFloor()) * 40f)));
-        main.AddXPToGive(expERoSol);
+        int xp = Mathf.RoundToInt(50f + Mathf.Sqrt(floorDock.GetFloor()) * 40f);
+        main.AddXPToGive(xp);
 
         // The picross view is only slid away if the puzzle was left unfinished. The clues are
         // cleared after the slide ends.
@@ -762,8 +762,8 @@ public class BossDock : MonoBehaviour
         {
             // Trapper hunts 1 to 5 cells. The int overload of Random.Range excludes its upper
             // bound.
-            int number = UnityEngine.Random.Range(1,6);
-            main.HuntXRandomCell(number);
+            int cellsToHunt = UnityEngine.Random.Range(1,6);
+            main.HuntXRandomCell(cellsToHunt);
         }
     }
 
