@@ -107,17 +107,17 @@ public class IndicesContainer : MonoBehaviour
 
         // Total length of all cells plus the gaps between them, e.g. 3 clues of 40 with padding 12
         // need 144.
-        float details = (indicesList.Count * anchorSize) + (indicesList.Count - 1) * basePadding;
+        float totalLength = (indicesList.Count * anchorSize) + (indicesList.Count - 1) * basePadding;
 
-        bool IsRow = this.IsRow();
+        bool isRow = IsRow();
 
         for (int i = 0; i < indicesList.Count; i++)
         {
             RectTransform indiceTransform = indicesList[i].GetComponent<RectTransform>();
 
-            if (details <= Mathf.Max(rectTransform.sizeDelta.x, rectTransform.sizeDelta.y))
+            if (totalLength <= Mathf.Max(rectTransform.sizeDelta.x, rectTransform.sizeDelta.y))
             {
-                if (IsRow)
+                if (isRow)
                 {
                     indiceTransform.anchoredPosition = new Vector2(-i * (anchorSize + basePadding), 0);
                 }
@@ -132,18 +132,18 @@ public class IndicesContainer : MonoBehaviour
             {
                 // When the clues do not fit, positions and sizes are scaled down by long side /
                 // total, e.g. 120 / 144 is about 0.83.
-                float yPos = Mathf.Max(rectTransform.sizeDelta.x, rectTransform.sizeDelta.y) / details;
+                float scale = Mathf.Max(rectTransform.sizeDelta.x, rectTransform.sizeDelta.y) / totalLength;
 
-                if (IsRow)
+                if (isRow)
                 {
-                    indiceTransform.anchoredPosition = new Vector2(-i * (anchorSize + basePadding) * yPos, 0);
+                    indiceTransform.anchoredPosition = new Vector2(-i * (anchorSize + basePadding) * scale, 0);
                 }
                 else
                 {
-                    indiceTransform.anchoredPosition = new Vector2(0, i * (anchorSize + basePadding) * yPos);
+                    indiceTransform.anchoredPosition = new Vector2(0, i * (anchorSize + basePadding) * scale);
                 }
 
-                indiceTransform.sizeDelta = new Vector2(anchorSize * yPos, anchorSize * yPos);
+                indiceTransform.sizeDelta = new Vector2(anchorSize * scale, anchorSize * scale);
             }
 
             indicesList[i].SetHideDeltaSize(indiceTransform.sizeDelta);
@@ -157,14 +157,14 @@ public class IndicesContainer : MonoBehaviour
 
         for (int i = 0; i < indicesList.Count; i++)
         {
-            TextEffect indice = indicesList[i].GetComponent<TextEffect>();
+            TextEffect textEffect = indicesList[i].GetComponent<TextEffect>();
             if (active == true)
             {
                 JesterEffect(i);
             }
             else
             {
-                indice.StopManualEffects();
+                textEffect.StopManualEffects();
             }
         }
     }
@@ -190,9 +190,9 @@ public class IndicesContainer : MonoBehaviour
 
     void JesterEffect(int index)
     {
-        TextEffect indice = indicesList[index].GetComponent<TextEffect>();
+        TextEffect textEffect = indicesList[index].GetComponent<TextEffect>();
 
-        var statuses = indice.QueryEffectStatuses(TextEffectType.Global, TextEffectEntry.TriggerWhen.Manual);
+        var statuses = textEffect.QueryEffectStatuses(TextEffectType.Global, TextEffectEntry.TriggerWhen.Manual);
 
         for (int i = 0; i < statuses.Count; i++)
         {
@@ -206,7 +206,7 @@ public class IndicesContainer : MonoBehaviour
         }
 
         indicesList[index].GetTextMeshProUGUI().color = baseColor;
-        indice.StartManualEffect("Indices_Jester");
+        textEffect.StartManualEffect("Indices_Jester");
     }
 
     public void CheckIndiceToGrey(string currentString, string solutionString)
@@ -562,9 +562,9 @@ public class IndicesContainer : MonoBehaviour
                 if (iceGreatsword != null)
                 {
                     iceGreatsword.UseVFXEffect();
-                    float duration = iceGreatsword.GetFloatValue(false);
+                    float slowdown = iceGreatsword.GetFloatValue(false);
                     // Lowers the time multiplier by the artifact's value for 5 seconds.
-                    timeDock.AddTimeMultiplicatorModif(-duration, 5f);
+                    timeDock.AddTimeMultiplicatorModif(-slowdown, 5f);
                 }
             }
             else if(IsRow() && currentString == "22212" && tutorialManager.GetTutorialStepIndex() == 5 && indexPos == 4)
@@ -597,7 +597,7 @@ public class IndicesContainer : MonoBehaviour
     {
         RectTransform rectTransform = GetComponent<RectTransform>();
 
-        return (rectTransform.sizeDelta.x > rectTransform.sizeDelta.y);
+        return rectTransform.sizeDelta.x > rectTransform.sizeDelta.y;
     }
 
     public void GreyOutAll(bool greyOut = true)
