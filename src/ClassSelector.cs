@@ -200,10 +200,10 @@ public class ClassSelector : MonoBehaviour
     /// </summary>
     public void LoadAllClassJSON()
     {
-        foreach (ClassSO newClass in classesList)
+        foreach (ClassSO classSO in classesList)
         {
-            newClass.LoadJSON();
-            newClass.SetGlobalStats(statsSO);
+            classSO.LoadJSON();
+            classSO.SetGlobalStats(statsSO);
         }
 
         // The tutorial defaults to on only when no game has ever been played.
@@ -213,17 +213,17 @@ public class ClassSelector : MonoBehaviour
     [ContextMenu("Reset All ClassSO JSONs")]
     public void ResetAllClassJSON()
     {
-        foreach (ClassSO newClass in classesList)
+        foreach (ClassSO classSO in classesList)
         {
-            newClass.ResetJSON();
+            classSO.ResetJSON();
         }
     }
 
     public void SaveAllClassJSON()
     {
-        foreach (ClassSO newClass in classesList)
+        foreach (ClassSO classSO in classesList)
         {
-            newClass.SaveJSON();
+            classSO.SaveJSON();
         }
     }
 
@@ -276,8 +276,7 @@ public class ClassSelector : MonoBehaviour
     /// </summary>
     public void ResetSelect()
     {
-        int currentPlayerIndex = globalStats.stats.lastUsedClassIndex;
-        SelectNode(currentPlayerIndex, currentIndex);
+        SelectNode(globalStats.stats.lastUsedClassIndex, currentIndex);
 
         classLevel.ResetProgressFill();
     }
@@ -386,7 +385,7 @@ public class ClassSelector : MonoBehaviour
             hpInt = currentClass.GetBaseHP().x;
 
             // Main.ConvertAmountString expands the |TIME|n| marker into a localized time string.
-            Tween.Custom(0, currentClass.GetBaseTime(), 0.5f, newVal => baseTimeText.text =  baseTimeText.text = Main.ConvertAmountString(string.Format("{0} |TIME|{1}|", ID_BaseTime.GetLocalizedString(), Mathf.FloorToInt(newVal)), menuManager.ID_HP, menuManager.ID_Minutes, menuManager.ID_Seconds), Ease.InOutCubic);
+            Tween.Custom(0, currentClass.GetBaseTime(), 0.5f, newVal => baseTimeText.text = Main.ConvertAmountString(string.Format("{0} |TIME|{1}|", ID_BaseTime.GetLocalizedString(), Mathf.FloorToInt(newVal)), menuManager.ID_HP, menuManager.ID_Minutes, menuManager.ID_Seconds), Ease.InOutCubic);
             timeInt = currentClass.GetBaseTime();
 
             classLevel.SetProgressFill(currentClass);
