@@ -154,7 +154,7 @@ public class HPDock : MonoBehaviour
 
     public void AddHP(int amount, bool instant = false)
     {
-        float speed = instant ? 0f : 1f;
+        float duration = instant ? 0f : 1f;
         // A heal at full HP skips the bonuses and effects and falls through to the final branch,
         // which only redraws.
         if (amount > 0 && HP.x != HP.y)
@@ -227,7 +227,7 @@ public class HPDock : MonoBehaviour
 
         // The tween starts from HP before the change, so the bar animates while HP.x jumps
         // straight to the new value below.
-        Tween.Custom(HP.x, HP.x + amount, speed, (float newVal) => { SetHP_UI(Mathf.FloorToInt(newVal)); });
+        Tween.Custom(HP.x, HP.x + amount, duration, (float newVal) => { SetHP_UI(Mathf.FloorToInt(newVal)); });
 
         // Guards against int overflow: the sum is only kept if it moves in the direction of
         // amount's sign.
@@ -253,9 +253,9 @@ public class HPDock : MonoBehaviour
         // Capped at max HP but not floored at zero here; SetHP_UI clamps the lower bound.
         HP.x = Mathf.Min(amount, HP.y);
 
-        float speed = instant ? 0f : 1f;
+        float duration = instant ? 0f : 1f;
 
-        Tween.Custom(currentHP, HP.x, speed, (float newVal) => { SetHP_UI(Mathf.FloorToInt(newVal)); });
+        Tween.Custom(currentHP, HP.x, duration, (float newVal) => { SetHP_UI(Mathf.FloorToInt(newVal)); });
     }
     void SetHP_UI(int current)
     {
@@ -264,15 +264,15 @@ public class HPDock : MonoBehaviour
         Artifact crystalHeart = artifactManager.GetArtifactWithSO(ASO_crystalHeart);
         if (crystalHeart != null)
         {
-            float percentBonus = crystalHeart.GetFloatValue(false);
+            float hpBonus = crystalHeart.GetFloatValue(false);
 
             // The effect plays only when the max HP actually changes, not on every redraw.
-            if (HP.y != baseHP.y + percentBonus)
+            if (HP.y != baseHP.y + hpBonus)
             {
                 crystalHeart.UseVFXEffect();
             }
 
-            HP.y = Mathf.FloorToInt(baseHP.y + percentBonus);
+            HP.y = Mathf.FloorToInt(baseHP.y + hpBonus);
         }
 
         int total = HP.y;
@@ -339,10 +339,10 @@ public class HPDock : MonoBehaviour
 
         // Read before MoveIn so the window that was visible can be moved out once the transition
         // ends.
-        Transform currentTransform = sceneTransition.GetCurrentWindow();
+        Transform currentWindow = sceneTransition.GetCurrentWindow();
         sceneTransition.MoveIn(sceneTransition.defeatScreenRoot);
 
-        StartCoroutine(DefeatMoveOutDelay(currentTransform));
+        StartCoroutine(DefeatMoveOutDelay(currentWindow));
         // The defeat screen starts after one transition duration, in step with the coroutine
         // below.
         defeatScreenManager.Invoke("StartDefeatScreen", sceneTransition.GetMoveDuration());
@@ -357,11 +357,11 @@ public class HPDock : MonoBehaviour
         globalStatsSO.CheckAllUnlockConditions(false);
     }
 
-    System.Collections.IEnumerator DefeatMoveOutDelay(Transform currentTransform)
+    System.Collections.IEnumerator DefeatMoveOutDelay(Transform previousWindow)
     {
         yield return new WaitForSeconds(sceneTransition.GetMoveDuration());
         sceneTransition.MoveOut(transform.root);
-        sceneTransition.MoveOut(currentTransform);
+        sceneTransition.MoveOut(previousWindow);
         tutorialRoot.gameObject.SetActive(false);
     }
 
