@@ -49,7 +49,7 @@ public class TimeReward : MonoBehaviour
         // half. Each circle takes fillDuration / totalFill seconds and starts after the previous
         // one. With a bonus of 0 the duration is infinite and the loop does not run.
         float totalFill = bonusTime / timePerCircle;
-        float originalSeconde = fillDuration / totalFill;
+        float circleDuration = fillDuration / totalFill;
 
         for (int i = 0; i < Mathf.CeilToInt(totalFill); i++)
         {
@@ -62,14 +62,14 @@ public class TimeReward : MonoBehaviour
             if (i < timeCircles.Length)
             {
                 Image circle = timeCircles[index];
-                Tween.Custom(0f, circleFill, originalSeconde, (newVal) => circle.fillAmount = newVal, ease, 1, CycleMode.Restart, originalSeconde * i);
+                Tween.Custom(0f, circleFill, circleDuration, (newVal) => circle.fillAmount = newVal, ease, 1, CycleMode.Restart, circleDuration * i);
             }
 
             if (circleFill >= 1f)
             {
-                Tween.PunchScale(glass.transform, Vector3.one * 0.05f, 0.5f, 10, true, Ease.Default, 0, 1, originalSeconde * (i + 1));
-                Tween.ShakeCamera(Camera.main, 0.2f, 0.5f, 10, originalSeconde * (i + 1));
-                StartCoroutine(ParticleTriggerCoroutine(index, originalSeconde * (i + 1)));
+                Tween.PunchScale(glass.transform, Vector3.one * 0.05f, 0.5f, 10, true, Ease.Default, 0, 1, circleDuration * (i + 1));
+                Tween.ShakeCamera(Camera.main, 0.2f, 0.5f, 10, circleDuration * (i + 1));
+                StartCoroutine(ParticleTriggerCoroutine(index, circleDuration * (i + 1)));
             }
         }
 
@@ -170,7 +170,7 @@ public class TimeReward : MonoBehaviour
                 
         timeToGiveEffect.gameObject.SetActive(true);
 
-        timeToGiveEffect.transform.position = glass.transform.position;
+        timeToGiveEffect.position = glass.transform.position;
 
         Tween.Scale(timeToGiveEffect, Vector2.zero, Vector2.one, 1f, Ease.InOutBack);
         Tween.Position(timeToGiveEffect, timeDockTarget.position, 0.5f, Ease.InSine, startDelay: 1.2f);
