@@ -43,9 +43,9 @@ public class SpecificItemShop : MonoBehaviour
         if (CanBuyInShop(item))
         {
             // Every child of the container is expected to carry an ItemShopStand.
-            foreach (Transform transform in itemStandContainerTransform)
+            foreach (Transform standTransform in itemStandContainerTransform)
             {
-                ItemShopStand itemShopStand = transform.GetComponent<ItemShopStand>();
+                ItemShopStand itemShopStand = standTransform.GetComponent<ItemShopStand>();
 
                 if (itemShopStand.item == item)
                 {
@@ -63,9 +63,9 @@ public class SpecificItemShop : MonoBehaviour
     /// </summary>
     public bool CanBuyInShop(InventoryItem item)
     {
-        foreach (Transform transform in itemStandContainerTransform)
+        foreach (Transform standTransform in itemStandContainerTransform)
         {
-            ItemShopStand itemShopStand = transform.GetComponent<ItemShopStand>();
+            ItemShopStand itemShopStand = standTransform.GetComponent<ItemShopStand>();
 
             if (itemShopStand.item == item)
             {
@@ -123,7 +123,7 @@ public class SpecificItemShop : MonoBehaviour
 
         itemShopStand.GetSelectableDock().ResetSelectable();
         itemShopStand.GetSelectableDock().AddSelectable(itemShopStand.item.GetComponent<Selectable>());
-        item.transform.position = backItem.transform.position;
+        item.position = backItem.position;
     }
 
     protected virtual void SetUpShop()
@@ -146,14 +146,14 @@ public class SpecificItemShop : MonoBehaviour
 
         standCount = 0;
 
-        foreach (Transform transform in itemStandContainerTransform)
+        foreach (Transform child in itemStandContainerTransform)
         {
-            Destroy(transform.gameObject);
+            Destroy(child.gameObject);
         }
 
-        foreach (Transform transform in itemCanvas)
+        foreach (Transform child in itemCanvas)
         {
-            Destroy(transform.gameObject);
+            Destroy(child.gameObject);
         }
     }
 }
