@@ -34,12 +34,12 @@ public class InventoryCase : MonoBehaviour
         if (ManageOnlyController.IsControllerActive()) position = navigationCursor.GetCursorPosition();
         // A slot counts as hovered within 0.2 world units. It claims the hover only when no other
         // slot holds it, so the first slot to update wins.
-        if (Vector2.Distance(position, (Vector2)transform.position) < .2f && inventoryDock.currentHoverCase == null)
+        if (Vector2.Distance(position, transform.position) < .2f && inventoryDock.currentHoverCase == null)
         {
             inventoryDock.currentHoverCase = this;
             return;
         }
-        else if (Vector2.Distance(position, (Vector2)transform.position) >= .2f && inventoryDock.currentHoverCase == this)
+        else if (Vector2.Distance(position, transform.position) >= .2f && inventoryDock.currentHoverCase == this)
         {
             inventoryDock.currentHoverCase = null;
         }
@@ -49,15 +49,15 @@ public class InventoryCase : MonoBehaviour
     /// Passing null empties the slot. The selectable list is rebuilt so navigation reaches only the
     /// current item.
     /// </summary>
-    public void SetItem(InventoryItem i)
+    public void SetItem(InventoryItem newItem)
     {
-        item = i;
+        item = newItem;
         if (forAltar)
         {
-            autelManager.SetAltarCaseItem(i != null);
+            autelManager.SetAltarCaseItem(newItem != null);
         }
         selectableDock.ResetSelectable();
-        if (i != null) selectableDock.AddSelectable(i.GetComponent<Selectable>());
+        if (newItem != null) selectableDock.AddSelectable(newItem.GetComponent<Selectable>());
     }
 
     public bool hasItem()
