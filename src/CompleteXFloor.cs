@@ -28,6 +28,6 @@ public class CompleteXFloor : UnlockCondition
 
     public override float GetFillAmount()
     {
-        return (float)(globalStats.stats.completedFloorCount) / (float)requiredFloor;
+        return (float)globalStats.stats.completedFloorCount / requiredFloor;
     }
 }

@@ -27,6 +27,6 @@ public class FillXCellsCondition : UnlockCondition
     public override float GetFillAmount()
     {
         // Not clamped, so surplus cells give a value above 1.
-        return (float)globalStats.stats.completedCellCount / (float)requiredFillCells;
+        return (float)globalStats.stats.completedCellCount / requiredFillCells;
     }
 }
