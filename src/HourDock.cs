@@ -9,8 +9,6 @@ public class HourDock : MonoBehaviour
     private void Update()
     {
         // Local time in the current culture's default format, refreshed every frame.
-        DateTime currentTime = DateTime.Now;
-        string timeString = currentTime.ToString();
-        hourText.text = timeString;
+        hourText.text = DateTime.Now.ToString();
     }
 }
