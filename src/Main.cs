@@ -708,17 +708,17 @@ public class Main : MonoBehaviour
     {
         int totalNumber = TotalCasesNumber();
 
-        int caseToFillNumber = 0;
+        int filledNumber = 0;
         string currentStateString = currentTableau.ContentString();
         for (int i = 0; i < currentStateString.Length; i++)
         {
             if (currentStateString[i] == '1')
             {
-                caseToFillNumber += 1;
+                filledNumber += 1;
             }
         }
 
-        return (totalNumber - caseToFillNumber);
+        return totalNumber - filledNumber;
     }
 
     public int TotalCasesNumber()
@@ -950,8 +950,7 @@ public class Main : MonoBehaviour
                 timeCrescent.UseVFXEffect();
                 // The value is negated, so a perfect puzzle lowers the time multiplier by that
                 // amount.
-                float localPorcent = -timeCrescent.GetFloatValue(false);
-                timeDock.AddTimeMultiplicator(localPorcent);
+                timeDock.AddTimeMultiplicator(-timeCrescent.GetFloatValue(false));
             }
 
             // Outside a boss fight the game moves to the rewards screen. Inside one, the boss dock
@@ -999,9 +998,9 @@ public class Main : MonoBehaviour
         }
     }
 
-    public void SetCase(int x, int y, bool c)
+    public void SetCase(int x, int y, bool value)
     {
-        currentTableau.SetCase(x, y, c);
+        currentTableau.SetCase(x, y, value);
         CheckIfEnd();
     }
 
@@ -1508,8 +1507,8 @@ public class Main : MonoBehaviour
 
         // Damage scales with the number of filled inventory cases. With an empty inventory it is
         // 0.
-        int sifBowStacks = inventoryDock.GetCaseFilledAmount();
-        amount *= sifBowStacks;
+        int filledCaseCount = inventoryDock.GetCaseFilledAmount();
+        amount *= filledCaseCount;
         bossDock.AddHP(amount, false);
     }
 
@@ -1520,11 +1519,11 @@ public class Main : MonoBehaviour
 
         int amount = Mathf.FloorToInt(artifact.GetFloatValue(false));
 
-        Artifact artifact2 = artifactManager.GetArtifactWithSO(ASO_GoldenArrows);
-        if(artifact2 != null)
+        Artifact goldenArrows = artifactManager.GetArtifactWithSO(ASO_GoldenArrows);
+        if(goldenArrows != null)
         {
-            artifact2.UseVFXEffect();
-            amount += Mathf.FloorToInt(artifact2.GetFloatValue(false));
+            goldenArrows.UseVFXEffect();
+            amount += Mathf.FloorToInt(goldenArrows.GetFloatValue(false));
         }
 
         SoundManager.Instance.PlaySound2D("SifBow_Hit");
@@ -1581,8 +1580,8 @@ public class Main : MonoBehaviour
         {
             if (TilesToPretarget.Count > 0)
             {
-                int randomHuntTileIndex = Random.Range(0, TilesToPretarget.Count);
-                TilePicross tile = TilesToPretarget[randomHuntTileIndex];
+                int randomTileIndex = Random.Range(0, TilesToPretarget.Count);
+                TilePicross tile = TilesToPretarget[randomTileIndex];
 
                 if (solutionTableau.GetCase(tile.GetListPos().x, tile.GetListPos().y))
                 {
@@ -1630,8 +1629,8 @@ public class Main : MonoBehaviour
         {
             if (TilesToPretarget.Count > 0)
             {
-                int randomHuntTileIndex = Random.Range(0, TilesToPretarget.Count);
-                TilePicross tile = TilesToPretarget[randomHuntTileIndex];
+                int randomTileIndex = Random.Range(0, TilesToPretarget.Count);
+                TilePicross tile = TilesToPretarget[randomTileIndex];
 
                 switch (targetName)
                 {
@@ -1669,7 +1668,7 @@ public class Main : MonoBehaviour
     /// </summary>
     public void FillTileColumn(Vector2Int pos, string targetName = "None")
     {
-        int column = 0;
+        int delayStep = 0;
         for (int i = 0; i < GetDimensions().y; i++)
         {
             if (i != pos.y)
@@ -1677,22 +1676,22 @@ public class Main : MonoBehaviour
 
                 int index = pos.x + i * GetDimensions().x;
                 TilePicross tile = tableauUi.casesList[index].GetComponent<TilePicross>();
-                FillTile(new Vector2Int(pos.x, i), column * 0.1f);
+                FillTile(new Vector2Int(pos.x, i), delayStep * 0.1f);
                 switch (targetName)
                 {
                     case "CrystalSpear":
                         {
-                            tile.Invoke(nameof(TilePicross.SetCrystalTarget), column * 0.1f);
+                            tile.Invoke(nameof(TilePicross.SetCrystalTarget), delayStep * 0.1f);
                             break;
                         }
                     case "Blood":
                         {
-                            tile.Invoke(nameof(TilePicross.SetBloodTarget), column * 0.1f);
+                            tile.Invoke(nameof(TilePicross.SetBloodTarget), delayStep * 0.1f);
                             break;
                         }
                 }
             }
-            column++;
+            delayStep++;
         }
     }
 
@@ -1702,7 +1701,7 @@ public class Main : MonoBehaviour
     /// </summary>
     public void FillAroundTile(Vector2Int pos, string targetName = "None")
     {
-        int column = 0;
+        int delayStep = 0;
 
         for (int x = -1; x < 2; x++)
         {
@@ -1726,20 +1725,20 @@ public class Main : MonoBehaviour
                 int index = pos.x + x + (pos.y + y) * GetDimensions().x;
                 TilePicross tile = tableauUi.casesList[index].GetComponent<TilePicross>();
 
-                FillTile(new Vector2Int(pos.x + x, pos.y + y), column * 0.1f);
+                FillTile(new Vector2Int(pos.x + x, pos.y + y), delayStep * 0.1f);
 
                 switch (targetName)
                 {
                     case "FireWand":
-                        tile.Invoke(nameof(TilePicross.SetFireWandTarget), column * 0.1f);
-                        StartCoroutine(SoundManager.Instance.PlaySound2DWithDelayCoroutine("Burn", column * 0.1f));
+                        tile.Invoke(nameof(TilePicross.SetFireWandTarget), delayStep * 0.1f);
+                        StartCoroutine(SoundManager.Instance.PlaySound2DWithDelayCoroutine("Burn", delayStep * 0.1f));
                         break;
                     case "Blood":
-                        tile.Invoke(nameof(TilePicross.SetBloodTarget), column * 0.1f);
+                        tile.Invoke(nameof(TilePicross.SetBloodTarget), delayStep * 0.1f);
                         break;
                 }
 
-                column++;
+                delayStep++;
             }
         }
     }
@@ -1765,8 +1764,8 @@ public class Main : MonoBehaviour
         {
             if (TilesToRemove.Count > 0)
             {
-                int randomHuntTileIndex = Random.Range(0, TilesToRemove.Count);
-                TilePicross tile = TilesToRemove[randomHuntTileIndex];
+                int randomTileIndex = Random.Range(0, TilesToRemove.Count);
+                TilePicross tile = TilesToRemove[randomTileIndex];
                 tile.Burn();
                 TilesToRemove.Remove(tile);
             }
@@ -1789,8 +1788,8 @@ public class Main : MonoBehaviour
         {
             if (TilesToRemove.Count > 0)
             {
-                int randomHuntTileIndex = Random.Range(0, TilesToRemove.Count);
-                TilePicross tile = TilesToRemove[randomHuntTileIndex];
+                int randomTileIndex = Random.Range(0, TilesToRemove.Count);
+                TilePicross tile = TilesToRemove[randomTileIndex];
                 tile.Burn();
                 TilesToRemove.Remove(tile);
             }
