@@ -103,11 +103,11 @@ public class ItemTrash : MonoBehaviour
 
             particleSystem.Play();
 
-            Artifact artifact = artifactManager.GetArtifactWithSO(ASO_OldBoot);
-            if (artifact != null)
+            Artifact oldBoot = artifactManager.GetArtifactWithSO(ASO_OldBoot);
+            if (oldBoot != null)
             {
-                float floatValue = artifact.GetFloatValue();
-                artifact.UseVFXEffect();
+                float floatValue = oldBoot.GetFloatValue();
+                oldBoot.UseVFXEffect();
 
                 // Adds a percentage of the item's price as money. A price of 30 at 50 gives
                 // floor(15.0), which is 15.
@@ -115,22 +115,21 @@ public class ItemTrash : MonoBehaviour
                 inventoryDock.AddMoney(additionalMoney);
             }
 
-            Artifact artifact2 = artifactManager.GetArtifactWithSO(ASO_DamagedRudder);
-            if (artifact2 != null)
+            Artifact damagedRudder = artifactManager.GetArtifactWithSO(ASO_DamagedRudder);
+            if (damagedRudder != null)
             {
-                artifact2.UseVFXEffect();
+                damagedRudder.UseVFXEffect();
                 // Negated, so a positive relic value lowers the time multiplier.
-                float x = -artifact2.GetFloatValue();
-                timeDock.AddTimeMultiplicator(x);
+                timeDock.AddTimeMultiplicator(-damagedRudder.GetFloatValue());
             }
 
             if (main.IsInPuzzle())
             {
-                Artifact artifact3 = artifactManager.GetArtifactWithSO(ASO_RustyOrb);
-                if(artifact3 != null)
+                Artifact rustyOrb = artifactManager.GetArtifactWithSO(ASO_RustyOrb);
+                if(rustyOrb != null)
                 {
-                    int count = Mathf.RoundToInt(artifact3.GetFloatValue());
-                    artifact3.UseVFXEffect();
+                    int count = Mathf.RoundToInt(rustyOrb.GetFloatValue());
+                    rustyOrb.UseVFXEffect();
                     main.FillXRandomCell(count, "Crystal_Yellow");
                 }
             }
