@@ -50,26 +50,26 @@ public class GoldReward : MonoBehaviour
 
         int gainedAmount = inventoryDock.AmountWithArtifact(amount);
         // One coin per moneyPerCoin gold, rounded down: 250 gold at 3 per coin gives 83 coins,
-        // spread over fillDuration at d = 3.0 / 83 ≈ 0.036 s apart.
-        int x = gainedAmount / moneyPerCoin;
-        float d = fillDuration / x;
+        // spread over fillDuration at coinInterval = 3.0 / 83 ≈ 0.036 s apart.
+        int coinCount = gainedAmount / moneyPerCoin;
+        float coinInterval = fillDuration / coinCount;
 
-        for (int i = 0; i < x; i++)
+        for (int i = 0; i < coinCount; i++)
         {
             // Invoke can only call parameterless methods by name; the returned coin is ignored.
-            Invoke("GetCoinInPool", d * i);
+            Invoke("GetCoinInPool", coinInterval * i);
 
             // Each glass punch lands one step after its coin spawns, e.g. coin 0 at 0 s, punch at
-            // d.
-            Tween.PunchScale(glass.transform, Vector3.one * 0.05f, 0.5f, startDelay: d * (i + 1));
+            // coinInterval.
+            Tween.PunchScale(glass.transform, Vector3.one * 0.05f, 0.5f, startDelay: coinInterval * (i + 1));
 
             // Every tenth coin, counting from the first, adds a bigger punch, a camera shake and a
             // particle burst.
             if (i % 10 == 0)
             {
-                Tween.PunchScale(glass.transform, Vector3.one * 0.1f, 0.5f, startDelay: d * (i + 1));
-                Tween.ShakeCamera(Camera.main, 0.2f, 0.5f, startDelay: d * (i + 1));
-                StartCoroutine(ParticleTriggerCoroutine(i, d * (i + 1)));
+                Tween.PunchScale(glass.transform, Vector3.one * 0.1f, 0.5f, startDelay: coinInterval * (i + 1));
+                Tween.ShakeCamera(Camera.main, 0.2f, 0.5f, startDelay: coinInterval * (i + 1));
+                StartCoroutine(ParticleTriggerCoroutine(i, coinInterval * (i + 1)));
             }
         }
 
