@@ -35,12 +35,12 @@ public class GoldReward : MonoBehaviour
     List<Coin> coinList = new List<Coin>();
     List<Coin> outPoolList = new List<Coin>();
 
-    Color baseTimeColor;
+    Color baseGoldColor;
     private float lastColorChangeTime = -1;
 
     private void Awake()
     {
-        baseTimeColor = goldText.color;
+        baseGoldColor = goldText.color;
         ResetFill();
     }
 
@@ -166,7 +166,7 @@ public class GoldReward : MonoBehaviour
 
         // The particle tint drifts towards wheat as the index grows, reaching it at coin 200;
         // larger indexes stay wheat.
-        Color color = Color.Lerp(baseTimeColor, Color.wheat, index / 200f);
+        Color color = Color.Lerp(baseGoldColor, Color.wheat, index / 200f);
 
         circleParticleSystem.startColor = color;
         circleParticleSystem2.startColor = color;
@@ -174,29 +174,29 @@ public class GoldReward : MonoBehaviour
 
         circleParticleSystem.Play();
 
-        PunchTimeText(color);
+        PunchGoldText(color);
     }
 
-    private void PunchTimeText(Color color)
+    private void PunchGoldText(Color color)
     {
         Tween.PunchScale(goldText.transform, Vector3.one * 0.2f, 0.5f);
-        goldText.color = Color.Lerp(baseTimeColor, color, 0.5f);
-        SetTimeTextColorIntensity(1.2f);
+        goldText.color = Color.Lerp(baseGoldColor, color, 0.5f);
+        SetGoldTextColorIntensity(1.2f);
         lastColorChangeTime = Time.time;
         // The reset only applies if no newer punch happened since, so rapid bursts keep the
         // highlight on.
-        StartCoroutine(ResetTimeTextColorCoroutine(0.2f, lastColorChangeTime));
+        StartCoroutine(ResetGoldTextColorCoroutine(0.2f, lastColorChangeTime));
     }
 
-    private IEnumerator ResetTimeTextColorCoroutine(float delay, float lastColorChangeTime)
+    private IEnumerator ResetGoldTextColorCoroutine(float delay, float lastColorChangeTime)
     {
         yield return new WaitForSeconds(delay);
 
         // A newer punch changed the stored time, so this older reset is dropped.
         if (lastColorChangeTime != this.lastColorChangeTime) yield break;
 
-        goldText.color = baseTimeColor;
-        SetTimeTextColorIntensity(1f);
+        goldText.color = baseGoldColor;
+        SetGoldTextColorIntensity(1f);
     }
 
     public void ResetFill()
@@ -211,11 +211,11 @@ public class GoldReward : MonoBehaviour
 
         SetGoldText(0);
 
-        goldText.color = baseTimeColor;
-        SetTimeTextColorIntensity(1f);
+        goldText.color = baseGoldColor;
+        SetGoldTextColorIntensity(1f);
     }
 
-    private void SetTimeTextColorIntensity(float intensity)
+    private void SetGoldTextColorIntensity(float intensity)
     {
         // fontMaterial gives this text its own material instance, so the brightness change does
         // not affect other texts.
