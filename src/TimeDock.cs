@@ -156,16 +156,16 @@ public class TimeDock : MonoBehaviour
     }
     public void AddTimeMultiplicatorModif(float effect, float duree)
     {
-        float dureeEffect = effect;
+        float appliedEffect = effect;
         // Keeps a slowdown from pushing the multiplier below zero. The applied amount is clamped
         // so that the later removal restores exactly what was taken. For example, at 0.5 an effect
         // of -0.8 becomes -0.5.
         if(effect < 0 && (timeMultiplicator + effect) < 0)
         {
-            dureeEffect = -timeMultiplicator;
+            appliedEffect = -timeMultiplicator;
         }
-        AddTimeMultiplicator(dureeEffect);
-        StartCoroutine(TimeMultiplicatorModifRemove(dureeEffect, duree));
+        AddTimeMultiplicator(appliedEffect);
+        StartCoroutine(TimeMultiplicatorModifRemove(appliedEffect, duree));
     }
     /// <summary>
     /// Reverses an effect after duree seconds of scaled time. Other changes made in the meantime
