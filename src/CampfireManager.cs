@@ -59,10 +59,9 @@ public class CampfireManager : MonoBehaviour
 
     public void SetCampfire()
     {
-        bool _maxHP = hpDock.IsMaxHP();
-        maxHP = _maxHP;
+        maxHP = hpDock.IsMaxHP();
         SetNavigation(maxHP);
-        if (!_maxHP)
+        if (!maxHP)
         {
             basePart.SetActive(true);
             maxHPPart.SetActive(false);
