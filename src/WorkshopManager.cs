@@ -27,23 +27,23 @@ public class WorkshopManager : ArtifactShop
         // purchases during it.
         Invoke("SetUp",sceneTransition.GetMoveDuration());
 
-        int caseAMount = inventoryDock.GetCaseAmount();
+        int caseAmount = inventoryDock.GetCaseAmount();
         // At 9 cases the shop is cleared and the case animation stopped; the Start trigger below
         // is still set.
-        if(caseAMount == 9){
+        if(caseAmount == 9){
             caseAnimator.SetTrigger("Stop");
             ClearShop();
         }
         caseAnimator.SetTrigger("Start");
 
-        int mathPrice = artifactToSpawn.GetPrice();
+        int scaledPrice = artifactToSpawn.GetPrice();
         // Price doubles once per case beyond two; e.g. base 100 with 5 cases gives 100·2³ = 800.
         // With 2 cases or fewer the base price stays.
-        for (int i = 0; i < caseAMount - 2; i++)
+        for (int i = 0; i < caseAmount - 2; i++)
         {
-            mathPrice = Mathf.RoundToInt(mathPrice * 2);
+            scaledPrice = Mathf.RoundToInt(scaledPrice * 2);
         }
-        SetPrice(mathPrice);
+        SetPrice(scaledPrice);
         SetPriceText();
     }
     private void SetUp(){
