@@ -27,6 +27,6 @@ public class GainGoldCondition : UnlockCondition
     public override float GetFillAmount()
     {
         // Not clamped; values above 1 mean the goal is passed.
-        return (float)globalStats.stats.goldGained / (float)requiredGoldGained;
+        return (float)globalStats.stats.goldGained / requiredGoldGained;
     }
 }
