@@ -52,10 +52,10 @@ public class AutoRefocusNavigation : MonoBehaviour
     IEnumerator RefocusNearestPosCoroutine(Vector2 position)
     {
         yield return new WaitForEndOfFrame();
-        Selectable centeredSelectable = GetNearestSelectable(position);
-        if (centeredSelectable != null)
+        Selectable nearestSelectable = GetNearestSelectable(position);
+        if (nearestSelectable != null)
         {
-            EventSystem.current.SetSelectedGameObject(centeredSelectable.gameObject);
+            EventSystem.current.SetSelectedGameObject(nearestSelectable.gameObject);
         }
     }
 
@@ -79,7 +79,7 @@ public class AutoRefocusNavigation : MonoBehaviour
         foreach (var sel in allSelectables)
         {
             if(sel != null)
-                if(!sel.TryGetComponent<NotAutoFocusSelectable>(out NotAutoFocusSelectable obj))
+                if(!sel.TryGetComponent<NotAutoFocusSelectable>(out _))
                     if (sel.gameObject.activeSelf && StaticUIMethods.IsOnScreen(sel.gameObject))
                     {
                         float distance = Vector2.Distance(sel.transform.position, position);
