@@ -108,7 +108,7 @@ public class ResolutionDropdown : MonoBehaviour
     public void ChangeResolution(bool back = false)
     {
         // Nothing happens when the chosen entry matches the last confirmed one, unless reverting.
-        if(back || new Vector2Int(resolutionList[lastResolutionIndex].x, resolutionList[lastResolutionIndex].y) != resolutionList[dropdown.value])
+        if(back || resolutionList[lastResolutionIndex] != resolutionList[dropdown.value])
         {
             if (!back)
             {
@@ -177,8 +177,8 @@ public class ResolutionDropdown : MonoBehaviour
 
         // Keeps the chosen resolution and changes only the fullscreen mode, which is saved right
         // away.
-        Vector2Int localResolution = new Vector2Int(resolutionList[dropdown.value].x, resolutionList[dropdown.value].y);
-        Screen.SetResolution(localResolution.x, localResolution.y, fullscreen);
+        Vector2Int resolution = resolutionList[dropdown.value];
+        Screen.SetResolution(resolution.x, resolution.y, fullscreen);
 
         settingsSO.localSettingsData.fullscreen = fullscreen;
         settingsSO.SaveJSON();
