@@ -35,12 +35,12 @@ public class GoldReward : MonoBehaviour
     List<Coin> coinList = new List<Coin>();
     List<Coin> outPoolList = new List<Coin>();
 
-    Color baseTimeColor;
+    Color baseGoldColor;
     private float lastColorChangeTime = -1;
 
     private void Awake()
     {
-        baseTimeColor = goldText.color;
+        baseGoldColor = goldText.color;
         ResetFill();
     }
 
@@ -50,26 +50,26 @@ public class GoldReward : MonoBehaviour
 
         int gainedAmount = inventoryDock.AmountWithArtifact(amount);
         // One coin per moneyPerCoin gold, rounded down: 250 gold at 3 per coin gives 83 coins,
-        // spread over fillDuration at d = 3.0 / 83 ≈ 0.036 s apart.
-        int x = gainedAmount / moneyPerCoin;
-        float d = fillDuration / x;
+        // spread over fillDuration at coinInterval = 3.0 / 83 ≈ 0.036 s apart.
+        int coinCount = gainedAmount / moneyPerCoin;
+        float coinInterval = fillDuration / coinCount;
 
-        for (int i = 0; i < x; i++)
+        for (int i = 0; i < coinCount; i++)
         {
             // Invoke can only call parameterless methods by name; the returned coin is ignored.
-            Invoke("GetCoinInPool", d * i);
+            Invoke("GetCoinInPool", coinInterval * i);
 
             // Each glass punch lands one step after its coin spawns, e.g. coin 0 at 0 s, punch at
-            // d.
-            Tween.PunchScale(glass.transform, Vector3.one * 0.05f, 0.5f, startDelay: d * (i + 1));
+            // coinInterval.
+            Tween.PunchScale(glass.transform, Vector3.one * 0.05f, 0.5f, startDelay: coinInterval * (i + 1));
 
             // Every tenth coin, counting from the first, adds a bigger punch, a camera shake and a
             // particle burst.
             if (i % 10 == 0)
             {
-                Tween.PunchScale(glass.transform, Vector3.one * 0.1f, 0.5f, startDelay: d * (i + 1));
-                Tween.ShakeCamera(Camera.main, 0.2f, 0.5f, startDelay: d * (i + 1));
-                StartCoroutine(ParticleTriggerCoroutine(i, d * (i + 1)));
+                Tween.PunchScale(glass.transform, Vector3.one * 0.1f, 0.5f, startDelay: coinInterval * (i + 1));
+                Tween.ShakeCamera(Camera.main, 0.2f, 0.5f, startDelay: coinInterval * (i + 1));
+                StartCoroutine(ParticleTriggerCoroutine(i, coinInterval * (i + 1)));
             }
         }
 
@@ -166,7 +166,7 @@ public class GoldReward : MonoBehaviour
 
         // The particle tint drifts towards wheat as the index grows, reaching it at coin 200;
         // larger indexes stay wheat.
-        Color color = Color.Lerp(baseTimeColor, Color.wheat, index / 200f);
+        Color color = Color.Lerp(baseGoldColor, Color.wheat, index / 200f);
 
         circleParticleSystem.startColor = color;
         circleParticleSystem2.startColor = color;
@@ -174,29 +174,29 @@ public class GoldReward : MonoBehaviour
 
         circleParticleSystem.Play();
 
-        PunchTimeText(color);
+        PunchGoldText(color);
     }
 
-    private void PunchTimeText(Color color)
+    private void PunchGoldText(Color color)
     {
         Tween.PunchScale(goldText.transform, Vector3.one * 0.2f, 0.5f);
-        goldText.color = Color.Lerp(baseTimeColor, color, 0.5f);
-        SetTimeTextColorIntensity(1.2f);
+        goldText.color = Color.Lerp(baseGoldColor, color, 0.5f);
+        SetGoldTextColorIntensity(1.2f);
         lastColorChangeTime = Time.time;
         // The reset only applies if no newer punch happened since, so rapid bursts keep the
         // highlight on.
-        StartCoroutine(ResetTimeTextColorCoroutine(0.2f, lastColorChangeTime));
+        StartCoroutine(ResetGoldTextColorCoroutine(0.2f, lastColorChangeTime));
     }
 
-    private IEnumerator ResetTimeTextColorCoroutine(float delay, float lastColorChangeTime)
+    private IEnumerator ResetGoldTextColorCoroutine(float delay, float lastColorChangeTime)
     {
         yield return new WaitForSeconds(delay);
 
         // A newer punch changed the stored time, so this older reset is dropped.
         if (lastColorChangeTime != this.lastColorChangeTime) yield break;
 
-        goldText.color = baseTimeColor;
-        SetTimeTextColorIntensity(1f);
+        goldText.color = baseGoldColor;
+        SetGoldTextColorIntensity(1f);
     }
 
     public void ResetFill()
@@ -211,11 +211,11 @@ public class GoldReward : MonoBehaviour
 
         SetGoldText(0);
 
-        goldText.color = baseTimeColor;
-        SetTimeTextColorIntensity(1f);
+        goldText.color = baseGoldColor;
+        SetGoldTextColorIntensity(1f);
     }
 
-    private void SetTimeTextColorIntensity(float intensity)
+    private void SetGoldTextColorIntensity(float intensity)
     {
         // fontMaterial gives this text its own material instance, so the brightness change does
         // not affect other texts.
