@@ -397,7 +397,7 @@ public class TilePicross : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
                 // While a drag is in progress every tile on the start cell's row or column
                 // competes; the one nearest the cursor becomes lastSelected, which keeps the
                 // selection on a straight line.
-                Vector2 cursorPosition = (Vector2)Camera.main.ScreenToWorldPoint(main.GetPlayerInput().actions["Point"].ReadValue<Vector2>());
+                Vector2 cursorPosition = Camera.main.ScreenToWorldPoint(main.GetPlayerInput().actions["Point"].ReadValue<Vector2>());
                 // With a controller the on-screen navigation cursor replaces the pointer position.
                 if(ManageOnlyController.IsControllerActive())
                 {
@@ -431,7 +431,7 @@ public class TilePicross : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
                 positions.Add(start);
                 // dif is the number of steps after the start cell; when start equals end it is
                 // zero, the loop below is skipped and only the start cell is applied.
-                int dif = Mathf.Max(Mathf.Abs((start.x - end.x)), Mathf.Abs((start.y - end.y)));
+                int dif = Mathf.Max(Mathf.Abs(start.x - end.x), Mathf.Abs(start.y - end.y));
 
                 for (int i = 0; i < dif; i++)
                 {
@@ -439,8 +439,8 @@ public class TilePicross : MonoBehaviour, IPointerEnterHandler, IPointerExitHand
                     // lastSelected to a tile sharing a row or column with firstSelected, so one of
                     // the two deltas is zero and integer division gives -1, 0 or +1. Example:
                     // start (2,1), end (2,4) gives dif 3 and cells (2,2), (2,3), (2,4).
-                    Vector2Int newP = new Vector2Int(start.x + ((end.x - start.x) / dif) * (i + 1), start.y + ((end.y - start.y) / dif) * (i+1));
-                    positions.Add(newP);
+                    Vector2Int cellPos = new Vector2Int(start.x + ((end.x - start.x) / dif) * (i + 1), start.y + ((end.y - start.y) / dif) * (i+1));
+                    positions.Add(cellPos);
                 }
 
                 for (int j = 0; j < positions.Count; j++)
