@@ -127,7 +127,7 @@ public class ArtifactManager : MonoBehaviour
     /// </summary>
     private int GetPageCount()
     {
-        return Mathf.Max(1, Mathf.CeilToInt((float)(gridLayout.transform.childCount - 1) / (maxArtifactByLine)));
+        return Mathf.Max(1, Mathf.CeilToInt((float)(gridLayout.transform.childCount - 1) / maxArtifactByLine));
     }
 
     public void MoveContainer(int amount, bool instant = false, bool firstSetup = false)
@@ -150,9 +150,9 @@ public class ArtifactManager : MonoBehaviour
 
     void ResetMoveArrow()
     {
-        leftArrow.gameObject.SetActive(pageIndex == 0 ? false : true);
+        leftArrow.gameObject.SetActive(pageIndex != 0);
         // Shows the right arrow whenever the page index is not the last page.
-        rightArrow.gameObject.SetActive(pageIndex == GetPageCount() - 1 ? false : true);
+        rightArrow.gameObject.SetActive(pageIndex != GetPageCount() - 1);
     }
     
     public void ResetArtifacts()
@@ -545,13 +545,13 @@ public class ArtifactManager : MonoBehaviour
         Debug.Log(allArtifactEff);
     }
 
-    public void AddArtifactCopyWithSO(ArtifactSO artifact, int amount = 1)
+    public void AddArtifactCopyWithSO(ArtifactSO artifactSO, int amount = 1)
     {
-        if (GetSpecificArtifactCount(artifact) > 0)
+        if (GetSpecificArtifactCount(artifactSO) > 0)
         {
             foreach (Artifact artifactObtained in artifactsObtainedList)
             {
-                if (artifactObtained.GetArtifactSO() == artifact)
+                if (artifactObtained.GetArtifactSO() == artifactSO)
                 {
                     // Stops adding silently once max is reached; excess amount is lost.
                     for (int i = 0; i < amount; i++)
@@ -585,11 +585,11 @@ public class ArtifactManager : MonoBehaviour
         ResetMoveArrow();
     }
 
-    public int GetSpecificArtifactCount(ArtifactSO artifact)
+    public int GetSpecificArtifactCount(ArtifactSO artifactSO)
     {
         foreach (Artifact artifactObtained in artifactsObtainedList)
         {
-            if (artifactObtained.GetArtifactSO() == artifact)
+            if (artifactObtained.GetArtifactSO() == artifactSO)
             {
                 // An owned artifact counts as one plus its extra copies; not owned is 0.
                 return 1 + artifactObtained.GetExtraCopiesCount();
@@ -599,11 +599,11 @@ public class ArtifactManager : MonoBehaviour
         return 0;
     }
 
-    public Artifact GetArtifactWithSO(ArtifactSO artifact)
+    public Artifact GetArtifactWithSO(ArtifactSO artifactSO)
     {
         foreach (Artifact artifactObtained in artifactsObtainedList)
         {
-            if (artifactObtained.GetArtifactSO() == artifact)
+            if (artifactObtained.GetArtifactSO() == artifactSO)
             {
                 return artifactObtained;
             }
