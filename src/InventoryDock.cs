@@ -69,10 +69,10 @@ public class InventoryDock : MonoBehaviour
     private void LoadAllItemSO()
     {
         allItemSOList.Clear();
-        List<Object> objectArray = new List<Object>();
-        objectArray.AddRange(Resources.LoadAll(itemSODirectoryPath, typeof(ItemSO)));
+        List<Object> itemSOObjects = new List<Object>();
+        itemSOObjects.AddRange(Resources.LoadAll(itemSODirectoryPath, typeof(ItemSO)));
 
-        foreach (Object objectSO in objectArray)
+        foreach (Object objectSO in itemSOObjects)
         {
             allItemSOList.Add((ItemSO)objectSO);
         }
@@ -222,7 +222,7 @@ public class InventoryDock : MonoBehaviour
             // Only slots newly unlocked above the previous amount get the punch animation.
             if (newCaseAmount - caseAmount > 0 && i >= caseAmount)
             {
-                Tween.PunchScale(casesList[i].transform, Vector3.one * 1.7f, 1f, 10, true, PrimeTween.Ease.Default, 0f, 1, 0f, 0f, false);
+                Tween.PunchScale(casesList[i].transform, Vector3.one * 1.7f, 1f, 10, true);
             }
 
             if (i < newCaseAmount)
@@ -293,16 +293,16 @@ public class InventoryDock : MonoBehaviour
     /// </summary>
     public int GetCaseFilledAmount()
     {
-        int getItemCount = 0;
+        int filledCount = 0;
         for (int i = 0; i < caseAmount; i++)
         {
             if (casesList[i].GetComponent<InventoryCase>().hasItem())
             {
-                getItemCount++;
+                filledCount++;
             }
         }
 
-        return getItemCount;
+        return filledCount;
     }
 
     public int GetCaseAvailableAmount()
