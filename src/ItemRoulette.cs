@@ -225,8 +225,7 @@ public class ItemRoulette : MonoBehaviour
             TextMeshProUGUI text = textArray[i];
             int count = itemCountPerPart[i];
             Color color = highlightColor[count];
-            string p = count == 0 ? "-" : $"x{count}";
-            text.text = p;
+            text.text = count == 0 ? "-" : $"x{count}";
             text.color = color;
             Tween.Scale(text.transform, Vector3.zero, Vector3.one, setUpWaitDuration, Ease.InSine, 1, CycleMode.Restart, setUpWaitDuration * i);
 
@@ -291,32 +290,32 @@ public class ItemRoulette : MonoBehaviour
     /// </summary>
     private int[] GenerateWheelLuck(int targetSum)
     {
-        int[] array = new int[8];
+        int[] itemCounts = new int[8];
         int sum = 0;
 
         for (int i = 0; i < 8; i++)
         {
-            array[i] = UnityEngine.Random.Range(0, 4);
-            sum += array[i];
+            itemCounts[i] = UnityEngine.Random.Range(0, 4);
+            sum += itemCounts[i];
         }
 
         while (sum != targetSum)
         {
             int index = UnityEngine.Random.Range(0, 8);
 
-            if (sum > targetSum && array[index] > 0)
+            if (sum > targetSum && itemCounts[index] > 0)
             {
-                array[index]--;
+                itemCounts[index]--;
                 sum--;
             }
-            else if (sum < targetSum && array[index] < 3)
+            else if (sum < targetSum && itemCounts[index] < 3)
             {
-                array[index]++;
+                itemCounts[index]++;
                 sum++;
             }
         }
 
-        return array;
+        return itemCounts;
     }
 
     [ContextMenu("Set Wheel 0")]
