@@ -134,15 +134,15 @@ public class FloorIncrease : MonoBehaviour
 
                 difficultyManager.SetSuccess();
 
-                UnityEngine.Localization.SmartFormat.PersistentVariables.IntVariable _intVariable = new UnityEngine.Localization.SmartFormat.PersistentVariables.IntVariable();
-                _intVariable.Value = difficultyManager.GetDifficultyIndex();
+                UnityEngine.Localization.SmartFormat.PersistentVariables.IntVariable difficultyVariable = new UnityEngine.Localization.SmartFormat.PersistentVariables.IntVariable();
+                difficultyVariable.Value = difficultyManager.GetDifficultyIndex();
 
-                UnityEngine.Localization.SmartFormat.PersistentVariables.StringVariable _stringVariable = new UnityEngine.Localization.SmartFormat.PersistentVariables.StringVariable();
-                _stringVariable.Value = main.GetClassSO().GetName();
+                UnityEngine.Localization.SmartFormat.PersistentVariables.StringVariable classVariable = new UnityEngine.Localization.SmartFormat.PersistentVariables.StringVariable();
+                classVariable.Value = main.GetClassSO().GetName();
 
                 // Fills smart-string variables read by the congratulations text.
-                ID_CongratulationsFloor["difficulty"] = _intVariable;
-                ID_CongratulationsFloor["class"] = _stringVariable;
+                ID_CongratulationsFloor["difficulty"] = difficultyVariable;
+                ID_CongratulationsFloor["class"] = classVariable;
 
                 descriptionText.text = string.Format("{0} {1}. \r\n\r\n{2}", ID_ReachFloorEnd.GetLocalizedString(), floorDock.GetFloor(), ID_CongratulationsFloor.GetLocalizedString());
             }
@@ -150,8 +150,6 @@ public class FloorIncrease : MonoBehaviour
             {
                 redirectNavigation.SetRedirectSelectable(continueButton);
 
-                UnityEngine.Localization.SmartFormat.PersistentVariables.IntVariable _intVariable = new UnityEngine.Localization.SmartFormat.PersistentVariables.IntVariable();
-                _intVariable.Value = difficultyManager.GetDifficultyIndex();
                 descriptionText.text = string.Format("{0} {1}. \r\n\r\n{2}", ID_ReachFloorEnd.GetLocalizedString(), floorDock.GetFloor(), ID_EndlessFloorIncrease.GetLocalizedString());
             }
             else
