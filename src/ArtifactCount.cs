@@ -73,7 +73,7 @@ public class ArtifactCount : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
     {
         // When the fixed max is absent this expects the artifact to be in the obtained list, since
         // its float value is read without a null check.
-        Artifact artifact = artifactManager.GetArtifactWithSO(artifactSO);
+        Artifact ownedArtifact = artifactManager.GetArtifactWithSO(artifactSO);
         int max;
         if (artifactSO.HasFixedCountMax())
         {
@@ -81,11 +81,11 @@ public class ArtifactCount : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
         }
         else
         {
-            max = (int)artifact.GetFloatValue(true);
+            max = (int)ownedArtifact.GetFloatValue(true);
         }
         countText.text = $"{count}\n/{max}";
         // A max of zero gives an infinite or NaN fill.
-        icon.fillAmount = (float)count / (float)max;
+        icon.fillAmount = (float)count / max;
     }
 
     /// <summary>
@@ -123,9 +123,9 @@ public class ArtifactCount : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
         // Waiting to end of frame lets the countdown tween write its last value before the text is
         // hidden.
         yield return new WaitForEndOfFrame();
-        countText.gameObject.SetActive(cooldownOnly ? false : true);
+        countText.gameObject.SetActive(!cooldownOnly);
         cooldownText.gameObject.SetActive(false);
-        countShadow.SetActive(cooldownOnly ? false : true);
+        countShadow.SetActive(!cooldownOnly);
         Tween.Custom(icon.material.GetFloat("_BlendStep"), 0, 0.5f, newVal =>
         {
             icon.material.SetFloat("_BlendStep", newVal);
