@@ -60,7 +60,7 @@ public class FloorDock : MonoBehaviour
 
     private void SetText()
     {
-        string _floorID = floorID.GetLocalizedString();
+        string floorLabel = floorID.GetLocalizedString();
 
         if (currentFloor == 0)
         {
@@ -68,7 +68,7 @@ public class FloorDock : MonoBehaviour
             return;
         }        
 
-        floorText.text = string.Format("{0} {1}/{2}", _floorID, currentFloor, difficultyManager.GetDifficultyLevel().bossesToDefeat);
+        floorText.text = string.Format("{0} {1}/{2}", floorLabel, currentFloor, difficultyManager.GetDifficultyLevel().bossesToDefeat);
     }
 
     public float GetTimeMultiplicatorAdd()
