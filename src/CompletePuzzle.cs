@@ -28,6 +28,6 @@ public class CompletePuzzle : UnlockCondition
     public override float GetFillAmount()
     {
         // Not clamped; a requirement of zero gives infinity or NaN.
-        return (float)globalStats.stats.completedPuzzleCount / (float)requiredCompletedPuzzle;
+        return (float)globalStats.stats.completedPuzzleCount / requiredCompletedPuzzle;
     }
 }

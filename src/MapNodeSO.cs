@@ -39,7 +39,7 @@ public class MapNodeSO : ScriptableObjectWithId, IHasUnlockConditions
     {
         if (unlockConditions.Length > index)
         {
-            return (unlockConditions[index].GetFillAmount());
+            return unlockConditions[index].GetFillAmount();
         }
 
         return 0f;
