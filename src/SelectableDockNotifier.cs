@@ -14,13 +14,13 @@ public class SelectableDockNotifier : MonoBehaviour, ISelectHandler
     private Selectable selectable;
     public void SetNotifier(SelectableDock selectableDock)
     {
-        var components = GetComponents<SelectableDockNotifier>();
-        foreach (var component in components)
+        var notifiers = GetComponents<SelectableDockNotifier>();
+        foreach (var notifier in notifiers)
         {
-            if (component != this)
+            if (notifier != this)
             {
                 // Use a coroutine to release the old component at the end of the frame
-                component.StartCoroutine(component.ReleaseAfterFrame(selectableDock));
+                notifier.StartCoroutine(notifier.ReleaseAfterFrame(selectableDock));
             }
         }
 
